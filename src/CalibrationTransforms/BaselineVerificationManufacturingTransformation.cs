@@ -1,0 +1,469 @@
+namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
+	{
+	using System;
+	using System.Collections.Generic;
+	using CalroVex.CommonComponents.Analysis;
+	using CalroVex.CommonComponents.BaseDocument;
+	using CalroVex.CommonComponents.ResultsHandler;
+	using CalroVex.CommonComponents.Variables;
+	using CalroVex.Mercury.General;
+	using CalroVex.ThermalCommon;
+	using CalroVex.Utils.MainApp;
+	using CalroVex.CommonComponents.ResultsHandler.InstrumentGeneral;
+
+	/// <summary>
+	/// Averages heat flow and temperature over repeated ramp cycles, fits a line and records
+	/// pass/fail results. Input files hold low isotherm, ramp, high isotherm per cycle, so cycle
+	/// i's ramp is step 1 + 3i.
+	/// </summary>
+	public class BaselineVerificationManufacturingTransformation : ResultsTransformation
+		{
+		protected enum TestResult
+			{
+			Undefined = 0,
+			Pass = 1,
+			Fail = 2
+			}
+
+
+		protected int _cycleCount;
+		protected TAMatrix _matrix;
+		protected TAMatrix _matrixT1;
+		protected Statistics _meanStastics;
+		protected double _firstMeanTemp;
+		protected double _firstMeanTempT1;
+
+		protected const int LowIsotherm = 0;
+		protected const int HighIsotherm = 1;
+
+		protected const int TemperatureMeanColumn = 0;
+		protected const int HeatFlowMeanColumn = 1;
+		protected const int HeatFlowStandardDeviationColumn = 2;
+		protected const int HeatFlowBestFitColumn = 3;
+		protected const int HeatFlowDiffColumn = 4;
+		protected const int TimeMeanColumn = 5;
+
+
+		protected const int FirstLowIsoStepIndex = 0;
+		protected const int FirstRampStepIndex = 1;
+		protected const int FirstHighIsoStepIndex = 2;
+
+		protected const string PassText = "-pass ";
+		protected const string FailText = "-fail ";
+
+		protected bool _performT1;
+
+
+		public override string Type => MercuryDscTransformationTypes.MfgBaseline;
+
+
+		public override string FileNameModifier => "-mbaseline";
+
+		public override string TransformationName
+			{
+			get { return ThermalResources.Properties.Resources.TransformationNameBaselineVerificationManufacturing; }
+			}
+
+
+		/// <summary>
+		/// Needs Engineering user level or above, a non-empty list, and Mercury baseline runs that
+		/// were not aborted, contain no fast-step zone and have temperature and heat flow in the
+		/// first step.
+		/// </summary>
+		public override bool CanTransform(List<ResultsFile> results)
+			{
+			bool passed = false;
+
+			if (MainApp.App.UserLevel <= UserLevel.Engineering && results.Count > 0)
+				{
+				passed = true;
+				foreach (ResultsFile file in results)
+					{
+					// Returns at once, since the later casts and indexing assume a Mercury file.
+					if (!(file is ResultsFileMercury))
+						{
+						return false;
+						}
+
+					if ((file as ResultsFileMercury).ProcedurePreamble == null || ((file as ResultsFileMercury).ProcedurePreamble.Test_TestType != MercuryProcedureType.TriosBaseline2 && (file as ResultsFileMercury).ProcedurePreamble.Test_TestType != MercuryProcedureType.TriosBaseline))
+						{
+						passed = false;
+						}
+
+					if (file.Doc.RunningState == RunningState.Aborted)
+						{
+						passed = false;
+						}
+
+					foreach (ResultsZone zone in file)
+						{
+						if (zone.ProcedureType == (ProcedureType) ExtendedProcedureTypes.MercuryFastStep)
+							{
+							passed = false;
+							}
+						}
+
+					// Indexes step 0 without a count check, so a file with no steps cannot reach
+					// this point safely.
+					if (!file[0].Matrix.ContainsVariable(VariableConstants.Temperature) || !file[0].Matrix.ContainsVariable(VariableConstants.HeatFlow))
+						{
+						return false;
+						}
+					}
+				}
+
+			return passed;
+			}
+
+
+		public override bool CanTransform(ResultsFile results, List<int> stepIndices)
+			{
+			return false;
+			}
+
+		public List<ResultsFile> Transform(ResultsFile results)
+			{
+			int count;
+			return Transform(new List<ResultsFile> {results}, out count);
+			}
+
+		/// <summary>
+		/// Overload without T1 data: T1 value, pass value and result are passed as zero and are
+		/// written only when _performT1 is set.
+		/// </summary>
+		protected void AddSummaryEntry(ResultsZone summaryZone, string testName, double testValueT4T4P, double testPassValueT4, double testPassValueT4P, int testResultT4, int testResultT4P)
+			{
+			AddSummaryEntry(summaryZone, testName, testValueT4T4P, 0, 0, testPassValueT4, testPassValueT4P, 0, testResultT4, testResultT4P);
+			}
+
+
+		/// <summary>
+		/// Appends one row to the summary matrix. Pass values go through the T4/T4P variable's
+		/// display conversion, T1 included; nothing is written if that variable is not registered.
+		/// </summary>
+		protected void AddSummaryEntry(ResultsZone summaryZone, string testName, double testValueT4T4P, double testValueT1, double testPassValueT1, double testPassValueT4, double testPassValueT4P, int testResultT1, int testResultT4, int testResultT4P)
+			{
+			var vT4 = VariablesManager.Instance.FindVariable(ThermalVariableConstants.BaselineVerification_T4T4PTestValue);
+			var vPref = (MainApp.App as IVariablesApp).VariablesHandler.VariablePreferences;
+
+			if (vT4 != null)
+				{
+				int index = summaryZone.Matrix.PointCount;
+				summaryZone.Matrix.AddPoint();
+				summaryZone.Matrix.SetValue(ThermalVariableConstants.BaselineVerification_TestName, index, testName);
+				summaryZone.Matrix.SetValue(ThermalVariableConstants.BaselineVerification_T4T4PTestValue, index, testValueT4T4P);
+
+				if (_performT1)
+					{
+					summaryZone.Matrix.SetValue(ThermalVariableConstants.BaselineVerification_T1TestValue, index, testValueT1);
+					}
+
+				testPassValueT1 = vT4.ConvertToDisplay(testPassValueT1, vPref, null);
+				if (_performT1)
+					{
+					summaryZone.Matrix.SetValue(ThermalVariableConstants.BaselineVerification_TestPassValueT1, index, testPassValueT1);
+					}
+
+				if (_performT1)
+					{
+					summaryZone.Matrix.SetValue(ThermalVariableConstants.BaselineVerification_TestResultT1, index, testResultT1);
+					}
+
+				testPassValueT4 = vT4.ConvertToDisplay(testPassValueT4, vPref, null);
+				summaryZone.Matrix.SetValue(ThermalVariableConstants.BaselineVerification_TestPassValueT4, index, testPassValueT4);
+
+				summaryZone.Matrix.SetValue(ThermalVariableConstants.BaselineVerification_TestResultT4, index, testResultT4);
+
+				testPassValueT4P = vT4.ConvertToDisplay(testPassValueT4P, vPref, null);
+				summaryZone.Matrix.SetValue(ThermalVariableConstants.BaselineVerification_TestPassValueT4P, index, testPassValueT4P);
+
+				summaryZone.Matrix.SetValue(ThermalVariableConstants.BaselineVerification_TestResultT4P, index, testResultT4P);
+				}
+			}
+
+
+		/// <summary>
+		/// Mean heat flow over the last 100 points, or the whole zone if shorter, skipping NaN.
+		/// Example: 100 points with 4 NaN divides the sum by 96. It returns NaN if all are NaN or
+		/// the zone is empty.
+		/// </summary>
+		protected double GetMeanHeatFlow(ResultsZone zone)
+			{
+			int start = Math.Max(zone.Matrix.PointCount - 100, 0);
+			int count = Math.Min(zone.Matrix.PointCount, 100);
+			int countNan = 0;
+
+			double mean = double.NaN;
+			double sumHeatFlows = 0.0;
+			for (int i = 0; i < count; i++)
+				{
+				var heatFlow = zone.Matrix.GetDouble(VariableConstants.HeatFlow, start + i);
+				if (!double.IsNaN(heatFlow))
+					{
+					sumHeatFlows += heatFlow;
+					}
+				else
+					{
+					countNan++;
+					}
+				}
+
+			if (countNan < count)
+				{
+				mean = sumHeatFlows / (count - countNan);
+				}
+
+			return mean;
+			}
+
+		/// <summary>
+		/// Builds _matrix from the first _cycleCount ramps, truncated to the shortest ramp so point
+		/// i is comparable across cycles. Step indices run up to 1 + 3(_cycleCount - 1), which must
+		/// exist.
+		/// </summary>
+		protected void PrepareMatrix(ResultsFile input)
+			{
+			int minLen = 0;
+			for (int i = 0; i < _cycleCount; i++)
+				{
+				int len = input[FirstRampStepIndex + i * 3].Matrix.PointCount;
+				if (i == 0 || len < minLen)
+					{
+					minLen = len;
+					}
+				}
+
+			_matrix = new TAMatrix(minLen, 6);
+			var x = new List<double[]>();
+			var x1 = new List<double[]>();
+			var x2 = new List<double[]>();
+
+			for (int i = 0; i < _cycleCount; i++)
+				{
+				x.Add(input[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.HeatFlow, 0, minLen, true));
+				x1.Add(input[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.Temperature, 0, minLen, true));
+				x2.Add(input[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.ExperimentTimeSeconds, 0, minLen, true));
+				}
+
+			for (int i = 0; i < minLen; i++)
+				{
+				double sum = 0.0;
+				for (int j = 0; j < _cycleCount; j++)
+					{
+					sum += x1[j][i];
+					}
+
+				// Point-wise mean over cycles; each row is one sample index, not an aligned
+				// temperature.
+				double mean = sum / _cycleCount;
+				_matrix[i, TemperatureMeanColumn] = mean;
+
+				sum = 0.0;
+				for (int j = 0; j < _cycleCount; j++)
+					{
+					sum += x2[j][i];
+					}
+
+				mean = sum / _cycleCount;
+				_matrix[i, TimeMeanColumn] = mean;
+
+				sum = 0.0;
+				for (int j = 0; j < _cycleCount; j++)
+					{
+					sum += x[j][i];
+					}
+
+				mean = sum / _cycleCount;
+				_matrix[i, HeatFlowMeanColumn] = mean;
+
+				double sum2 = 0.0;
+				for (int j = 0; j < _cycleCount; j++)
+					{
+					double hf = x[j][i];
+					double d = mean - hf;
+					sum2 = sum2 + (d * d);
+					}
+
+				// Sample standard deviation (n - 1); a single cycle gives 0 instead of dividing by
+				// zero.
+				double variance = _cycleCount > 1 ? sum2 / (_cycleCount - 1) : 0.0;
+				double sd = variance > 0.0 ? Math.Sqrt(variance) : 0.0;
+				_matrix[i, HeatFlowStandardDeviationColumn] = sd;
+				}
+
+			// The first 120 s of mean time are excluded from the fit. Example: start at 30 s gives
+			// a cutoff at 150 s. With no points the cutoff is 0.
+			double cutoffValue = minLen > 0 ? _matrix[0, TimeMeanColumn] + 120 : 0.0;
+			_firstMeanTemp = _matrix.LinearInterpolate(TimeMeanColumn, TemperatureMeanColumn, cutoffValue, false);
+
+			// Calculate best fit.
+			int cutOffIndex = _matrix.FindNearestIndex(TimeMeanColumn, cutoffValue);
+			// The fit uses rows from the nearest index to the cutoff through the end; that index
+			// may fall just before the cutoff.
+			_meanStastics = new Statistics(_matrix, TemperatureMeanColumn, HeatFlowMeanColumn, minLen - cutOffIndex, cutOffIndex);
+			for (int i = 0; i < minLen; i++)
+				{
+				// Rows before the cutoff get NaN fit and difference so they stay out of later
+				// checks.
+				bool initialiseOnly = _matrix[i, TimeMeanColumn] < cutoffValue;
+
+				double temp = _matrix[i, TemperatureMeanColumn];
+				var heatFlow = _matrix[i, HeatFlowMeanColumn];
+
+				var predictedHeatFlow = _meanStastics.GetYAt(temp);
+				var diff = heatFlow - predictedHeatFlow;
+
+				_matrix[i, HeatFlowBestFitColumn] = initialiseOnly ? double.NaN : predictedHeatFlow;
+				_matrix[i, HeatFlowDiffColumn] = initialiseOnly ? double.NaN : diff;
+				}
+			}
+
+
+		/// <summary>
+		/// Same averaging and fit as PrepareMatrix but on the T1 heat flow and sample temperature,
+		/// run only when _performT1 is set. It overwrites _meanStastics, so the main fit must be
+		/// used before this is called.
+		/// </summary>
+		protected void PrepareT1Matrix(ResultsFile file)
+			{
+			if (_performT1)
+				{
+				int minLen = 0;
+				for (int i = 0; i < _cycleCount; i++)
+					{
+					int len = file[FirstRampStepIndex + i * 3].Matrix.PointCount;
+					if (i == 0 || len < minLen)
+						{
+						minLen = len;
+						}
+					}
+
+				_matrixT1 = new TAMatrix(minLen, 6);
+				var x = new List<double[]>();
+				var x1 = new List<double[]>();
+				var x2 = new List<double[]>();
+
+				for (int i = 0; i < _cycleCount; i++)
+					{
+					x.Add(file[FirstRampStepIndex + i * 3].Matrix.GetDoubles(ThermalVariableConstants.HeatFlowT1, 0, minLen, true));
+					x1.Add(file[FirstRampStepIndex + i * 3].Matrix.GetDoubles(ThermalVariableConstants.SampleTC, 0, minLen, true));
+					x2.Add(file[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.ExperimentTimeSeconds, 0, minLen, true));
+					}
+
+				for (int i = 0; i < minLen; i++)
+					{
+					double sum = 0.0;
+					for (int j = 0; j < _cycleCount; j++)
+						{
+						sum += x1[j][i];
+						}
+
+					double mean = sum / _cycleCount;
+					_matrixT1[i, TemperatureMeanColumn] = mean;
+
+					sum = 0.0;
+					for (int j = 0; j < _cycleCount; j++)
+						{
+						sum += x2[j][i];
+						}
+
+					mean = sum / _cycleCount;
+					_matrixT1[i, TimeMeanColumn] = mean;
+
+					sum = 0.0;
+					for (int j = 0; j < _cycleCount; j++)
+						{
+						sum += x[j][i];
+						}
+
+					mean = sum / _cycleCount;
+					_matrixT1[i, HeatFlowMeanColumn] = mean;
+
+					double sum2 = 0.0;
+					for (int j = 0; j < _cycleCount; j++)
+						{
+						double hf = x[j][i];
+						double d = mean - hf;
+						sum2 = sum2 + (d * d);
+						}
+
+					double variance = _cycleCount > 1 ? sum2 / (_cycleCount - 1) : 0.0;
+					double sd = variance > 0.0 ? Math.Sqrt(variance) : 0.0;
+					_matrixT1[i, HeatFlowStandardDeviationColumn] = sd;
+					}
+
+				double cutoffValue = minLen > 0 ? _matrixT1[0, TimeMeanColumn] + 120 : 0.0;
+				_firstMeanTempT1 = _matrixT1.LinearInterpolate(TimeMeanColumn, TemperatureMeanColumn, cutoffValue, false);
+
+				// Calculate best fit.
+				int cutOffIndex = _matrixT1.FindNearestIndex(TimeMeanColumn, cutoffValue);
+				_meanStastics = new Statistics(_matrixT1, TemperatureMeanColumn, HeatFlowMeanColumn, minLen - cutOffIndex, cutOffIndex);
+				for (int i = 0; i < minLen; i++)
+					{
+					bool initialiseOnly = _matrixT1[i, TimeMeanColumn] < cutoffValue;
+
+					double temp = _matrixT1[i, TemperatureMeanColumn];
+					var heatFlow = _matrixT1[i, HeatFlowMeanColumn];
+
+					var predictedHeatFlow = _meanStastics.GetYAt(temp);
+					var diff = heatFlow - predictedHeatFlow;
+
+					_matrixT1[i, HeatFlowBestFitColumn] = initialiseOnly ? double.NaN : predictedHeatFlow;
+					_matrixT1[i, HeatFlowDiffColumn] = initialiseOnly ? double.NaN : diff;
+					}
+				}
+			}
+
+		/// <summary>
+		/// Minimum and maximum raw heat flow over all cycles, counting only points more than 120 s
+		/// after each ramp's own first sample. If none qualify, the results stay +/- infinity.
+		/// </summary>
+		protected void DoDataRange(ResultsFile file, out double minAttained, out double maxAttained)
+			{
+			int minLen = 0;
+			for (int i = 0; i < _cycleCount; i++)
+				{
+				int len = file[FirstRampStepIndex + i * 3].Matrix.PointCount;
+				if (i == 0 || len < minLen)
+					{
+					minLen = len;
+					}
+				}
+
+			minAttained = double.PositiveInfinity;
+			maxAttained = double.NegativeInfinity;
+
+			for (int i = 0; i < _cycleCount; i++)
+				{
+				var hf = new TAVector(file[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.HeatFlow, 0, minLen, true));
+				var t = new TAVector(file[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.ExperimentTimeSeconds, 0, minLen, true));
+
+				var t0 = double.NaN;
+				for (int j = 0; j < minLen; j++)
+					{
+					var t1 = t[j];
+					if (j == 0)
+						{
+						t0 = t1;
+						}
+
+					// Strictly greater, so a point exactly 120 s in is ignored, while the fit
+					// cutoff includes its nearest index.
+					if (t1 - t0 > 120)
+						{
+						var hfCurrent = hf[j];
+						if (hfCurrent > maxAttained)
+							{
+							maxAttained = hfCurrent;
+							}
+
+						if (hfCurrent < minAttained)
+							{
+							minAttained = hfCurrent;
+							}
+						}
+					}
+				}
+			}
+		}
+}
