@@ -91,7 +91,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
             signalsService.Add(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_EXPERIMENTTC, variablesHandler,
                 ThermalVariableConstants.T0C, "°C",
-                new DSCVariableAssociations(DSCSignalIds.KEY_T0UncorrectedC) { IsRaw = true, Node = MercuryNodeRole.Qsh, IsServiceDiagnostic = true });//uncalibrated experiment temp
+                new DSCVariableAssociations(DSCSignalIds.KEY_EXPERIMENTTC) { IsRaw = true, Node = MercuryNodeRole.Qsh, IsServiceDiagnostic = true });//uncalibrated experiment temp
 
 
             // Uncorrected experiment temperature, kept raw on the Qsh node with no required or
@@ -262,7 +262,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                 ThermalVariableConstants.SetTemperatureC, "°C", new DSCVariableAssociations(DSCSignalIds.KEY_SET_TEMP) { IsRaw = true, NormalUserPermitted = true, IsServiceDiagnostic = true, Node = MercuryNodeRole.Qsh });
             
             signalsService.Add(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_POWER_DELIVERED, variablesHandler,
-                ThermalVariableConstants.PowerDeliveredW, "W", new DSCVariableAssociations(DSCSignalIds.KEY_POWER_SUPPLIED) { IsRaw = true, Node = MercuryNodeRole.Heater, IsRequired = true});
+                ThermalVariableConstants.PowerDeliveredW, "W", new DSCVariableAssociations(DSCSignalIds.KEY_POWER_DELIVERED) { IsRaw = true, Node = MercuryNodeRole.Heater, IsRequired = true});
             
             // The deltaT0 ADC and mV pair repeat the raw Qsh pattern. Their ADC unit string is
             // "Counts", as for T0.
@@ -604,7 +604,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
             signalsService.Add(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_SAMPLE_HEAT_RATE, variablesHandler,
                 ThermalVariableConstants.ReferenceHeatFlowRate, "mW/s",
-                new DSCVariableAssociations(DSCSignalIds.KEY_SAMPLE_HEAT_FLOW) { IsModulation = true}); //indicated heat flow rate
+                new DSCVariableAssociations(DSCSignalIds.KEY_SAMPLE_HEAT_RATE) { IsModulation = true}); //indicated heat flow rate
 
             // From here on, almost every entry is a modulated result flagged only with
             // IsModulation. The exceptions are noted individually.
@@ -782,7 +782,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
             signalsService.Add(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_AMPLITUDE_MDSC, variablesHandler,
                 ThermalVariableConstants.Modulated_HeatFlowAmplitudeFilt, "mW",
-                new DSCVariableAssociations(DSCSignalIds.KEY_BLSUB_AVERAGE_TEMP_COS) { IsModulation = true  }); 
+                new DSCVariableAssociations(DSCSignalIds.KEY_AMPLITUDE_MDSC) { IsModulation = true  }); 
 
             signalsService.Add(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_AMPLITUDE, variablesHandler,
                 MercuryMDSCVariableConstants.IdModulatedHeatFlowAmplitude, 

@@ -54,6 +54,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
     {
         private ISignalsService _signalsService;
         private ITestService     _testService;
+        private bool             _isDisposing;
 
         protected override short ObjectTypeId
         {
@@ -337,7 +338,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             var signalDictionary = new Dictionary<int, string>();
             // Without a variables app, the dictionary stays empty and every signal falls back to
             // its enum name.
-            var variablesApp = Utils.MainApp.App as IVariablesApp;
+            var variablesApp = MainApp.App as IVariablesApp;
 
             if (variablesApp is object)
             {
@@ -1472,7 +1473,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                                 break;
 
                             case TA_DSC_CMD_EXTID.GET_HEAT_CAPACITY_CALIBRATION:
-                                var directCpCalResponse = new DSCCmdGetCellConstantCalibrationResponse();
+                                var directCpCalResponse = new DSCCmdGetHeatCapacityCalibrationResponse();
                                 directCpCalResponse.FromBinary(response.Data.GetRange(4, response.Data.Count - 4), InstrumentProtocolVersion, out exception);
                                 if (!ScalarPool.MainBucket.Contains(ThermalScalarIds.DirectCpCalId))
                                 {

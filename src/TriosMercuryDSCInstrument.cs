@@ -873,7 +873,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
 		public override IInstrumentItem ProcedureEpilogue
 		{
-			get { return _procedurePreamble; }
+			get { return _procedureEpilogue; }
 		}
 
 
@@ -951,7 +951,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 				if (_theSignalsService.
 					ContainsKey(TheMercuryInstrument.GetInstrumentType, signal)
 					&& !result.ContainsKey(signal))
-					result.Add(signal, signal.ToString());
+					result.Add(signal, ((DSCSignalIds)signal).ToString());
 			}
 
 			return result;
@@ -1712,7 +1712,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 			if (command == "ResultsManagerTZeroCalibrationTransformation")
 			{
 				var transformation =
-					AnalysisManager.Instance.GetTransformation(command);
+					AnalysisManager.Instance.GetTransformation(MercuryDscTransformationTypes.TZero);
 				return transformation != null && transformation.CanTransform(resultsFile);
 			}
 			else

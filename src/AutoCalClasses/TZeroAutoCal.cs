@@ -100,8 +100,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
                               CalroVex.ThermalResources.Properties.Resources.TransformationNameTZeroCalibration)));
 
             // Null when the app is not a document view app, and the Transform call below needs it.
-            CalroVex.Utils.IDocumentManager docmgr = CalroVex.Utils.MainApp.App is CalroVex.Utils.IDocViewApp ? (CalroVex.Utils.MainApp.App as CalroVex.Utils.IDocViewApp).DocumentManager : null;
-            CalroVex.ThermalCommon.Calibration.AutoCalResult calResult;
+            CalroVex.Utils.IDocumentManager docmgr = CalroVex.MainApp.App is CalroVex.Utils.IDocViewApp ? (CalroVex.MainApp.App as CalroVex.Utils.IDocViewApp).DocumentManager : null;
+            CalroVex.ThermalCommon.Calibration.AutoCalResult calResult = default(CalroVex.ThermalCommon.Calibration.AutoCalResult);
 
             if (ResultsFiles.Count > 0)
             {
@@ -128,14 +128,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
                     throw new Exception("No TZERO Transformation registered with plugin instrument");
                 
                 //check for validation otherwise notify
-                if (((CalroVex.Mercury.General.Transformations.IMercuryAutoCalSupportedTransformation)transformation).CanTransform(ResultsFiles, out calResult))
+                if (((CalroVex.Mercury.General.Transformations.IMercuryAutoCalSupportedTransformation)transformation).CanTransform(ResultsFiles, ref calResult))
                 {
                     var resultList = new List<object>();
                     foreach (CalroVex.CommonComponents.ResultsHandler.ResultsFile fileObj in ResultsFiles)
                         resultList.Add(fileObj);
 
                     //call the transformation
-                    var resultDocs = docmgr.Transform(resultList, transformationToRun);
+                    var resultDocs = docmgr.Transform(resultList, transformationToRun + "#CommitApply");
 
                     // Success needs at least one result document, and every calibration result
                     // among them must have CalIsApplied set; documents of another result type are

@@ -574,7 +574,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                     {
                         // Within the constant standard, runs are grouped by temperature, and only
                         // runs at the selected standard's temperature stay applied.
-                        if (SelectedStandard.Standard == DefaultStandardsEnum.TzeroConstantKCell)
+                        if (SelectedStandard.Standard == DefaultStandardsEnum.TZeroConstantKCell)
                         {
                             var tOnSetsGrouped =
                                 KCellInputAnalysis[standard].GroupBy(s => s.Standard.UserTemperature).Select(g => g.ToList()).ToList();

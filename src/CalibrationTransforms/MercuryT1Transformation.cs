@@ -223,7 +223,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
         public override bool SetAnalysisSummarries(ResultsFileMercuryCalAnalysis file, TriosMercuryCommonInstrument instrument)
         {
             //Create cal analyis summaries to be cached and then persisted in Xmlitem serialized object
-            var calManual = instrument.CreateSpecificCalSummary(CalibrationTypes.Manual, file);
+            var calManual = instrument.CreateSpecificCalSummary(CalibrationTypes.T1, file);
 
             // Return this implementation type to the BasicInformationDSC add-in for inclusion in cache & trace file in addition to the XmlItem
             if (calManual == null) return false;

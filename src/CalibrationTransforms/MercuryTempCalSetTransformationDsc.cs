@@ -266,19 +266,19 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
         /// <summary>
         /// Both summaries must be created, or the file is left unchanged and false is returned. The
-        /// T1 summary comes first, then T4.
+        /// cell-constant (KCell) summary comes first, then the temperature (TempCal) one.
         /// </summary>
         public override bool SetAnalysisSummarries(ResultsFileMercuryCalAnalysis file, TriosMercuryCommonInstrument instrument)
         {
             ICalibrationSummaryBase t1;
-            t1= instrument.CreateSpecificCalSummary(CalibrationTypes.TzeroCell, (ResultsFile)file);
+            t1= instrument.CreateSpecificCalSummary(CalibrationTypes.KCell, (ResultsFile)file);
             if (t1 == null)
             {
                 return false;
             }
 
             ICalibrationSummaryBase t4;
-            t4= instrument.CreateSpecificCalSummary(CalibrationTypes.TzeroCap, (ResultsFile)file);
+            t4= instrument.CreateSpecificCalSummary(CalibrationTypes.TempCal, (ResultsFile)file);
             if (t4 == null)
             {
                 return false;

@@ -1,0 +1,31 @@
+// Stand-in for host namespaces that the plug-in imports but takes no type from: each holds an internal marker
+// type only, because a namespace with no type does not exist in a referenced assembly.
+namespace CalroVex.AppCommonPublicInterfaces { internal static class NamespaceMarker { } }
+namespace CalroVex.Calibration { internal static class NamespaceMarker { } }
+namespace CalroVex.CalibrationAnalysis { internal static class NamespaceMarker { } }
+namespace CalroVex.CommonComponents.BaseDocument { internal static class NamespaceMarker { } }
+namespace CalroVex.CommonComponents.Exceptions { internal static class NamespaceMarker { } }
+namespace CalroVex.CommonComponents.FileHandler { internal static class NamespaceMarker { } }
+namespace CalroVex.CommonComponents.ResultsHandler.FileInterfaces { internal static class NamespaceMarker { } }
+namespace CalroVex.CommonComponents.Settings { internal static class NamespaceMarker { } }
+namespace CalroVex.ElementClasses { internal static class NamespaceMarker { } }
+namespace CalroVex.ElementClasses.ResultsHandler { internal static class NamespaceMarker { } }
+namespace CalroVex.GeneralHelpers { internal static class NamespaceMarker { } }
+namespace CalroVex.InstrumentMercuryDSC.DesktopSupport.Results.Validations { internal static class NamespaceMarker { } }
+namespace CalroVex.InstrumentMercuryDSC.TestService { internal static class NamespaceMarker { } }
+namespace CalroVex.InstrumentMercuryDsc.ProcedureClasses { internal static class NamespaceMarker { } }
+namespace CalroVex.Interface { internal static class NamespaceMarker { } }
+namespace CalroVex.Mercury.DesktopSupport.Results { internal static class NamespaceMarker { } }
+namespace CalroVex.Mercury.DeviceSupport { internal static class NamespaceMarker { } }
+namespace CalroVex.Mercury.TypesLibrary { internal static class NamespaceMarker { } }
+namespace CalroVex.MercuryCommonTestService.Parameters { internal static class NamespaceMarker { } }
+namespace CalroVex.MercuryCommonUI.Results.Common.CalibrationBase { internal static class NamespaceMarker { } }
+namespace CalroVex.PublicInterfaces.Utils { internal static class NamespaceMarker { } }
+namespace CalroVex.Thermal.TestElements { internal static class NamespaceMarker { } }
+namespace CalroVex.ThermalCommon.Analysis { internal static class NamespaceMarker { } }
+namespace CalroVex.ThermalCommon.Interface { internal static class NamespaceMarker { } }
+namespace CalroVex.ThermalResources { internal static class NamespaceMarker { } }
+namespace CalroVex.Utils.Document { internal static class NamespaceMarker { } }
+namespace CalroVex.Utils.IDEUtilities { internal static class NamespaceMarker { } }
+namespace Prism.Events { internal static class NamespaceMarker { } }
+namespace TA.Utils { internal static class NamespaceMarker { } }
