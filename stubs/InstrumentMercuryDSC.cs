@@ -2,7 +2,7 @@
 // instrument model with its cortex, front-end processor, autosampler and gas delivery nodes. It holds the device state
 // (heat-flow type, lid, events, cooler, standby and control temperature, run status, settings) and the calibrations
 // applied to it, answers GET commands from that state, and plays back a prepared run (PreparedRun) as the records a
-// real instrument sends: GET replies, then per segment one SGMT record and one DATA record per data row.
+// real instrument sends: GET replies, then per segment one SGMT record and one DATA record per data row, then STAT.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -192,8 +192,9 @@ namespace CalroVex.InstrumentMercuryDSC
         /// <summary>
         /// Runs the procedure over the loaded run: GET_PROCEDURE (the procedure), the other GET replies from the current
         /// state and calibrations, then per run segment an SGMT record (segment id, index) and a DATA record per row
-        /// (one double per signal of the procedure's SignalSection; NaN where the segment has no such column).
-        /// The control temperature follows the recorded temperature; the run status is RUNNING until the end.
+        /// (one double per signal of the procedure's SignalSection; NaN where the segment has no such column), and a
+        /// final STAT record (Int32 run status COMPLETE, byte 0 = no error). The control temperature follows the
+        /// recorded temperature; the run status is RUNNING until the end.
         /// </summary>
         public IEnumerable<IMercuryRecord> PlayBack(IMercuryProcedure procedure)
         {
@@ -231,6 +232,7 @@ namespace CalroVex.InstrumentMercuryDSC
                 }
             }
             DscCortex.ProcedureRunStatus = MercuryProcedureRunStatus.COMPLETE;
+            yield return new MercuryRecord("STAT", Bytes(w => { w.Write((int)MercuryProcedureRunStatus.COMPLETE); w.Write((byte)0); }));
         }
 
         /// <summary>The reply to a GET command (substatus) from the current state; null for unknown commands.</summary>
