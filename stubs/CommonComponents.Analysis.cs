@@ -620,12 +620,13 @@ namespace CalroVex.CommonComponents.Analysis
                 new[] { 100.0, 200.0, 250.0, 298.15, 350.0, 400.0 },
                 new[] { 12.855, 51.120, 67.007, Shomate(SapphireShomate, 298.15), Shomate(SapphireShomate, 350), Shomate(SapphireShomate, 400) }));
 
-        /// <summary>Specific heat capacity of synthetic sapphire (alpha-Al2O3) at <paramref name="tempC"/>, in J/(g K).</summary>
+        /// <summary>Specific heat capacity of synthetic sapphire (alpha-Al2O3) at <paramref name="tempC"/>, in J/(kg K)
+        /// (the plug-in multiplies it by masses in kg).</summary>
         public static double SapphireCp(double tempC)
         {
             double k = Math.Max(100.0, Math.Min(2300.0, tempC + 273.15));
             double molar = k >= 298.15 ? Shomate(SapphireShomate, k) : SapphireLow.Value.Interpolate(k);
-            return molar / Al2O3MolarMass;
+            return 1000 * molar / Al2O3MolarMass;
         }
 
         private static readonly double[] AluminumShomate = { 28.08920, -5.414849, 8.560423, 3.427370, -0.277375 }; // Al solid, 298-933 K
@@ -636,11 +637,11 @@ namespace CalroVex.CommonComponents.Analysis
                 new[] { 100.0, 200.0, 250.0, 298.15, 350.0, 400.0 },
                 new[] { 0.481, 0.797, 0.859, Shomate(AluminumShomate, 298.15) / AlMolarMass, Shomate(AluminumShomate, 350) / AlMolarMass, Shomate(AluminumShomate, 400) / AlMolarMass }));
 
-        /// <summary>Specific heat capacity of aluminium at <paramref name="tempC"/>, in J/(g K) (solid, up to the melting point).</summary>
+        /// <summary>Specific heat capacity of aluminium at <paramref name="tempC"/>, in J/(kg K) (solid, up to the melting point).</summary>
         public static double AluminumSpecificHeat(double tempC)
         {
             double k = Math.Max(100.0, Math.Min(933.45, tempC + 273.15));
-            return k >= 298.15 ? Shomate(AluminumShomate, k) / AlMolarMass : AluminumLow.Value.Interpolate(k);
+            return 1000 * (k >= 298.15 ? Shomate(AluminumShomate, k) / AlMolarMass : AluminumLow.Value.Interpolate(k));
         }
 
         /// <summary>Mean of a variable over points [start, start + count) of a matrix (clipped to the matrix, NaN skipped).</summary>
@@ -769,7 +770,7 @@ namespace CalroVex.CommonComponents.Analysis.ThermalTransforms
             {
                 double t = lo + (hi - lo) * i / (PtCount - 1);
                 double hfBase = mats[0].LinearInterpolate(0, 1, t), hfSapphire = mats[1].LinearInterpolate(0, 1, t), hfSample = mats[2].LinearInterpolate(0, 1, t);
-                double cp = ThermalUtils.SapphireCp(t) * (mSapphire / mSample) * (hfSample - hfBase) / (hfSapphire - hfBase);
+                double cp = ThermalUtils.SapphireCp(t) / 1000 * (mSapphire / mSample) * (hfSample - hfBase) / (hfSapphire - hfBase);
                 matrix.SetValue(0, i, t);
                 matrix.SetValue(1, i, cp);
             }

@@ -143,7 +143,8 @@ namespace CalroVex.InstrumentMercuryDSC
         /// <summary>
         /// The set-procedure command for the test and the loaded run: masses and pan numbers from the test (the run's
         /// values where the test has none), signals = the run's columns in order of first appearance, one segment per
-        /// run segment (parameters from its data), template type from the test (else the run), new procedure id.
+        /// run segment (parameters from its data), template type from the run's Template (else the test, else the run's
+        /// TestType), new procedure id.
         /// </summary>
         public IMercuryProcedure CreateProcedure(ITest test)
         {
@@ -168,7 +169,7 @@ namespace CalroVex.InstrumentMercuryDSC
             setup.FillCoolerAtEndOfRun = DscFEP.CoolerType == MercuryCoolerTypeEnum.TA_LN2P
                 ? DSCCmdSetProcedureAction.CoolerEndOfRun.CoolerFill : DSCCmdSetProcedureAction.CoolerEndOfRun.CoolerNone;
 
-            procedure.TemplateType = test?.TestType ?? run?.TestType ?? default(MercuryProcedureType);
+            procedure.TemplateType = run?.Template ?? test?.TestType ?? run?.TestType ?? default(MercuryProcedureType);
             procedure.IsCalibration = CalibrationTemplates.Contains(procedure.TemplateType);
 
             if (run == null)
@@ -305,7 +306,8 @@ namespace CalroVex.InstrumentMercuryDSC
 
     /// <summary>
     /// A prepared run (plain text). Header lines "key: value" (keys: TestType, HeatFlowType, SampleMass,
-    /// ReferenceMass, SamplePanMass, ReferencePanMass (mg), Standard, AutoCalGuid; other keys are kept in Values),
+    /// ReferenceMass, SamplePanMass, ReferencePanMass (mg), Standard, AutoCalGuid, Template (the procedure template the
+    /// instrument runs, when it differs from the test's type); other keys are kept in Values),
     /// then blocks: "segment &lt;id hex&gt; &lt;Type&gt;", "columns &lt;DSCSignalIds names&gt;", rows of numbers
     /// (one per column), a blank line. Lines starting with '#' are comments.
     /// </summary>
@@ -313,6 +315,7 @@ namespace CalroVex.InstrumentMercuryDSC
     {
         public string Path { get; private set; }
         public MercuryProcedureType TestType { get; set; }
+        public MercuryProcedureType? Template { get; set; }
         public MercuryHeatFlowType? HeatFlowType { get; set; }
         public double SampleMass { get; set; }
         public double ReferenceMass { get; set; }
@@ -400,6 +403,7 @@ namespace CalroVex.InstrumentMercuryDSC
             switch (key.ToLowerInvariant())
             {
                 case "testtype": TestType = (MercuryProcedureType)Enum.Parse(typeof(MercuryProcedureType), value, true); break;
+                case "template": Template = (MercuryProcedureType)Enum.Parse(typeof(MercuryProcedureType), value, true); break;
                 case "heatflowtype": HeatFlowType = (MercuryHeatFlowType)Enum.Parse(typeof(MercuryHeatFlowType), value, true); break;
                 case "samplemass": SampleMass = double.Parse(value, inv); break;
                 case "referencemass": ReferenceMass = double.Parse(value, inv); break;

@@ -17,25 +17,33 @@ namespace CalroVex.InstrumentSupport
     /// <summary>Heat-flow types. T1 &lt; T4 &lt; T4P &lt; T4PX (the files compare with &gt;= T4P), T4P = 3 (the print helper
     /// compares with (MercuryHeatFlowType)3). The files name the
     /// instrument's heat-flow type in several vocabularies that never meet in one switch: the device reply's TA_DSC_*,
-    /// the selected-heat-flow scalar's HeatFlowT*, and Uni (single sensor) are the same values.</summary>
+    /// the selected-heat-flow scalar's HeatFlowT*, Uni (single sensor) and the cell-constant summary's BaseTAZ / SingleSlope /
+    /// DualSlope (its T4P / T4 / T1 columns, filled from the temperature calibration's T4P / T4 / T1 rows) are the same
+    /// values.</summary>
     public enum MercuryHeatFlowType
     {
         Unknown = 0, T1 = 1, T4 = 2, T4P = 3, T4PX = 4,
         Standard, FastStatic, FastDynamic, FastStep, Cp, Conventional, RawSample, TWOSENSORVTFORMULATIONTYPE,
-        RCond, BaseTAZ, SingleSlope, DualSlope, Exothermic_Down_Pos, SignalSeparate,
+        RCond, Exothermic_Down_Pos, SignalSeparate,
         TA_DSC_UNKNOWN_HEATFLOW = Unknown, TA_DSC_T1 = T1, TA_DSC_T4 = T4, TA_DSC_T4P = T4P, TA_DSC_T4PX = T4PX,
-        HeatFlowT1 = T1, HeatFlowT4 = T4, HeatFlowT4P = T4P, Uni = T1
+        HeatFlowT1 = T1, HeatFlowT4 = T4, HeatFlowT4P = T4P, Uni = T1, BaseTAZ = T4P, SingleSlope = T4, DualSlope = T1
     }
 
+    /// <summary>Test (procedure) types. The plug-in names one calibration test type differently in different places:
+    /// a test's type picks its auto-calibration (INITTZERO, INITT1, DscTemperatureCalibration, MS_HEATCAP_MANUAL_EDIT /
+    /// MODULATED_EDIT, StabilityVerification) and its zones in InitializeZone, while the transformation that auto-calibration
+    /// runs checks the same test's type under another name (TZeroCalibration, and TZERO for the rest of the T-zero group;
+    /// Tzero; TemperatureCalibration; HeatCapacity / ModulatedHeatCapacity; Stability). Those names are aliases.</summary>
     public enum MercuryProcedureType
     {
         Unknown = 0, INITT1, INITTZERO, MS_HEATCAP_STABILITY_EDIT, MS_HEATCAP_FAST_EDIT, MS_HEATCAP_MODULATED_EDIT,
         MS_HEATCAP_MANUAL_EDIT, TempRamp, ModulatedRamp, HeatCool, MS_METHOD, TgaBaselineFast, BaselineVerification,
         ReactionTemperatureCalibration, TGA, TempJump, ConstRate, TgaTemperatureCalibration, DscTemperatureCalibration,
-        TgaBaselineIsothermal, DscBaselineFast, StabilityVerification, TZERO, MeasureEnthalpy, MeasureTemperature,
-        Shrinkage, HeatCapacity, KCell, ModulatedHeatCapacity, SaphireTzero, Stability, TZeroCalibration,
-        TemperatureCalibration, TriosBaseline, TriosBaseline2, Tzero, DSC_ADJUST, DSC_VERIFY, DSC_KCELL_VERIFY,
-        DSC_KCELL_REVERIFY
+        TgaBaselineIsothermal, DscBaselineFast, StabilityVerification, MeasureEnthalpy, MeasureTemperature,
+        Shrinkage, KCell, SaphireTzero, TriosBaseline, TriosBaseline2, DSC_ADJUST, DSC_VERIFY, DSC_KCELL_VERIFY,
+        DSC_KCELL_REVERIFY,
+        TZeroCalibration = INITTZERO, TZERO = INITTZERO, Tzero = INITT1, TemperatureCalibration = DscTemperatureCalibration,
+        HeatCapacity = MS_HEATCAP_MANUAL_EDIT, ModulatedHeatCapacity = MS_HEATCAP_MODULATED_EDIT, Stability = StabilityVerification
     }
 
     public enum MercuryTestMode { STANDARD = 0, CALIBRATION, SPECIALTY, VERIFICATION }

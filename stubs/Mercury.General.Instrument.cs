@@ -241,11 +241,27 @@ namespace CalroVex.Mercury.General
                 OnPropertyChanged(nameof(IsRunning));
             }
             TheExecutionService.FinishCurrent(true);
+            RecordSamplingInterval(_resultsFile);
 
             var epilogue = new MercuryProcedureEpilogue();
             _resultsFile.ProcedureEpilogue = epilogue;
             _procedureEpilogue = epilogue;
             return _resultsFile;
+        }
+
+        /// <summary>Records the run's data sampling interval (s per point, from the zone with most points) in the file
+        /// scalar DefaultSamplingRate, unless the file already has it.</summary>
+        private static void RecordSamplingInterval(ResultsFile file)
+        {
+            var zone = file.OrderByDescending(z => z.Matrix.PointCount).FirstOrDefault();
+            var bucket = file.ScalarPool.MainBucket;
+            if (zone == null || zone.Matrix.PointCount < 2 || bucket.Contains(ThermalScalarIds.DefaultSamplingRate) ||
+                !zone.Matrix.ContainsVariable(VariableConstants.ExperimentTimeSeconds))
+                return;
+            var m = zone.Matrix;
+            double span = m.GetDouble(VariableConstants.ExperimentTimeSeconds, m.PointCount - 1) - m.GetDouble(VariableConstants.ExperimentTimeSeconds, 0);
+            if (span > 0)
+                bucket[ThermalScalarIds.DefaultSamplingRate].SetValue((float)(span / (m.PointCount - 1)));
         }
 
         /// <summary>Builds the procedure for a test; the instrument layer knows its set-procedure command.</summary>
@@ -314,11 +330,36 @@ namespace CalroVex.Mercury.General
                 if (_signalVariables.TryGetValue(signals[i], out var variable))
                     point[variable] = BitConverter.ToDouble(bytes, 8 * i);
             }
+            AddNormalizedSignals(point);
             if (_currentZone.AddPoint(point) == 0)
             {
                 // The heat-flow variants not in use are kept but hidden from the user.
                 foreach (var hidden in VariablesToHideFromUser.Where(_currentZone.Matrix.ContainsVariable))
                     _currentZone.Matrix.SetColumnFlag(hidden, ResultsColumnStoredFlags.Hidden, true);
+            }
+        }
+
+        /// <summary>Signals the host also keeps per gram of sample (the calibrations read these normalized columns).</summary>
+        private static readonly KeyValuePair<Guid, Guid>[] NormalizedSignals =
+        {
+            new KeyValuePair<Guid, Guid>(ThermalVariableConstants.HeatFlowT4PFilt, ThermalVariableConstants.NormalizedHeatFlowT4PFilt),
+            new KeyValuePair<Guid, Guid>(ThermalVariableConstants.HeatFlowT4Filt, ThermalVariableConstants.NormalizedHeatFlowT4Filt),
+            new KeyValuePair<Guid, Guid>(ThermalVariableConstants.HeatFlowT1Filt, ThermalVariableConstants.NormalizedHeatFlowT1Filt),
+            new KeyValuePair<Guid, Guid>(ThermalVariableConstants.DirectHeatCapacityUnc, ThermalVariableConstants.NormalizedDirectHeatCapacityUnc),
+            new KeyValuePair<Guid, Guid>(ThermalVariableConstants.Modulated_HeatCapacityReversingUncFinal,
+                ThermalVariableConstants.NormalizedModulated_HeatCapacityReversingUncFinal),
+        };
+
+        /// <summary>Adds the per-gram value of each such signal of the point (sample mass in kg in the results file).</summary>
+        private void AddNormalizedSignals(Dictionary<Guid, double> point)
+        {
+            double grams = ((_resultsFile?.Sample as CalroVex.ThermalCommon.SampleThermal)?.SampleSize ?? 0) * 1000.0;
+            if (!(grams > 0))
+                return;
+            foreach (var pair in NormalizedSignals)
+            {
+                if (point.TryGetValue(pair.Key, out var value))
+                    point[pair.Value] = value / grams;
             }
         }
 

@@ -17,16 +17,18 @@ using CalroVex.MercuryCommonTestService;
 namespace CalroVex.MercuryCommonCalibrationService
 {
     /// <summary>
-    /// Calibration kinds. The device replies' names are aliases of the instrument's names (TZero = DSC,
-    /// TempTransform = TempCal, DirectCp = HeatCapacity, RevCp = HeatCapacityMod); every other name is distinct.
+    /// Calibration kinds. The files name one calibration in several vocabularies (the instrument's DSC, TempCal, KCell,
+    /// HeatCapacity, HeatCapacityMod; the device replies' TZero, TempTransform, DirectCp, RevCp; the summaries' *TYPE
+    /// and upper-case names): those are aliases of one value. The signal-association names are distinct.
     /// </summary>
     public enum CalibrationTypes
     {
         None = 0, T1, DSC, TempCal, KCell, HeatCapacity, HeatCapacityMod,
         TZero = DSC, TempTransform = TempCal, DirectCp = HeatCapacity, RevCp = HeatCapacityMod,
-        Temperature = 7, TotalHeatFlow, ReversingHeatFlow, DirectHeatCapacity, HEATCAPACITYTYPE, TZEROTYPE,
-        TEMPERATURETYPE, KCELLTYPE, HEATFLOWCURVESIMPLETZEROTYPE, Zero_RCond, Zero_Cp, TzeroNormal, TzeroOrthogonal,
-        TZERO, TEMPERATURE, KCELL, CP, REVCP
+        TZEROTYPE = DSC, TZERO = DSC, Temperature = TempCal, TEMPERATURETYPE = TempCal, TEMPERATURE = TempCal,
+        KCELLTYPE = KCell, KCELL = KCell, HEATCAPACITYTYPE = HeatCapacity, CP = HeatCapacity, REVCP = HeatCapacityMod,
+        TotalHeatFlow = 7, ReversingHeatFlow, DirectHeatCapacity, HEATFLOWCURVESIMPLETZEROTYPE, Zero_RCond, Zero_Cp,
+        TzeroNormal, TzeroOrthogonal
     }
 
     public interface ICalibrationSummaryBase : IVeryFastSerializable

@@ -2,7 +2,8 @@
 // with the instrument (commands, GET replies, segments) with its binary form, the calibration reply base, the
 // binary writer/reader helpers the calibration summaries use, and the instrument logger.
 // Binary layout (this stand-in's own, symmetric): the public properties that have a setter (of any visibility), base
-// class first, each class in declaration order; bool/number as BinaryWriter writes them, enum as Int64, Guid as 16
+// class first, each class in declaration order (except calibration replies: their own fields first, then GUID and
+// TimeApplied, so replies of different calibrations do not share the GUID's place); bool/number as BinaryWriter writes them, enum as Int64, Guid as 16
 // bytes, DateTime as DateTime.ToBinary(), string and nested objects with a leading "present" flag, List<T> as an
 // Int32 count (-1 = null) followed by the elements. Nested objects that already exist are filled in place.
 using System;
@@ -83,6 +84,12 @@ namespace CalroVex.MercuryDeviceSupport
         public DateTime TimeApplied { get; set; } = DateTime.MinValue;
 
         public abstract CalibrationTypes CalibrationType { get; }
+
+        /// <summary>The calibration's own fields, then its identity (GUID, TimeApplied): a reply read with another
+        /// calibration's type does not give this reply's GUID.</summary>
+        protected override void WriteContent(BinaryWriter writer) => ItemBinary.WriteProperties(writer, this, true);
+
+        protected override void ReadContent(BinaryReader reader, int protocolVersion) => ItemBinary.ReadProperties(reader, this, true);
     }
 
     /// <summary>Writes a reply into a binary stream (length-prefixed binary form).</summary>
@@ -138,15 +145,25 @@ namespace CalroVex.MercuryDeviceSupport
             }
         }
 
-        public static void WriteProperties(BinaryWriter w, object item)
+        /// <summary>The properties in binary order; identityLast moves the calibration reply's GUID and TimeApplied last.</summary>
+        private static IEnumerable<PropertyInfo> Ordered(object item, bool identityLast)
         {
-            foreach (var p in Properties(item.GetType()))
+            var props = Properties(item.GetType());
+            if (!identityLast)
+                return props;
+            bool IsIdentity(PropertyInfo p) => p.DeclaringType == typeof(MercuryCalibrationResponse);
+            return props.Where(p => !IsIdentity(p)).Concat(props.Where(IsIdentity));
+        }
+
+        public static void WriteProperties(BinaryWriter w, object item, bool identityLast = false)
+        {
+            foreach (var p in Ordered(item, identityLast))
                 Write(w, p.PropertyType, p.GetValue(item));
         }
 
-        public static void ReadProperties(BinaryReader r, object item)
+        public static void ReadProperties(BinaryReader r, object item, bool identityLast = false)
         {
-            foreach (var p in Properties(item.GetType()))
+            foreach (var p in Ordered(item, identityLast))
                 p.GetSetMethod(true).Invoke(item, new[] { Read(r, p.PropertyType, p.GetValue(item)) });
         }
 
