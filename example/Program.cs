@@ -512,7 +512,7 @@ namespace DscHost
 
         private static void Display()
         {
-            Line("CoolerTypeEnumToUserString", Enum.GetValues(typeof(MercuryCoolerTypeEnum)).Cast<MercuryCoolerTypeEnum>().Select(c => $"{c}={_dsc.CoolerTypeEnumToUserString(c)}"));
+            Line("CoolerTypeEnumToUserString", Enum.GetValues(typeof(MercuryCoolerTypeEnum)).Cast<MercuryCoolerTypeEnum>().Distinct().Select(c => $"{c}={_dsc.CoolerTypeEnumToUserString(c)}"));
             Line("HeatFlowEnumToUserString", Enum.GetValues(typeof(MercuryHeatFlowType)).Cast<MercuryHeatFlowType>().Distinct().Select(h => $"{h}={_dsc.HeatFlowEnumToUserString(h)}"));
         }
 

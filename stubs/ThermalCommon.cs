@@ -288,6 +288,9 @@ namespace CalroVex.ThermalCommon.Calibration
                 bool enthalpyOk = standard.UserEnthalpy <= 0 ||
                                   Math.Abs(melt.Enthalpy / standard.UserEnthalpy - 1.0) <= EnthalpyTolerance;
                 pass &= temperatureOk && enthalpyOk;
+                CalroVex.Utils.MainAppNotify.NotifyNoDialog(CalroVex.PublicInterfaces.Utils.Enums.NotificationLevel.Information, 0,
+                    $"Verification of {standard.UserName}: onset {melt.TemperatureOnset:F2} °C (standard {standard.UserTemperature:G4} ± {TemperatureTolerance:G3}), " +
+                    $"enthalpy {melt.Enthalpy:F2} J/g (standard {standard.UserEnthalpy:G4} ± {EnthalpyTolerance:P0}): {(temperatureOk && enthalpyOk ? "passed" : "failed")}");
             }
 
             return pass ? AutoCalResult.Success : AutoCalResult.Fail_VisuallyVerifyResults;

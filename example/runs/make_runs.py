@@ -154,6 +154,18 @@ write('indium.run', {'TestType': 'DscTemperatureCalibration', 'HeatFlowType': 'T
                ('KEY_HEATFLOWT1FILT', lambda p: hf(p, 0.92))],
       'Temperature / cell constant calibration: indium (5.12 mg) melting, 145 -> 170 degC at 10 degC/min')
 
+# Verification of the temperature calibration: a MeasureTemperature test (run on the calibration's template) of a second
+# indium sample in the calibrated cell. The cell reports the temperature (KEY_TC) as the sample sensor's reading corrected
+# by the applied table and the heat flow (KEY_HEATFLOW) as the raw T4P one times the applied cell constant (what
+# `sequence runs/indium.run` applies: onset 157.54 -> 156.6 degC, Kcell T4P 1.1357).
+write('indium-verify.run', {'TestType': 'MeasureTemperature', 'Template': 'DscTemperatureCalibration', 'HeatFlowType': 'T4P',
+                            'Standard': 'Indium', 'SampleName': 'Indium check', 'SampleMass': 4.98, 'SamplePanMass': 50.0,
+                            'ReferencePanMass': 50.1},
+      simulate(programme(IN_PROG), 0.5, melt=(0.00498, 156.6, 28.71, 30.0), seed=10),
+      [TIME, ('KEY_TC', lambda p: g(p['Ts'] + 0.7 + 156.6 - 157.54)), ('KEY_SAMPLE_UNC_CALIB', lambda p: g(p['Ts'] + 0.7)),
+       ('KEY_HEATFLOW', lambda p: hf(p, 0.97 * 1.1357)), ('KEY_HEAT_FLOW_T4P_FILT', lambda p: hf(p, 0.97))],
+      'Temperature calibration verification: indium (4.98 mg) in the calibrated cell, 145 -> 170 degC at 10 degC/min')
+
 # Heat capacity: the same 0 -> 300 degC programme at 20 degC/min for an empty pan, sapphire and aluminium; heat flow
 # (W) and the direct heat capacity (J/K, read 4 % high before calibration) of what is in the sample pan.
 CP_PROG = [(0x30001, 'equ', 0, 15), (0x30006, 'ramp', 300, 20), (0x30004, 'iso', 300, 30)]
