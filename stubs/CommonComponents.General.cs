@@ -111,11 +111,6 @@ namespace CalroVex.CommonComponents.General
         {
             return !double.IsNaN(value) && Math.Abs(value) > Zeroish;
         }
-
-        public static bool IsZeroish(this double value)
-        {
-            return !NotZeroish(value);
-        }
     }
 
     /// <summary>A token that can be used in generated file names.</summary>

@@ -143,16 +143,6 @@ namespace CalroVex.CommonComponents.ResultsHandler
             }
         }
 
-        public Guid GetGuid()
-        {
-            switch (ValueType)
-            {
-                case ScalarValueType.Guid: return (Guid)Value;
-                case ScalarValueType.Empty: return Guid.Empty;
-                default: return new Guid(GetString());
-            }
-        }
-
         public override string ToString() => GetString();
 
         public override bool Equals(object obj)
@@ -336,7 +326,6 @@ namespace CalroVex.CommonComponents.ResultsHandler
         private readonly List<ScalarBucket> _buckets = new List<ScalarBucket> { new ScalarBucket(MainBucketName) };
 
         public ScalarBucket MainBucket => _buckets[0];
-        public IEnumerable<ScalarBucket> Buckets => _buckets;
 
         public Scalar this[Guid id] => MainBucket[id];
 
@@ -473,23 +462,6 @@ namespace CalroVex.CommonComponents.ResultsHandler
         public bool ContainsVariables(IEnumerable<Guid> ids) => ids.All(ContainsVariable);
 
         public int IndexOf(Guid id) => _index.TryGetValue(id, out var i) ? i : -1;
-
-        public Guid VariableAt(int index) => _columns[index].Id;
-
-        public bool RemoveVariable(Guid id)
-        {
-            if (!_index.TryGetValue(id, out var i))
-            {
-                return false;
-            }
-            _columns.RemoveAt(i);
-            _index.Clear();
-            for (var k = 0; k < _columns.Count; k++)
-            {
-                _index[_columns[k].Id] = k;
-            }
-            return true;
-        }
 
         /// <summary>Adds one point (all values NaN) and returns its index.</summary>
         public int AddPoint()
@@ -1021,8 +993,6 @@ namespace CalroVex.CommonComponents.ResultsHandler
 
         protected virtual byte Version => ContentVersion;
 
-        internal short ObjectTypeIdValue => ObjectTypeId;
-
         /// <summary>The file's metadata (string keys, string values); derived types add their entries.</summary>
         public virtual Dictionary<string, string> Metadata
         {
@@ -1084,17 +1054,6 @@ namespace CalroVex.CommonComponents.ResultsHandler
                 zone.File = this;
                 zone.Name = string.IsNullOrEmpty(zone.Name) ? "Step " + (_zones.Count + 1) : zone.Name;
                 _zones.Add(zone);
-            }
-        }
-
-        public void RemoveZone(ResultsZone zone)
-        {
-            lock (_key)
-            {
-                if (_zones.Remove(zone))
-                {
-                    zone.File = null;
-                }
             }
         }
 

@@ -84,11 +84,6 @@ namespace CalroVex.CommonComponents.Variables
             }
             return value * scale + DisplayOffset;
         }
-
-        public double ConvertFromDisplay(double value, IVariablePreferences preferences, object unit)
-        {
-            return (value - DisplayOffset) / DisplayScale;
-        }
     }
 
     /// <summary>Registry of all known variables.</summary>
@@ -118,11 +113,6 @@ namespace CalroVex.CommonComponents.Variables
         }
 
         public bool Contains(Guid id) => FindVariable(id) != null;
-
-        public List<Variable> AllVariables
-        {
-            get { lock (_variables) { return _variables.Values.ToList(); } }
-        }
     }
 
     /// <summary>The application's variable handling: preferences and registration of variables.</summary>

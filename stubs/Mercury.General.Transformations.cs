@@ -512,8 +512,5 @@ namespace CalroVex.MercuryCommonContainer.Transformations
     {
         /// <summary>Segment id of a temperature ramp (the SGMT record id of a ramp segment).</summary>
         public const uint RampSegmentId = 0x30006;
-
-        /// <summary>Segment id of an isothermal / equilibrate segment.</summary>
-        public const uint IsothermalSegmentId = 0x30004;
     }
 }
