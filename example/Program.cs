@@ -577,7 +577,7 @@ namespace DscHost
             Console.WriteLine($"zone '{zone.Name}' ({m.PointCount} points): " + string.Join(" | ", m.Variables.Select(Name)));
             int step = Math.Max(1, m.PointCount / 5);
             for (int i = 0; i < m.PointCount; i += step)
-                Console.WriteLine("  " + string.Join(" | ", m.Variables.Select(v => Format(m.GetDouble(v, i)))));
+                Console.WriteLine("  " + string.Join(" | ", m.Variables.Select(v => double.IsNaN(m.GetDouble(v, i)) ? m.GetString(v, i) : Format(m.GetDouble(v, i)))));
         }
 
         private static string Format(object value) => value is double d ? d.ToString("G5", Inv) : value is float f ? f.ToString("G5", Inv) : Convert.ToString(value, Inv);

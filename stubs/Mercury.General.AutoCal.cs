@@ -45,7 +45,7 @@ namespace CalroVex.Mercury.General.AutoCalClasses
         private static readonly MercuryProcedureType[] ValidationTypes =
         {
             MercuryProcedureType.MeasureEnthalpy, MercuryProcedureType.MeasureTemperature,
-            MercuryProcedureType.BaselineVerification
+            MercuryProcedureType.BaselineVerification, MercuryProcedureType.TriosBaseline, MercuryProcedureType.TriosBaseline2
         };
 
         private bool _calibrated;

@@ -79,6 +79,21 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
         }
 
         [Theory]
+        [InlineData(0.0, 1, "-pass")]
+        [InlineData(1e-4, 2, "-fail")]
+        public void ManufacturingBaselineJudgesTheDeviationFromTheBestFitLine(double bow, int result, string mark)
+        {
+            var host = new TestHost(LoginLevel.Service);
+            var output = host.Transform(MercuryDscTransformationTypes.MfgBaseline, host.RunManufacturingBaseline(bow)).Single();
+
+            var summary = output[output.Count - 1].Matrix;
+            Assert.Equal("Deviation from best fit", summary.GetString(ThermalVariableConstants.BaselineVerification_TestName, 0));
+            Assert.Equal(result, summary.GetInt(ThermalVariableConstants.BaselineVerification_TestResultT4, 0));
+            Assert.Equal(result, summary.GetInt(ThermalVariableConstants.BaselineVerification_TestResultT4P, 0));
+            Assert.EndsWith("-mbaseline" + mark, output.FullFileName);
+        }
+
+        [Theory]
         [InlineData(LoginLevel.Operator, new[] { CalibrationTypes.DSC })]
         [InlineData(LoginLevel.Service, new[] { CalibrationTypes.T1, CalibrationTypes.DSC })]
         public void TZeroTransformGivesTheCellCoefficients(LoginLevel level, CalibrationTypes[] summaries)

@@ -273,6 +273,25 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
                     { 30.0 * z + 0.1 * i, z % 3 == 1 ? 30 + i / 30.0 : z % 3 == 0 ? 30 : 40, 1e-4, 1e-6, 1e-6 })).ToArray());
         }
 
+        /// <summary>
+        /// A manufacturing baseline of two cycles (30 s isotherms, ramp 30 -> 230 degC at 20 degC/min, 1 Hz): a heat flow
+        /// straight in temperature plus a bow of the given height (W) in the middle of the ramp.
+        /// </summary>
+        public ResultsFile RunManufacturingBaseline(double bow)
+        {
+            var cols = new[] { DSCSignalIds.KEY_EXPT_APP_TIME, DSCSignalIds.KEY_TC, DSCSignalIds.KEY_HEATFLOW };
+            Func<double, double, double[]> row = (t, temp) => new[] { t, temp, 1e-4 + 2e-7 * (temp - 30) + bow * Math.Sin(Math.PI * (temp - 30) / 200) };
+            var segments = new List<PreparedSegment>();
+            for (int c = 0; c < 2; c++)
+            {
+                double t0 = 660 * c;
+                segments.Add(Segment(0x30004, cols, 30, i => row(t0 + i, 30)));
+                segments.Add(Segment(0x30006, cols, 600, i => row(t0 + 30 + i, 30 + i / 3.0)));
+                segments.Add(Segment(0x30004, cols, 30, i => row(t0 + 630 + i, 230)));
+            }
+            return Run(NewTest(MercuryProcedureType.TriosBaseline), PreparedRun(MercuryProcedureType.DscBaselineFast, MercuryHeatFlowType.T4P, segments.ToArray()));
+        }
+
         private static PreparedRun PreparedRun(MercuryProcedureType template, MercuryHeatFlowType heatFlow,
             params PreparedSegment[] segments)
         {

@@ -203,8 +203,10 @@ write('baseline-verification.run', {'TestType': 'BaselineVerification', 'HeatFlo
       'Baseline verification: empty Tzero pans, 20 -> 320 degC at 20 degC/min')
 write('mfg-baseline.run', {'TestType': 'TriosBaseline', 'Template': 'BaselineVerification', 'HeatFlowType': 'T4P',
                            'SampleName': 'Manufacturing baseline', 'SamplePanMass': 44.9, 'ReferencePanMass': 45.1},
-      bv, [TIME, TEMP, ('KEY_HEATFLOW', lambda p: g((p['T0'] - p['Ts']) / rs(p['Ts']) - (p['T0'] - p['Tr']) / rr(p['Tr']), 4))],
-      'Manufacturing baseline: the baseline-verification programme run as a manufacturing test (TriosBaseline)')
+      simulate(programme([(0x30004, 'iso', 20, 120), (0x30006, 'ramp', 320, 20), (0x30004, 'iso', 320, 60)] * 2), 4.0, lambda T: 0.0449 * cp_aluminum(T), lambda T: 0.0451 * cp_aluminum(T), seed=8),
+      [TIME, TEMP, ('KEY_HEATFLOW', lambda p: g((p['T0'] - p['Ts']) / rs(p['Ts']) - (p['T0'] - p['Tr']) / rr(p['Tr']) + 2e-7 * p['n'], 4))],
+      'Manufacturing baseline: two cycles of 20 degC 2 min, 20 -> 320 degC at 20 degC/min, 320 degC 1 min, '
+      'run as a manufacturing test (TriosBaseline)')
 
 # Stability: low isothermal, ramp, high isothermal; deltaT and deltaT0 (V) of the empty cell
 ST_PROG = [(0x30004, 'iso', 50, 180), (0x30006, 'ramp', 150, 20), (0x30004, 'iso', 150, 180)]

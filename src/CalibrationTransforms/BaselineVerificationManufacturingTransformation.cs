@@ -2,10 +2,13 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 	{
 	using System;
 	using System.Collections.Generic;
+	using System.IO;
 	using CalroVex.CommonComponents.Analysis;
 	using CalroVex.CommonComponents.BaseDocument;
+	using CalroVex.CommonComponents.General;
 	using CalroVex.CommonComponents.ResultsHandler;
 	using CalroVex.CommonComponents.Variables;
+	using CalroVex.InstrumentSupport;
 	using CalroVex.Mercury.General;
 	using CalroVex.ThermalCommon;
 	using CalroVex.Utils.MainApp;
@@ -52,6 +55,35 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 		protected const string FailText = "-fail ";
 
 		protected bool _performT1;
+
+		/// <summary>
+		/// Pass values in W, three per check (T1, T4, T4P), in the order of _testNames: the
+		/// largest deviation from the best fit, the heat-flow range, the largest cycle-to-cycle
+		/// standard deviation, the low- and high-isotherm mean heat flows. A check passes when the
+		/// magnitude of its value is at most the pass value.
+		/// </summary>
+		private readonly List<double> _passCriteria = new List<double>
+			{
+			0.000050, 0.000020, 0.000010,
+			0.002000, 0.001000, 0.000500,
+			0.000020, 0.000010, 0.000005,
+			0.001000, 0.000500, 0.000250,
+			0.001000, 0.000500, 0.000250
+			};
+
+		private readonly List<string> _testNames = new List<string>
+			{
+			"Deviation from best fit",
+			"Heat flow range",
+			"Cycle standard deviation",
+			"Low isotherm heat flow",
+			"High isotherm heat flow"
+			};
+
+		/// <summary>
+		/// Zone names of the averaged ramp's heat-flow columns, indexed by the column constants.
+		/// </summary>
+		private readonly string[] _columnNames = { null, "Heat flow mean", "Heat flow standard deviation", "Heat flow best fit", "Heat flow difference" };
 
 
 		public override string Type => MercuryDscTransformationTypes.MfgBaseline;
@@ -125,6 +157,136 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 			{
 			int count;
 			return Transform(new List<ResultsFile> {results}, out count);
+			}
+
+		/// <summary>
+		/// One output file per input: the averaged ramp (one zone per heat-flow column against the
+		/// mean time and temperature) and a summary zone with one row per check. The overall result
+		/// takes the T4P pass values for T4P and T4PX runs, the T4 values otherwise, and the T1
+		/// values too when the ramps hold T1 data.
+		/// </summary>
+		public override List<ResultsFile> Transform(List<ResultsFile> results, out int baseFileIndex)
+			{
+			baseFileIndex = 0;
+			var output = new List<ResultsFile>();
+
+			foreach (ResultsFile input in results)
+				{
+				_cycleCount = input.Count / 3;
+				_performT1 = true;
+				for (int i = 0; i < _cycleCount; i++)
+					{
+					_performT1 &= input[FirstRampStepIndex + i * 3].Matrix.ContainsVariables(new[] { ThermalVariableConstants.HeatFlowT1, ThermalVariableConstants.SampleTC });
+					}
+
+				// The T4/T4P values are taken before PrepareT1Matrix overwrites _meanStastics.
+				PrepareMatrix(input);
+				var values = new[] { GetLargestMagnitude(_matrix, HeatFlowDiffColumn), double.NaN, GetLargestMagnitude(_matrix, HeatFlowStandardDeviationColumn), 0.0, 0.0 };
+				var valuesT1 = new[] { double.NaN, double.NaN, double.NaN, double.NaN, double.NaN };
+				PrepareT1Matrix(input);
+				if (_performT1)
+					{
+					valuesT1[0] = GetLargestMagnitude(_matrixT1, HeatFlowDiffColumn);
+					valuesT1[2] = GetLargestMagnitude(_matrixT1, HeatFlowStandardDeviationColumn);
+					}
+
+				double minAttained, maxAttained;
+				DoDataRange(input, out minAttained, out maxAttained);
+				values[1] = maxAttained - minAttained;
+
+				var isothermMeans = new double[2];
+				for (int i = 0; i < _cycleCount; i++)
+					{
+					isothermMeans[LowIsotherm] += GetMeanHeatFlow(input[FirstLowIsoStepIndex + i * 3]) / _cycleCount;
+					isothermMeans[HighIsotherm] += GetMeanHeatFlow(input[FirstHighIsoStepIndex + i * 3]) / _cycleCount;
+					}
+
+				values[3] = isothermMeans[LowIsotherm];
+				values[4] = isothermMeans[HighIsotherm];
+
+				var file = new ResultsFileMercuryDscCalAnalysis();
+				int rows = _matrix.RowCount;
+				foreach (int column in new[] { HeatFlowMeanColumn, HeatFlowStandardDeviationColumn, HeatFlowBestFitColumn, HeatFlowDiffColumn })
+					{
+					ResultsZone zone = file.AddZone(ProcedureType.DSC, true, true);
+					zone.Name = _columnNames[column];
+					zone.Matrix.AddVariable(VariableConstants.HeatFlow);
+					zone.Matrix.AddPoint(rows);
+					zone.Matrix.SetValues(VariableConstants.ExperimentTimeSeconds, 0, rows, _matrix.GetColumn(TimeMeanColumn).ToArray());
+					zone.Matrix.SetValues(VariableConstants.Temperature, 0, rows, _matrix.GetColumn(TemperatureMeanColumn).ToArray());
+					zone.Matrix.SetValues(VariableConstants.HeatFlow, 0, rows, _matrix.GetColumn(column).ToArray());
+					}
+
+				ResultsZone summaryZone = file.AddZone();
+				summaryZone.Name = TransformationName;
+				summaryZone.Matrix.AddVariables(new[]
+					{
+					ThermalVariableConstants.BaselineVerification_TestName, ThermalVariableConstants.BaselineVerification_T4T4PTestValue,
+					ThermalVariableConstants.BaselineVerification_TestPassValueT4, ThermalVariableConstants.BaselineVerification_TestResultT4,
+					ThermalVariableConstants.BaselineVerification_TestPassValueT4P, ThermalVariableConstants.BaselineVerification_TestResultT4P
+					});
+				if (_performT1)
+					{
+					summaryZone.Matrix.AddVariables(new[] { ThermalVariableConstants.BaselineVerification_T1TestValue, ThermalVariableConstants.BaselineVerification_TestPassValueT1, ThermalVariableConstants.BaselineVerification_TestResultT1 });
+					}
+
+				var heatFlow = MercuryHeatFlowType.Unknown;
+				if (input.ScalarPool.MainBucket.Contains(ThermalScalarIds.SelectHeatFlow))
+					{
+					Enum.TryParse(input.ScalarPool.MainBucket[ThermalScalarIds.SelectHeatFlow].GetString(), out heatFlow);
+					}
+
+				bool passed = true;
+				for (int check = 0; check < values.Length; check++)
+					{
+					int resultT1 = (int) GetTestResult(valuesT1[check], _passCriteria[check * 3]);
+					int resultT4 = (int) GetTestResult(values[check], _passCriteria[check * 3 + 1]);
+					int resultT4P = (int) GetTestResult(values[check], _passCriteria[check * 3 + 2]);
+					if (double.IsNaN(valuesT1[check]))
+						{
+						AddSummaryEntry(summaryZone, _testNames[check], values[check], _passCriteria[check * 3 + 1], _passCriteria[check * 3 + 2], resultT4, resultT4P);
+						}
+					else
+						{
+						AddSummaryEntry(summaryZone, _testNames[check], values[check], valuesT1[check], _passCriteria[check * 3], _passCriteria[check * 3 + 1], _passCriteria[check * 3 + 2], resultT1, resultT4, resultT4P);
+						passed &= resultT1 == (int) TestResult.Pass;
+						}
+
+					passed &= (heatFlow >= MercuryHeatFlowType.TA_DSC_T4P ? resultT4P : resultT4) == (int) TestResult.Pass;
+					}
+
+				file.FullFileName = "[override]" + Path.GetFileNameWithoutExtension(input.FullFileName) + FileNameModifier + (passed ? PassText : FailText).TrimEnd();
+				output.Add(file);
+				}
+
+			return output;
+			}
+
+		/// <summary>
+		/// Pass when the magnitude of the value is at most the pass value; a NaN value fails.
+		/// </summary>
+		protected TestResult GetTestResult(double value, double passValue)
+			{
+			return Math.Abs(value) <= passValue ? TestResult.Pass : TestResult.Fail;
+			}
+
+		/// <summary>
+		/// The largest magnitude in a column over the rows after the fit cutoff (those with a
+		/// difference), NaN values skipped; NaN when no row has a value.
+		/// </summary>
+		protected double GetLargestMagnitude(TAMatrix matrix, int column)
+			{
+			double largest = double.NaN;
+			for (int i = 0; i < matrix.RowCount; i++)
+				{
+				double value = Math.Abs(matrix[i, column]);
+				if (!double.IsNaN(value) && !double.IsNaN(matrix[i, HeatFlowDiffColumn]) && !(value <= largest))
+					{
+					largest = value;
+					}
+				}
+
+			return largest;
 			}
 
 		/// <summary>
