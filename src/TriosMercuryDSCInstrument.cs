@@ -1239,14 +1239,16 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 				// The folder is created first so that saving works on a fresh install. Any failure
 				// returns false after notifying the user.
 				Directory.CreateDirectory(TheApplicationService.AllUsersInstrumentPath + @"\Misc");
+				// Taken before the file is created, since an unread list is read from that file.
+				var standards = HeatCpStandardsList;
 
 				using (var fs = File.Create(TheApplicationService.AllUsersInstrumentPath + @"\Misc\" + HeatCapacityFileName))
 				{
 					var writer = new BinaryWriter(fs);
 					// The write layout must match GetHeatCpStandardsList: count first, then each
 					// record written with the same version argument of 0.
-					writer.Write(HeatCpStandardsList.Count);
-					foreach (var item in HeatCpStandardsList)
+					writer.Write(standards.Count);
+					foreach (var item in standards)
 					{
 						item.WriteToBinary(writer, 0);
 					}

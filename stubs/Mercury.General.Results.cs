@@ -247,6 +247,14 @@ namespace CalroVex.Mercury.General
                 {
                     metadata["procedureGUID"] = InstrumentLayerProcedure.ProcedureGuid.ToString();
                 }
+                // The file records the instrument's serial number in its cell-info reply (none recorded: "").
+                var cellInfo = new CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.FEP.DSCCmdGetFEPCellInfoResponse();
+                var record = GetRecords.FirstOrDefault(r => r.Substatus == (uint)CalroVex.InstrumentMercuryTypesDsc.TA_DSC_CMD_EXTID.FEP_GET_CELL_INFO);
+                if (record != null)
+                {
+                    cellInfo.FromBinary(record.Data.GetRange(4, record.Data.Count - 4), InstrumentProtocolVersion, out _);
+                }
+                metadata["serialnumber"] = metadata["cellserialnumber"] = cellInfo.CellSerialNumber ?? "";
                 return metadata;
             }
         }

@@ -115,6 +115,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
                     new Dictionary<float, float> { { 0, 1.0f }, { 50, 1.5f }, { 100, 2.0f } });
                 first.Instrument.HeatCpStandardsList = new List<MercuryHeatCpStandard> { defaults[0], custom };
                 Assert.True(first.Instrument.SaveHeatCpStandardTableToFile());
+                // An instrument that saves before it has read the table writes the stored table back.
+                var unread = new TestHost();
+                UseDataFolder();
+                Assert.True(unread.Instrument.SaveHeatCpStandardTableToFile());
 
                 var second = new TestHost();
                 UseDataFolder();
@@ -152,6 +156,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
         /// <summary>Runs the body with a data folder of its own for the application service; removes it after.</summary>
         private static void InDataFolder(Action body)
         {
+            new TestHost();  // registers the application service when this test runs first
             var original = BootstrapperSingleton.Container.Resolve<IApplicationService>();
             _dataFolder = Path.Combine(Path.GetTempPath(), "DscHostJobs-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_dataFolder);

@@ -8,6 +8,7 @@ using CalroVex.InstrumentMercuryTypes.Segments;
 using CalroVex.InstrumentMercuryTypesDsc;
 using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.FEP.Segments;
 using CalroVex.InstrumentSupport;
+using CalroVex.Mercury.General;
 using CalroVex.MercuryCommonApplicationService;
 using CalroVex.MercuryCommonCalibrationService;
 using CalroVex.MercuryCommonSignalsService;
@@ -180,6 +181,15 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
 
             Assert.Contains("serialnumber", names);
             Assert.Equal(withCellSerial ? 1 : 0, names.Count(n => n == "cellserialnumber"));
+
+            // The serial numbers come from the cell-info reply the file records; without it they are empty.
+            const string pattern = "{samplename}-{serialnumber}-{cellserialnumber}";
+            var file = new ResultsFileMercuryDSC();
+            file.Sample.Name = "Indium";
+            Assert.Equal(withCellSerial ? "Indium--" : "Indium--{cellserialnumber}", helper.Expand(pattern, file.Metadata));
+            file.AddRecord(new MercuryGetRecord((uint)TA_DSC_CMD_EXTID.FEP_GET_CELL_INFO,
+                new CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.FEP.DSCCmdGetFEPCellInfoResponse { CellSerialNumber = "C-7" }.ToBinary()));
+            Assert.Equal(withCellSerial ? "Indium-C-7-C-7" : "Indium-C-7-{cellserialnumber}", helper.Expand(pattern, file.Metadata));
         }
 
         /// <summary>An application object that is not an IVariablesApp.</summary>
