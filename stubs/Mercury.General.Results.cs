@@ -252,7 +252,7 @@ namespace CalroVex.Mercury.General
                 var record = GetRecords.FirstOrDefault(r => r.Substatus == (uint)CalroVex.InstrumentMercuryTypesDsc.TA_DSC_CMD_EXTID.FEP_GET_CELL_INFO);
                 if (record != null)
                 {
-                    cellInfo.FromBinary(record.Data.GetRange(4, record.Data.Count - 4), InstrumentProtocolVersion, out _);
+                    cellInfo.FromBinary(record.Payload, InstrumentProtocolVersion, out _);
                 }
                 metadata["serialnumber"] = metadata["cellserialnumber"] = cellInfo.CellSerialNumber ?? "";
                 return metadata;

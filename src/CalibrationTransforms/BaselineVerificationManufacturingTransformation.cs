@@ -179,20 +179,11 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 					_performT1 &= input[FirstRampStepIndex + i * 3].Matrix.ContainsVariables(new[] { ThermalVariableConstants.HeatFlowT1, ThermalVariableConstants.SampleTC });
 					}
 
-				// The T4/T4P values are taken before PrepareT1Matrix overwrites _meanStastics.
 				PrepareMatrix(input);
-				var values = new[] { GetLargestMagnitude(_matrix, HeatFlowDiffColumn), double.NaN, GetLargestMagnitude(_matrix, HeatFlowStandardDeviationColumn), 0.0, 0.0 };
-				var valuesT1 = new[] { double.NaN, double.NaN, double.NaN, double.NaN, double.NaN };
 				PrepareT1Matrix(input);
-				if (_performT1)
-					{
-					valuesT1[0] = GetLargestMagnitude(_matrixT1, HeatFlowDiffColumn);
-					valuesT1[2] = GetLargestMagnitude(_matrixT1, HeatFlowStandardDeviationColumn);
-					}
 
 				double minAttained, maxAttained;
 				DoDataRange(input, out minAttained, out maxAttained);
-				values[1] = maxAttained - minAttained;
 
 				var isothermMeans = new double[2];
 				for (int i = 0; i < _cycleCount; i++)
@@ -201,8 +192,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 					isothermMeans[HighIsotherm] += GetMeanHeatFlow(input[FirstHighIsoStepIndex + i * 3]) / _cycleCount;
 					}
 
-				values[3] = isothermMeans[LowIsotherm];
-				values[4] = isothermMeans[HighIsotherm];
+				// The checks in the order of _testNames. T1 data gives the two fit checks only; NaN
+				// marks a check without a T1 value.
+				var values = new[] { GetLargestMagnitude(_matrix, HeatFlowDiffColumn), maxAttained - minAttained, GetLargestMagnitude(_matrix, HeatFlowStandardDeviationColumn), isothermMeans[LowIsotherm], isothermMeans[HighIsotherm] };
+				var valuesT1 = new[] { _performT1 ? GetLargestMagnitude(_matrixT1, HeatFlowDiffColumn) : double.NaN, double.NaN, _performT1 ? GetLargestMagnitude(_matrixT1, HeatFlowStandardDeviationColumn) : double.NaN, double.NaN, double.NaN };
 
 				var file = new ResultsFileMercuryDscCalAnalysis();
 				int rows = _matrix.RowCount;
@@ -239,7 +232,6 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 				bool passed = true;
 				for (int check = 0; check < values.Length; check++)
 					{
-					int resultT1 = (int) GetTestResult(valuesT1[check], _passCriteria[check * 3]);
 					int resultT4 = (int) GetTestResult(values[check], _passCriteria[check * 3 + 1]);
 					int resultT4P = (int) GetTestResult(values[check], _passCriteria[check * 3 + 2]);
 					if (double.IsNaN(valuesT1[check]))
@@ -248,6 +240,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 						}
 					else
 						{
+						int resultT1 = (int) GetTestResult(valuesT1[check], _passCriteria[check * 3]);
 						AddSummaryEntry(summaryZone, _testNames[check], values[check], valuesT1[check], _passCriteria[check * 3], _passCriteria[check * 3 + 1], _passCriteria[check * 3 + 2], resultT1, resultT4, resultT4P);
 						passed &= resultT1 == (int) TestResult.Pass;
 						}
