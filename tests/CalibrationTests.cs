@@ -8,6 +8,7 @@ using CalroVex.CommonComponents.ResultsHandler;
 using CalroVex.CommonComponents.Variables;
 using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.CORTEX;
 using CalroVex.InstrumentSupport;
+using CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc;
 using CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms;
 using CalroVex.Mercury.General;
 using CalroVex.Mercury.General.CalibrationSummary;
@@ -203,6 +204,61 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
                 Assert.Equal(summary.InstrumentResponse.GUID, read.InstrumentResponse.GUID);
                 Assert.Equal(bytes, Write(read));
             }
+        }
+
+        [Fact]
+        public void SummaryClonesAverageTheirAppliedRunsAsTheOriginalsDo()
+        {
+            var host = new TestHost();
+            var analysis = (ResultsFileMercuryCalAnalysis)host.Transform(MercuryDscTransformationTypes.Temperature, host.RunIndium()).Single();
+            var kcell = (KcellCalData)analysis.AnalysisSummaries[0];
+            var temperature = (TempCalData)analysis.AnalysisSummaries[1];
+
+            var kcellSlope = kcell.FillResponseWithAverageApplied().Single().OnsetSlope[MercuryHeatFlowType.T4P].Float;
+            var kcellCopy = (KcellCalData)kcell.Clone();
+            Assert.Equal(kcellSlope, kcellCopy.FillResponseWithAverageApplied().Single().OnsetSlope[MercuryHeatFlowType.T4P].Float);
+            var temperatureSlope = temperature.FillResponseWithAverageApplied(MercuryHeatFlowType.T4P).Single().OnsetSlope[MercuryHeatFlowType.T4P].Float;
+            var temperatureCopy = (TempCalData)temperature.Clone();
+            Assert.Equal(temperatureSlope, temperatureCopy.FillResponseWithAverageApplied(MercuryHeatFlowType.T4P).Single().OnsetSlope[MercuryHeatFlowType.T4P].Float);
+
+            // Summaries made for review hold no input table until they are read.
+            Assert.Null(((TempCalData)new TempCalData(host.Device, host.Instrument.TheTestService).Clone()).TemperatureKCellInputAnalysis);
+            Assert.Null(((KcellCalData)new KcellCalData(host.Device, host.Instrument.TheTestService).Clone()).KCellInputAnalysis);
+        }
+
+        [Fact]
+        public void HeatCapacitySummaryWithoutAStandardClonesAndIsWrittenWithTheUnknownOne()
+        {
+            var host = new TestHost();
+            var summary = (CpCalData)((ResultsFileMercuryCalAnalysis)host.Transform(MercuryDscTransformationTypes.HeatCap,
+                host.RunHeatCapacity(MercuryProcedureType.HeatCapacity)).Single()).AnalysisSummaries.Single();
+            summary.SelectedStandard = null;    // as made from a run whose standard is no heat-capacity standard
+
+            Assert.Null(((CpCalData)summary.Clone()).SelectedStandard);
+            var read = (CpCalData)host.Instrument.ReadDerivedCalSummary(CalibrationTypes.HeatCapacity, new BinaryReader(new MemoryStream(Write(summary))));
+            Assert.Equal(DefaultStandardsEnum.Unknown, read.SelectedStandard.Standard);
+            Assert.Equal(summary.InstrumentResponse.GUID, read.InstrumentResponse.GUID);
+        }
+
+        [Fact]
+        public void MultiSampleSummaryKeepsItsLayoutThroughCloneAndFastWrite()
+        {
+            var host = new TestHost();
+            host.Device.IsMultiSample = true;
+            host.Device.ApplyCalibration(new DSCCmdGetMultiSampleHeatCapacityCalibrationResponse
+            {
+                HeatCapacityTable = new List<MultiSampleHeatCapacityValues> { new MultiSampleHeatCapacityValues(50, 1.01f, 1.02f, 1.03f) },
+                HeatCapacityTableRows = 1
+            });
+
+            var copy = (DscCalData)((DscCalData)host.Instrument.CreateCalSummaryFromInstrument(CalibrationTypes.HeatCapacity)).Clone();
+            Assert.True(copy.IsMultiSample);
+            var bytes = Write(copy);
+            host.Device.IsMultiSample = false;
+            var read = (DscCalData)host.Instrument.ReadDerivedCalSummary(CalibrationTypes.HeatCapacity, new BinaryReader(new MemoryStream(bytes)));
+            Assert.True(read.IsMultiSample);
+            Assert.Equal(1.02f, ((DSCCmdGetMultiSampleHeatCapacityCalibrationResponse)read.InstrumentResponse).HeatCapacityTable.Single().CpB);
+            Assert.Equal(bytes, Write(read));
         }
 
         [Theory]

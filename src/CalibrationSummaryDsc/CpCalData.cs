@@ -238,8 +238,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                 var other = o as CpCalData;
                 CheckParameter.ForAsFailure(other);
 
-                // The standard is deep-copied so the clone does not share it with the source.
-                SelectedStandard = (MercuryHeatCpStandard)other.SelectedStandard.Clone();
+                // The standard is deep-copied so the clone does not share it with the source; a
+                // null standard stays null.
+                SelectedStandard = (MercuryHeatCpStandard)other.SelectedStandard?.Clone();
             }
         }
 
@@ -294,9 +295,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
         private void FastWriteContent(BinaryWriter writer, object o)
         {
             // Layout is the base content followed by the standard. FastReadContent must read in
-            // this same order.
+            // this same order. Without a standard, the Unknown placeholder is written in its place.
             base.FastWrite(writer, null);
-            SelectedStandard.WriteToBinary(writer, 0);
+            (SelectedStandard ?? new MercuryHeatCpStandard(DefaultStandardsEnum.Unknown, Resources.Unknown, 0, 0, new Dictionary<float, float>())).WriteToBinary(writer, 0);
         }
         
         private void FastReadContent(BinaryReader reader, IFastSerializationLog log, 

@@ -253,12 +253,13 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                     break;
             }
 
-            // Multi-sample is inferred from the concrete response type. Multi-sample Cp response
-            // types are not in this list.
+            // Multi-sample is inferred from the concrete response type.
             IsMultiSample =
                 instrumentResponse is DSCCmdGetMultiTZeroResponse ||
                 instrumentResponse is DSCCmdGetMultiTemperatureCalibrationResponse ||
-                instrumentResponse is DSCCmdGetMultiCellConstantCalibrationResponse;
+                instrumentResponse is DSCCmdGetMultiCellConstantCalibrationResponse ||
+                instrumentResponse is DSCCmdGetMultiSampleHeatCapacityCalibrationResponse ||
+                instrumentResponse is DSCCmdGetMultiSampleRevHeatCapacityCalibrationResponse;
         }
 
         /// <summary>
@@ -281,7 +282,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             IsMultiSample =
                 instrumentResponse is DSCCmdGetMultiTZeroResponse ||
                 instrumentResponse is DSCCmdGetMultiTemperatureCalibrationResponse ||
-                instrumentResponse is DSCCmdGetMultiCellConstantCalibrationResponse;
+                instrumentResponse is DSCCmdGetMultiCellConstantCalibrationResponse ||
+                instrumentResponse is DSCCmdGetMultiSampleHeatCapacityCalibrationResponse ||
+                instrumentResponse is DSCCmdGetMultiSampleRevHeatCapacityCalibrationResponse;
         }
 
         /// <summary>
@@ -391,7 +394,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
         {
             get
             {
-                return 1;
+                return 2;
             }
         }
 
@@ -449,14 +452,16 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             //write base class content
             base.FastWrite(writer, null);
 
-            // The field order here (cooler, lid, heat flow, calibration type, then payload) must
-            // match FastReadContent exactly. Changing it or adding a field means raising Version.
+            // The field order here (cooler, lid, heat flow, calibration type, multi-sample flag,
+            // then payload) must match FastReadContent exactly. Changing it or adding a field means
+            // raising Version.
             writer.Write((int)CoolerType); //4
             writer.Write((int)LidType); //4
             writer.Write((int)SelectedHeatFlowType);
-            // InstrumentResponse must be set before writing; the calibration type written here is
-            // what the reader uses to rebuild the response.
+            // InstrumentResponse must be set before writing; the calibration type and the
+            // multi-sample flag written here are what the reader uses to rebuild the response.
             writer.Write((int)InstrumentResponse.CalibrationType);
+            writer.Write(IsMultiSample);
 
             // The payload is written only when the response is a MercuryResponse. The calibration
             // type is still written, so the reader will try to read a payload that was never
@@ -483,17 +488,17 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             _lidType = (MercuryLidTypeEnum)reader.ReadInt32();
             _selectedHeatFlowType = (MercuryHeatFlowType)reader.ReadInt32();
             CalibrationTypes calType = (CalibrationTypes)reader.ReadInt32();
+            // Version 1 data holds no multi-sample flag, so the instrument service's current flag
+            // stands in for it; that needs a service that is a DSCInstrument.
+            bool isMultiSample = thisVersion >= 2 ? reader.ReadBoolean() : ((DSCInstrument)_instrumentService).IsMultiSample;
 
             MercuryResponse response = null;
-            // The record type is read back from the stream, but the concrete response class is
-            // chosen from the instrument service's current multi-sample flag, not from anything
-            // stored. Reading needs a service that is a DSCInstrument, and the flag must match the
-            // one that held when the data was written, or the payload is decoded into the wrong
-            // layout.
+            // The record type and the multi-sample flag read back from the stream choose the
+            // concrete response class, so the payload is decoded in the layout it was written in.
             switch (calType)
             {
                 case CalibrationTypes.TZero:
-                    if (((DSCInstrument)_instrumentService).IsMultiSample)
+                    if (isMultiSample)
                     {
                         response = new DSCCmdGetMultiTZeroResponse();
                     }
@@ -506,7 +511,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                     response = new DSCCmdGetT1CalibrationResponse();
                     break;
                 case CalibrationTypes.KCell:
-                    if (((DSCInstrument)_instrumentService).IsMultiSample)
+                    if (isMultiSample)
                     {
                         response = new DSCCmdGetMultiCellConstantCalibrationResponse(true);
                     }
@@ -516,7 +521,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                     }
                     break;
                 case CalibrationTypes.TempTransform:
-                    if (((DSCInstrument)_instrumentService).IsMultiSample)
+                    if (isMultiSample)
                     {
                         response = new DSCCmdGetMultiTemperatureCalibrationResponse(true);
                     }
@@ -526,7 +531,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                     }
                     break;
                 case CalibrationTypes.DirectCp:
-                    if (((DSCInstrument)_instrumentService).IsMultiSample)
+                    if (isMultiSample)
                     {
                         response = new DSCCmdGetMultiSampleHeatCapacityCalibrationResponse();
                     }
@@ -536,7 +541,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                     }
                     break;
                 case CalibrationTypes.RevCp:
-                    if (((DSCInstrument)_instrumentService).IsMultiSample)
+                    if (isMultiSample)
                     {
                         response = new DSCCmdGetMultiSampleRevHeatCapacityCalibrationResponse();
                     }
@@ -555,9 +560,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                 InstrumentResponse = (IMercuryCalibration)response;
             }
 
-            // IsMultiSample is taken from the instrument service rather than from the decoded
-            // response, so it follows the same flag used to pick the class above.
-            IsMultiSample = ((DSCInstrument)_instrumentService).IsMultiSample;
+            // IsMultiSample follows the same flag used to pick the class above.
+            IsMultiSample = isMultiSample;
         }
 
         #endregion I/O
@@ -595,7 +599,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                 var copyCalData = o as DscCalData;
                 CheckParameter.ForAsFailure(copyCalData, null);
 
-                // IsMultiSample is not copied, so a clone reports false until it is set again.
+                IsMultiSample = copyCalData.IsMultiSample;
                 LidType = copyCalData.LidType;
                 CoolerType = copyCalData.CoolerType;
                 SelectedHeatFlowType = copyCalData.SelectedHeatFlowType;

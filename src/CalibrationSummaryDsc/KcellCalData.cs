@@ -647,9 +647,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                 //copy from file
                 var dictionary = new Dictionary<DefaultStandardsEnum,List<TempCalKCellAnalysis>>();
                 // The standards are cloned. The measurement dictionaries are new, but they hold
-                // the same wrapper objects as the source.
-                SelectedStandard = (MercuryTemperatureKCellStandard)src.SelectedStandard.Clone();
-                foreach (var sourceStandardKey in src.KCellInputAnalysis.Keys)
+                // the same wrapper objects as the source. A null standard or table stays null.
+                SelectedStandard = (MercuryTemperatureKCellStandard)src.SelectedStandard?.Clone();
+                KcellAppliedChecked = src.KcellAppliedChecked;
+                foreach (var sourceStandardKey in (src.KCellInputAnalysis ?? dictionary).Keys)
                 {
                     dictionary.Add(sourceStandardKey, new List<TempCalKCellAnalysis>());
                     foreach (var analysis in src.KCellInputAnalysis[sourceStandardKey])
@@ -661,13 +662,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                             Standard = (MercuryTemperatureKCellStandard)analysis.Standard.Clone(),
                             TempMeasured = new Dictionary<MercuryHeatFlowType, FloatPropertyChangeWrapper>(analysis.TempMeasured),
                             KCellMeasured = new Dictionary<MercuryHeatFlowType, FloatPropertyChangeWrapper>(analysis.KCellMeasured),
+                            OnsetSlope = new Dictionary<MercuryHeatFlowType, FloatPropertyChangeWrapper>(analysis.OnsetSlope),
                             ApplyTempOffset = analysis.ApplyTempOffset,
                             ApplyKCell = analysis.ApplyKCell,
                             ResultFileProcedureGuid = analysis.ResultFileProcedureGuid
                         });
                     }
                 }
-                KCellInputAnalysis = dictionary;
+                KCellInputAnalysis = src.KCellInputAnalysis == null ? null : dictionary;
             }
         }
 

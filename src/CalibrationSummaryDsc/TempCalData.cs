@@ -356,9 +356,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             CheckParameter.ForAsFailure(original);
 
             // Builds new lists and cloned standards, so edits to the copy's lists do not change
-            // the original's.
+            // the original's. A null input table stays null in the copy.
             var tempList = new Dictionary<DefaultStandardsEnum, List<TempCalKCellAnalysis>>();
-            foreach (var key in original.TemperatureKCellInputAnalysis.Keys)
+            foreach (var key in (original.TemperatureKCellInputAnalysis ?? tempList).Keys)
             {
                tempList.Add(key, new List<TempCalKCellAnalysis>());
 
@@ -369,13 +369,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                      Standard = (MercuryTemperatureKCellStandard)ana.Standard.Clone(),
                      TempMeasured = new Dictionary<MercuryHeatFlowType, FloatPropertyChangeWrapper>(ana.TempMeasured),
                      KCellMeasured = new Dictionary<MercuryHeatFlowType, FloatPropertyChangeWrapper>(ana.KCellMeasured),
+                     OnsetSlope = new Dictionary<MercuryHeatFlowType, FloatPropertyChangeWrapper>(ana.OnsetSlope),
                      ApplyTempOffset = ana.ApplyTempOffset,
                      ApplyKCell = ana.ApplyKCell,
                      ResultFileProcedureGuid = ana.ResultFileProcedureGuid
                   });
                }
             }
-            TemperatureKCellInputAnalysis = tempList;
+            TemperatureKCellInputAnalysis = original.TemperatureKCellInputAnalysis == null ? null : tempList;
 
          }
       }
