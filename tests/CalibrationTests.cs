@@ -122,11 +122,13 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             Assert.Equal(1, table[250].Rs / TestHost.Rs, 3);
         }
 
-        [Fact]
-        public void T1TransformFitsTheBaselineLine()
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]     // the ramp is the second-to-last zone, as CanTransform checks, not zone 1
+        public void T1TransformFitsTheBaselineLine(int isotherms)
         {
             var host = new TestHost();
-            var analysis = (ResultsFileMercuryCalAnalysis)host.Transform(MercuryDscTransformationTypes.T1, host.RunT1Baseline()).Single();
+            var analysis = (ResultsFileMercuryCalAnalysis)host.Transform(MercuryDscTransformationTypes.T1, host.RunT1Baseline(isotherms: isotherms)).Single();
 
             // Fit from point 1500 to point 2499 of the ramp (30 degC + t/3 at 10 Hz), deltaT in uV.
             var scalars = analysis.ScalarPool.MainBucket;
@@ -141,6 +143,18 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             var t1 = (DSCCmdGetT1CalibrationResponse)analysis.AnalysisSummaries.Single().InstrumentResponse;
             Assert.Equal(TestHost.T1SlopeUv, t1.Slope, 5);
             Assert.Equal(80, t1.InitTemp, 4);
+        }
+
+        [Fact]
+        public void T1TransformDoesNotFitARampShorterThanItsTwoTrims()
+        {
+            var host = new TestHost();
+            var scalars = host.Transform(MercuryDscTransformationTypes.T1, host.RunT1Baseline(rampPoints: 1600)).Single().ScalarPool.MainBucket;
+
+            // 1500 points are trimmed off each end at the default sampling rate: no line, no crossed limits.
+            Assert.Equal(0, scalars[ThermalScalarIds.DeltaTCalSlope].GetDouble());
+            Assert.Equal(0, scalars[ThermalScalarIds.LowerTempLimit].GetDouble());
+            Assert.Equal(0, scalars[ThermalScalarIds.UpperTempLimit].GetDouble());
         }
 
         [Fact]
@@ -162,6 +176,17 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             var offset = ((DSCCmdGetTemperatureCalibrationResponse)analysis.AnalysisSummaries[1].InstrumentResponse).TemperatureTableList.Single();
             Assert.Equal(156.598, offset.Correct, 3);
             Assert.Equal(TestHost.IndiumOnset, offset.Measured, 2);
+        }
+
+        [Fact]
+        public void TemperatureSetOverTwoStandardsInAnyOrderRecordsTheRangeOfBoth()
+        {
+            var host = new TestHost();
+            var scalars = host.Transform(MercuryDscTransformationTypes.Temperature, host.RunMelt(DefaultStandardsEnum.Tin, 75), host.RunIndium())
+                .Single().ScalarPool.MainBucket;
+
+            Assert.Equal(140, scalars[ThermalScalarIds.LowerTempLimit].GetDouble(), 6);
+            Assert.Equal(215 + 209.9 / 6, scalars[ThermalScalarIds.UpperTempLimit].GetDouble(), 4);
         }
 
         [Theory]

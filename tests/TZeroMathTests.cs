@@ -134,6 +134,16 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             Near(0.1125, r.RampRate);
         }
 
+        [Fact]
+        public void TZCalResults_SapphireStartingAboveTheBaseline_StartsAtTheSapphiresFirstTemperature()
+        {
+            var baseMat = Matrix(RunFile((Ramp, RampPoint(10, 30, 0.1, 0.2, 0.001, 0.05), 101)), CalResultsType.BaselineBare);
+            var saphMat = Matrix(RunFile((Ramp, RampPoint(8, 40, 0.125, 0.5, 0.002, 0.3), 81)), CalResultsType.SapphireBare);
+
+            // Shared range 40..120 C: no row lies below the sapphire data.
+            Near(40, new TZCalResults(80, 25e-6, 20e-6, baseMat, saphMat)[0, TZCalResults.iTemp]);
+        }
+
         [Theory]
         [InlineData(80, 160, true)]   // window 40..58 C: rows 9..26 are fitted, rows 0..8 replaced
         [InlineData(0, 160, false)]   // no offset: table untouched

@@ -137,10 +137,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
 
         public ResultsFile[] RunTZeroPair() => NewTZeroPair().Select(RunTZero).ToArray();
 
-        public ResultsFile RunT1Baseline(DscTest test = null) => Run(test ?? NewTest(MercuryProcedureType.Tzero), T1Run());
+        public ResultsFile RunT1Baseline(DscTest test = null, int rampPoints = 4000, int isotherms = 1) =>
+            Run(test ?? NewTest(MercuryProcedureType.Tzero), T1Run(rampPoints, isotherms));
 
-        public ResultsFile RunIndium() => Run(NewTest(MercuryProcedureType.TemperatureCalibration, IndiumMg,
-            standard: Instrument.DefaultTemperatureKCellStandards.First(s => s.Standard == DefaultStandardsEnum.Indium)), IndiumRun());
+        public ResultsFile RunIndium() => RunMelt(DefaultStandardsEnum.Indium, 0);
+
+        /// <summary>The indium run of a standard, its temperatures shifted by the given degrees.</summary>
+        public ResultsFile RunMelt(DefaultStandardsEnum standard, double shift) => Run(NewTest(MercuryProcedureType.TemperatureCalibration, IndiumMg,
+            standard: Instrument.DefaultTemperatureKCellStandards.First(s => s.Standard == standard)), IndiumRun(shift));
 
         public ResultsFile RunHeatCapacity(MercuryProcedureType type)
         {
@@ -192,27 +196,32 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
                 Segment(0x30004, TZeroColumns, 300, i => row(430 + dt * i, end, 0, 0, end)));
         }
 
-        /// <summary>T1 baseline: deltaT = T1OffsetUv + T1SlopeUv (Ts - 30) (uV), ramp 30 to 163.3 degC at 20 degC/min.</summary>
+        /// <summary>
+        /// T1 baseline: deltaT = T1OffsetUv + T1SlopeUv (Ts - 30) (uV), 30 s isotherms at 30 degC, a ramp from 30 degC at
+        /// 20 degC/min (4000 points: to 163.3 degC), an isotherm.
+        /// </summary>
         public const double T1SlopeUv = 0.05, T1OffsetUv = 2;
 
-        private static PreparedRun T1Run()
+        private static PreparedRun T1Run(int rampPoints, int isotherms)
         {
             var cols = new[] { DSCSignalIds.KEY_EXPT_APP_TIME, DSCSignalIds.KEY_TC, DSCSignalIds.KEY_SAMPLE_UNC, DSCSignalIds.KEY_MDSC_DELTATUNCUVFILT };
             Func<double, double, double[]> row = (t, ts) => new[] { t, ts, ts, (T1OffsetUv + T1SlopeUv * (ts - 30)) * 1e-6 };
-            return PreparedRun(MercuryProcedureType.INITT1, MercuryHeatFlowType.T1,
-                Segment(0x30004, cols, 300, i => row(0.1 * i, 30)),
-                Segment(0x30006, cols, 4000, i => row(30 + 0.1 * i, 30 + 0.1 * i / 3)),
-                Segment(0x30004, cols, 300, i => row(430 + 0.1 * i, 163.3)));
+            double start = 30 * isotherms, end = start + 0.1 * rampPoints;
+            var segments = Enumerable.Range(0, isotherms).Select(z => Segment(0x30004, cols, 300, i => row(30 * z + 0.1 * i, 30))).ToList();
+            segments.Add(Segment(0x30006, cols, rampPoints, i => row(start + 0.1 * i, 30 + 0.1 * i / 3)));
+            segments.Add(Segment(0x30004, cols, 300, i => row(end + 0.1 * i, 30 + 0.1 * rampPoints / 3)));
+            return PreparedRun(MercuryProcedureType.INITT1, MercuryHeatFlowType.T1, segments.ToArray());
         }
 
         /// <summary>
         /// Indium (5 mg) melting at 10 degC/min after an equilibrate at 140 degC: the heat flow rises from the onset
         /// IndiumOnset with slope k (W/g per degC) for 1 degC, then decays with a 3 s time constant; k is chosen so the
         /// peak area is IndiumEnthalpy (J/g). The same signal on the T4P, T4 and T1 heat flows and both sensors.
+        /// Temperatures are shifted by the given degrees.
         /// </summary>
         public const double IndiumOnset = 157.0, IndiumEnthalpy = 28.0, IndiumMg = 5;
 
-        private static PreparedRun IndiumRun()
+        private static PreparedRun IndiumRun(double shift)
         {
             var cols = new[]
             {
@@ -222,8 +231,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             const double rate = 10 / 60.0, tau = 3, k = IndiumEnthalpy / (1 / (2 * rate) + tau);
             Func<double, double[]> row = t =>
             {
-                double temp = 140 + rate * t, peakTime = (IndiumOnset + 1 - 140) / rate;
-                double q = temp < IndiumOnset ? 0 : t <= peakTime ? k * (temp - IndiumOnset) : k * Math.Exp(-(t - peakTime) / tau);
+                double temp = 140 + shift + rate * t, peakTime = (IndiumOnset + 1 - 140) / rate;
+                double q = temp < IndiumOnset + shift ? 0 : t <= peakTime ? k * (temp - IndiumOnset - shift) : k * Math.Exp(-(t - peakTime) / tau);
                 double w = q * IndiumMg * 1e-3;
                 return new[] { t, temp, temp, temp, w, w, w };
             };

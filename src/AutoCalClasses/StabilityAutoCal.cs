@@ -82,7 +82,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
                     bool redoVerification = (result == StabilityVerificationManufacturingTransformation.StabilityVerificationResult.Fail) 
                             || (result == StabilityVerificationManufacturingTransformation.StabilityVerificationResult.TooFewRuns);
 
-                    Utils.MainAppNotify.NotifyNoDialog(NotificationLevel.Notify, (ushort)Msg.MercPPSNumTracesExceeded, String.Format(
+                    Utils.MainAppNotify.NotifyNoDialog(NotificationLevel.Notify, (ushort)Msg.OK, String.Format(
                         "Auto calibration: stability check result: {0}", result));
 
                     if (redoVerification) {

@@ -191,9 +191,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
             }
             catch (Exception ex)
             {
-                // Only the inner exception is logged, and any exception falls through to return
-                // true, so validation passes when the validator throws.
-                NotificationService.LogDebugMessage("AutoCal verification failed: " + (ex.InnerException?.ToString()));
+                // A validator that throws fails the validation.
+                NotificationService.LogDebugMessage("AutoCal verification failed: " + ex);
+                return false;
             }
 
            

@@ -176,9 +176,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             MercuryGetRecord hfRecord = records.FirstOrDefault(x => x.Substatus == 0x100000A);
             if (hfRecord == null) return MercuryHeatFlowType.Unknown;
 
-            // Unlike the GUID readers, a decode exception is not checked here, so the caller gets
-            // whatever HeatFlowType the response holds after a failed decode.
+            // As in the GUID readers, a decode exception gives the failure value.
             response.FromBinary(hfRecord.Data.GetRange(4, hfRecord.Data.Count() - 4), file.InstrumentProtocolVersion, out Exception exception);
+            if (exception != null) return MercuryHeatFlowType.Unknown;
 
             return response.HeatFlowType;
         }

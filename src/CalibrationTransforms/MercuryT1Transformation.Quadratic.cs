@@ -13,8 +13,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
     {
         /// <summary>
         /// Quadratic fit of the T1 baseline, deltaT(uV) = A*T^2 + B*T + C with T the uncalibrated sample temperature
-        /// (C), over the same data the straight-line T1 fit uses: zone 1, with the ramp turn-in and turn-out trimmed
-        /// (150 samples at the stored DefaultSamplingRate, 1500 points without it). Like the slope, the deltaT values
+        /// (C), over the same data the straight-line T1 fit uses: the second-to-last zone, with the ramp turn-in and
+        /// turn-out trimmed (150 samples at the stored DefaultSamplingRate, 1500 points without it). Like the slope, the deltaT values
         /// are scaled from V to uV. Too few points after the trim give A = B = C = 0.
         /// </summary>
         public static void GetT1QuadraticCoefficients(ResultsFile rf, out double A, out double B, out double C)
@@ -23,7 +23,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             B = 0;
             C = 0;
 
-            var rm = rf[1].Matrix;
+            var rm = rf[rf.Count - 2].Matrix;
             var bucket = rf.ScalarPool.MainBucket;
             float defSampRate = float.NaN;
             if (bucket.Contains(ThermalScalarIds.DefaultSamplingRate))

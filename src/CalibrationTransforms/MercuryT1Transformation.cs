@@ -268,9 +268,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             zone.Matrix.AddVariable(ThermalVariableConstants.SampleTCUnc);
             zone.Matrix.AddVariable(ThermalVariableConstants.DeltaTUncUVFilt);
 
-            // Source points come from zone 1, the same zone the slope fit reads. Each point is
-            // copied to the same index in the new single-zone matrix, so the indices line up.
-            var sourceMatrix = ((ResultsFile)result)[1].Matrix;
+            // Source points come from the second-to-last zone, the same zone the slope fit reads.
+            // Each point is copied to the same index in the new single-zone matrix, so the indices
+            // line up.
+            var sourceMatrix = ((ResultsFile)result)[((ResultsFile)result).Count - 2].Matrix;
             for (var i = 0; i < sourceMatrix.PointCount; i++)
             {
                 var idx = zone.Matrix.AddPoint();
@@ -327,9 +328,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
         public static void GetT1IsoRampIsoSlope(ResultsFile rf, Guid xId, Guid yId, out double slope, out double xOffset, out double yIntercept, out double xoffset2)
         {
-            // This always reads zone index 1 of the file, not the second-to-last zone that
-            // CanTransform checks. The two are the same only for a file with exactly three zones.
-            var rm = rf[1].Matrix;
+            // The ramp is the second-to-last zone, the one CanTransform checks.
+            var rm = rf[rf.Count - 2].Matrix;
             var av = new AnalysisVariables(AnalysisAxesType.Xy);
             av[0] = xId;
             av[1] = yId;
@@ -354,9 +354,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             var StLnModel = AnalysisManager.Instance.Create(AnalysisModels.StraightLine);
 
             // The trim is used as a point index at both ends. The fit only runs when PointCount is
-            // greater than SegInSeconds. Otherwise every output is 0, and that zero slope gets
-            // stored as the calibration result.
-            if (StLnModel != null && SegInSeconds < rm.PointCount)
+            // greater than twice SegInSeconds, so the limits cannot cross. Otherwise every output
+            // is 0, and that zero slope gets stored as the calibration result.
+            if (StLnModel != null && 2 * SegInSeconds < rm.PointCount)
             {
                 StLnModel.SetInputData(null, rm.Zone, null, null, av);
                 var stepStLn = StLnModel.Step as StraightLineStep;
@@ -365,8 +365,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                     // The fit limits are x (sample temperature) values read at point indices, not
                     // times. The start is point SegInSeconds and the end is point
                     // PointCount-1-SegInSeconds. With 2000 points and a trim of 150, the fit runs
-                    // from point 150 to point 1849. If the matrix has fewer than 2*SegInSeconds
-                    // points, these limits cross over.
+                    // from point 150 to point 1849.
                     stepStLn.LimitParameters[0].Value = rm.GetDouble(xId, SegInSeconds); //Ramp start
                     stepStLn.LimitParameters[1].Value = rm.GetDouble(xId, rm.PointCount - 1 - SegInSeconds); //Ramp end
                 }

@@ -472,11 +472,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             var guidToUse = GetHeatFlowFromFile((ResultsFileMercuryDSC)inputFiles[0]) == MercuryHeatFlowType.T1 ? t1Guid : tzeroGuid;
             scalarBucket[ThermalScalarIds.TZereoCalId].SetValue(guidToUse);
 
-            // The temperature limits are taken from the first file only. After sorting in
-            // Transform, that is not necessarily the lowest-temperature run, because inputFiles
-            // keeps the caller's order.
-            scalarBucket[ThermalScalarIds.LowerTempLimit].SetNumericValue(MercuryTempCalKCellAnalysisHelper.GetStartTemp(inputFiles[0] as ResultsFileMercury));
-            scalarBucket[ThermalScalarIds.UpperTempLimit].SetNumericValue(MercuryTempCalKCellAnalysisHelper.GetRampStopTemp(inputFiles[0] as ResultsFileMercury));
+            // The temperature limits span all files, whatever order inputFiles keeps.
+            scalarBucket[ThermalScalarIds.LowerTempLimit].SetNumericValue(inputFiles.Min(file => MercuryTempCalKCellAnalysisHelper.GetStartTemp(file as ResultsFileMercury)));
+            scalarBucket[ThermalScalarIds.UpperTempLimit].SetNumericValue(inputFiles.Max(file => MercuryTempCalKCellAnalysisHelper.GetRampStopTemp(file as ResultsFileMercury)));
 
             DateTime now = DateTime.Now;
             // The local time is stamped as yyyyMMdd_HHmm, for example 2:05 PM on 3 March gives

@@ -196,9 +196,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
                             null);
                     }
 
-                    // This reports the same result code as a missing test object, so callers
-                    // cannot tell the two failures apart.
-                    LastResult = AutoCalResult.FileLacksTestObject;
+                    LastResult = AutoCalResult.NotEnoughCalPoints;
                     return false;
                 }
 

@@ -192,15 +192,16 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
                 Tmin = saphMin;
             if (saphMax < Tmax)
                 Tmax = saphMax;
-            // Tmin is moved to the column-1 value of the first row whose column-0 value exceeds
-            // row 0's. That overrides the intersection minimum, even with a lower value. If no row
-            // differs, Tmin keeps the intersection value.
+            // Tmin is raised to the column-1 value of the first row whose column-0 value exceeds
+            // row 0's, when that is above the intersection minimum. If no row differs, Tmin keeps
+            // the intersection value.
             double rate = baseMat[0, 0];
             for (int ii = 1; ii < baseMat.RowCount; ii++)
             {
                 if (baseMat[ii, 0] - rate > 0)
                 {
-                    Tmin = baseMat[ii, 1];
+                    if (baseMat[ii, 1] > Tmin)
+                        Tmin = baseMat[ii, 1];
                     break;
                 }
             }
