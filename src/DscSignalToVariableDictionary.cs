@@ -1073,11 +1073,11 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                 new DSCVariableAssociations(DSCSignalIds.KEY_FILTERED_NONREVERSING_HEATCAP_PRESPECIFIED) { IsModulation = true  }); 
 
             signalsService.Add(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_FILTERED_NONREVERSING_HEATCAP_PRESPECIFIED_COND, variablesHandler,
-                ThermalVariableConstants.Modulated_T0ReversingHeatFlow, "mW", 
+                ThermalVariableConstants.Modulated_T0HeatFlowNonReversing, "mW", 
                 new DSCVariableAssociations(DSCSignalIds.KEY_FILTERED_NONREVERSING_HEATCAP_PRESPECIFIED_COND) { IsModulation = true  }); 
 
             signalsService.Add(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_FILTERED_REVERSING_HEATCAP_PRESPECIFIED_COND, variablesHandler,
-               ThermalVariableConstants.Modulated_T0HeatFlowNonReversing, "mW",
+               ThermalVariableConstants.Modulated_T0ReversingHeatFlow, "mW",
                new DSCVariableAssociations(DSCSignalIds.KEY_FILTERED_REVERSING_HEATCAP_PRESPECIFIED_COND) { IsModulation = true});
 
             // The final total, reversing heat capacity, reversing heat flow and non-reversing heat

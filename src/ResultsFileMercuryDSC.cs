@@ -1101,10 +1101,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                             }
                         }
 
-                        // This relies on the SelectHeatFlow scalar having been set by AddRecord
-                        // from a GET_HEATFLOW reply. If it is missing or does not hold an enum
-                        // name, Enum.Parse throws out of the whole calibration log.
-                        switch ((MercuryHeatFlowType)Enum.Parse(typeof(MercuryHeatFlowType), ScalarPool.MainBucket[ThermalScalarIds.SelectHeatFlow].GetString()))
+                        // The SelectHeatFlow scalar is set by AddRecord from a GET_HEATFLOW reply.
+                        // If it is missing or does not hold an enum name, no cell constant rows
+                        // are added.
+                        switch (Enum.TryParse(ThermalCommonUI.ScalarFormHelper.FromScalarStr(ScalarPool.MainBucket, ThermalScalarIds.SelectHeatFlow), out MercuryHeatFlowType selectedHeatFlow) ? selectedHeatFlow : MercuryHeatFlowType.Unknown)
                         {
                             case MercuryHeatFlowType.TA_DSC_T4P:
                             case MercuryHeatFlowType.TA_DSC_T4PX:

@@ -1438,7 +1438,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 			switch (key)
 			{
 				case "MercuryRealTimePanel":
-					// The panel is created once and only when online.
+					// The panel is created once and only when online; offline there is none to show.
 					if (_panel == null &&
 						!InstAccess.offline)
 					{
@@ -1446,7 +1446,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 						_panel.InitialWidth = 275;
 					}
 
-					_panel.ResetWidth();
+					_panel?.ResetWidth();
 					result = _panel;
 
 					break;
@@ -1491,9 +1491,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
 						if (selectedDocs != null && selectedDocs.Count > 0)
 						{
-							// If any selected document is not a DSC results file, the command is
-							// consumed and nothing is queued.
-							if (!selectedDocs.All(x => (x as IResults).Results is ResultsFileMercuryDSC))
+							// If any selected results document is not a DSC results file, the command
+							// is consumed and nothing is queued. Documents without results are skipped.
+							if (!selectedDocs.OfType<IResults>().All(x => x.Results is ResultsFileMercuryDSC))
 							{
 								result = true;
 								break;

@@ -311,8 +311,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             Assert.True(item.Enabled);
         }
 
-        [Fact]
-        public void FileCopyExperimentSendsTheSelectedRunsTestToTheRunningQueue()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]  // a document that holds no results is selected too, and skipped
+        public void FileCopyExperimentSendsTheSelectedRunsTestToTheRunningQueue(bool otherDocument)
         {
             var host = new TestHost();
             var item = new MenuItemWrapper("FileCopyExperiment");
@@ -320,7 +322,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             Assert.False(item.Enabled);
 
             var file = RunRamp(host, 5, 21);
-            host.Documents.Select(new[] { DocumentManager.DocOf(file) });
+            host.Documents.Select(otherDocument ? new[] { DocumentManager.DocOf(file), new PlainDoc() } : new[] { DocumentManager.DocOf(file) });
             host.Instrument.TweakMenuItem(item);
             Assert.True(item.Enabled);
             Assert.True(host.Instrument.HandleCmd(item));
@@ -344,6 +346,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             Assert.True(host.Instrument.HandleCmd(item));
             Assert.Empty(host.Instrument.TheExecutionService.RunningQueue);
             Assert.Equal("", host.App.CurrentContext);
+        }
+
+        private sealed class PlainDoc : IAppDoc
+        {
         }
 
         private static string MenuState(TestHost host)

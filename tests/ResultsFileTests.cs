@@ -272,6 +272,13 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
                          log.Select(s => s.Key));
             Assert.All(log.Take(4), s => Assert.Equal(new[] { "NotApplied" }, s.Value.Select(r => r[2])));
             Assert.Empty(log[4].Value);
+
+            // a cell-constant reply without the heat-flow reply: the calibration without its constant
+            var kcell = new DSCCmdGetCellConstantCalibrationResponse { GUID = Guid.NewGuid() };
+            kcell.KcellEntry.KCellT4P = 1.125f;
+            file = FileWith(Get(TA_DSC_CMD_EXTID.GET_KCELL_CALIBRATION, kcell));
+            var rows = Sections(file.GetCalibrationLog(file.GetRecords)).Single(s => s.Key == "CellConstantCalibration").Value;
+            Assert.DoesNotContain(rows, r => r[2] == "KCell" || r[2] == "NotApplied");
         }
 
         [Fact]

@@ -89,6 +89,12 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             Assert.Equal("µV", deltaT0.Units);
             Assert.Null(deltaT0.Associations);
 
+            // the T0 reversing and non-reversing heat flows, as the T1 ones
+            Assert.Equal(ThermalVariableConstants.Modulated_T0HeatFlowNonReversing,
+                signals.Get(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_FILTERED_NONREVERSING_HEATCAP_PRESPECIFIED_COND).VariableDisplay.Id);
+            Assert.Equal(ThermalVariableConstants.Modulated_T0ReversingHeatFlow,
+                signals.Get(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_FILTERED_REVERSING_HEATCAP_PRESPECIFIED_COND).VariableDisplay.Id);
+
             // a run's DATA records reach every variable the T-zero calibration reads
             var variables = Registrations(signals).Select(r => r.Value.VariableDisplay.Id).ToList();
             Assert.All(new[]
