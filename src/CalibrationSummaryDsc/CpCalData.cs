@@ -196,11 +196,19 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
         {
             // Built from an instrument response, so there is no source standard. An Unknown
             // placeholder with zero values and an empty table keeps SelectedStandard non-null.
-            SelectedStandard = new MercuryHeatCpStandard(DefaultStandardsEnum.Unknown, Resources.Unknown, 0, 0, new Dictionary<float, float>());
+            SelectedStandard = UnknownStandard();
         }
 
         public CpCalData()
         {
+        }
+
+        /// <summary>
+        /// The placeholder standard: Unknown, with zero values and an empty table.
+        /// </summary>
+        private static MercuryHeatCpStandard UnknownStandard()
+        {
+            return new MercuryHeatCpStandard(DefaultStandardsEnum.Unknown, Resources.Unknown, 0, 0, new Dictionary<float, float>());
         }
 
         public MercuryHeatCpStandard SelectedStandard
@@ -297,7 +305,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             // Layout is the base content followed by the standard. FastReadContent must read in
             // this same order. Without a standard, the Unknown placeholder is written in its place.
             base.FastWrite(writer, null);
-            (SelectedStandard ?? new MercuryHeatCpStandard(DefaultStandardsEnum.Unknown, Resources.Unknown, 0, 0, new Dictionary<float, float>())).WriteToBinary(writer, 0);
+            (SelectedStandard ?? UnknownStandard()).WriteToBinary(writer, 0);
         }
         
         private void FastReadContent(BinaryReader reader, IFastSerializationLog log, 

@@ -253,13 +253,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                     break;
             }
 
-            // Multi-sample is inferred from the concrete response type.
-            IsMultiSample =
-                instrumentResponse is DSCCmdGetMultiTZeroResponse ||
-                instrumentResponse is DSCCmdGetMultiTemperatureCalibrationResponse ||
-                instrumentResponse is DSCCmdGetMultiCellConstantCalibrationResponse ||
-                instrumentResponse is DSCCmdGetMultiSampleHeatCapacityCalibrationResponse ||
-                instrumentResponse is DSCCmdGetMultiSampleRevHeatCapacityCalibrationResponse;
+            IsMultiSample = IsMultiSampleResponse(instrumentResponse);
         }
 
         /// <summary>
@@ -279,12 +273,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             // from an instrument.
             Dependencies = new Dictionary<CalibrationTypes, Guid>();
 
-            IsMultiSample =
-                instrumentResponse is DSCCmdGetMultiTZeroResponse ||
-                instrumentResponse is DSCCmdGetMultiTemperatureCalibrationResponse ||
-                instrumentResponse is DSCCmdGetMultiCellConstantCalibrationResponse ||
-                instrumentResponse is DSCCmdGetMultiSampleHeatCapacityCalibrationResponse ||
-                instrumentResponse is DSCCmdGetMultiSampleRevHeatCapacityCalibrationResponse;
+            IsMultiSample = IsMultiSampleResponse(instrumentResponse);
         }
 
         /// <summary>
@@ -293,6 +282,18 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
         /// </summary>
         public DscCalData()
         {
+        }
+
+        /// <summary>
+        /// Multi-sample is inferred from the concrete response type.
+        /// </summary>
+        private static bool IsMultiSampleResponse(IMercuryCalibration instrumentResponse)
+        {
+            return instrumentResponse is DSCCmdGetMultiTZeroResponse ||
+                   instrumentResponse is DSCCmdGetMultiTemperatureCalibrationResponse ||
+                   instrumentResponse is DSCCmdGetMultiCellConstantCalibrationResponse ||
+                   instrumentResponse is DSCCmdGetMultiSampleHeatCapacityCalibrationResponse ||
+                   instrumentResponse is DSCCmdGetMultiSampleRevHeatCapacityCalibrationResponse;
         }
 
         /// <summary>

@@ -14,8 +14,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
         /// <summary>
         /// Quadratic fit of the T1 baseline, deltaT(uV) = A*T^2 + B*T + C with T the uncalibrated sample temperature
         /// (C), over the same data the straight-line T1 fit uses: the second-to-last zone, with the ramp turn-in and
-        /// turn-out trimmed (150 samples at the stored DefaultSamplingRate, 1500 points without it). Like the slope, the deltaT values
-        /// are scaled from V to uV. Too few points after the trim give A = B = C = 0.
+        /// turn-out trimmed (150 samples at the stored DefaultSamplingRate, 1500 points without it). Like the slope, the
+        /// deltaT values are scaled from V to uV. Too few points after the trim give A = B = C = 0.
         /// </summary>
         public static void GetT1QuadraticCoefficients(ResultsFile rf, out double A, out double B, out double C)
         {
