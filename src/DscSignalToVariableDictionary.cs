@@ -121,7 +121,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             // both with uncalibrated use and with temperature calibration.
             signalsService.Add(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_SAMPLE_UNC, variablesHandler,
                 ThermalVariableConstants.SampleTCUnc, "°C",
-                new DSCVariableAssociations(DSCSignalIds.KEY_SAMPLE_UNC) { HeatFlowType = new List<MercuryHeatFlowType>{MercuryHeatFlowType.Cp, MercuryHeatFlowType.Conventional}, CalibrationTypes = new List<CalibrationTypes> { CalibrationTypes.None, CalibrationTypes.Temperature } });//Sample TC uncorrected
+                new DSCVariableAssociations(DSCSignalIds.KEY_SAMPLE_UNC) { HeatFlowType = new List<MercuryHeatFlowType>{MercuryHeatFlowType.Cp, MercuryHeatFlowType.Conventional}, CalibrationTypes = new List<CalibrationTypes> { CalibrationTypes.None, CalibrationTypes.TempTransform } });//Sample TC uncorrected
 
             // The raw deltaT in µV is flagged for both normal users and service. It is one of the
             // few raw Qsh entries exposed to normal users.
@@ -225,7 +225,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             // Listed under None and Temperature, matching the uncorrected sample TC entry earlier.
             signalsService.Add(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_MDSC_DELTATUNCUVFILT, variablesHandler,
             ThermalVariableConstants.DeltaTUncUVFilt, "µV",
-            new DSCVariableAssociations(DSCSignalIds.KEY_MDSC_DELTATUNCUVFILT) { CalibrationTypes = new List<CalibrationTypes> { CalibrationTypes.None, CalibrationTypes.Temperature }, IsServiceDiagnostic = true }); //Uncorrected delta T filtered
+            new DSCVariableAssociations(DSCSignalIds.KEY_MDSC_DELTATUNCUVFILT) { CalibrationTypes = new List<CalibrationTypes> { CalibrationTypes.None, CalibrationTypes.TempTransform }, IsServiceDiagnostic = true }); //Uncorrected delta T filtered
 
             // The filtered deltaT in µV is required, though its uncorrected neighbours are not.
             signalsService.Add(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_MDSC_DELTAT_UVFILT, variablesHandler,
@@ -1100,7 +1100,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             // the HeatCapacity calibration. It is visible to normal users.
             signalsService.Add(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_UNCORR_REV_HEFT_PRESPECIFIED_FINAL, variablesHandler,
                 ThermalVariableConstants.Modulated_HeatCapacityReversingUncFinal, "mJ/°C",
-                new DSCVariableAssociations(DSCSignalIds.KEY_UNCORR_REV_HEFT_PRESPECIFIED_FINAL) { IsModulation = true, CalibrationTypes = new List<CalibrationTypes> { CalibrationTypes.HeatCapacity }, NormalUserPermitted = true }); 
+                new DSCVariableAssociations(DSCSignalIds.KEY_UNCORR_REV_HEFT_PRESPECIFIED_FINAL) { IsModulation = true, CalibrationTypes = new List<CalibrationTypes> { CalibrationTypes.DirectCp }, NormalUserPermitted = true }); 
 
             signalsService.Add(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_FILTERED_REVERSING_HEATFLOW_PRESPECIFIED_FINAL, variablesHandler,
                 ThermalVariableConstants.Modulated_ReversingHeatFlowFinal, "mW",

@@ -919,7 +919,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                 ICalibrationSummaryBase appliedT0Cal = null;
                 if(TestObject is object)
                 {
-                    appliedT0Cal = TestObject.AppliedCalibrations.FirstOrDefault(x => x.InstrumentResponse.CalibrationType == CalibrationTypes.TZERO);
+                    appliedT0Cal = TestObject.AppliedCalibrations.FirstOrDefault(x => x.InstrumentResponse.CalibrationType == CalibrationTypes.TZero);
                 }
                 record = getBucket.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_TZERO_CALIBRATION);
                 if (record is object)
@@ -982,7 +982,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             ICalibrationSummaryBase appliedTempCal = null;
             if (TestObject is object)
             {
-                appliedTempCal = TestObject.AppliedCalibrations.FirstOrDefault(x => x.InstrumentResponse.CalibrationType == CalibrationTypes.TEMPERATURE);
+                appliedTempCal = TestObject.AppliedCalibrations.FirstOrDefault(x => x.InstrumentResponse.CalibrationType == CalibrationTypes.TempTransform);
             }
 
             record = getBucket.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_TEMPERATURE_CALIBRATION);
@@ -1064,7 +1064,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             ICalibrationSummaryBase appliedKcellCal = null;
             if (TestObject is object)
             {
-                appliedKcellCal = TestObject.AppliedCalibrations.FirstOrDefault(x => x.InstrumentResponse.CalibrationType == CalibrationTypes.KCELL);
+                appliedKcellCal = TestObject.AppliedCalibrations.FirstOrDefault(x => x.InstrumentResponse.CalibrationType == CalibrationTypes.KCell);
             }
 
             record = getBucket.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_KCELL_CALIBRATION);
@@ -1182,7 +1182,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                 ICalibrationSummaryBase appliedDirectCpCal = null;
                 if (TestObject is object)
                 {
-                    appliedDirectCpCal = TestObject.AppliedCalibrations.FirstOrDefault(x => x.InstrumentResponse.CalibrationType == CalibrationTypes.CP);
+                    appliedDirectCpCal = TestObject.AppliedCalibrations.FirstOrDefault(x => x.InstrumentResponse.CalibrationType == CalibrationTypes.DirectCp);
                 }
 
                 record = getBucket.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_HEAT_CAPACITY_CALIBRATION);
@@ -1252,7 +1252,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             ICalibrationSummaryBase appliedRevCpCal = null;
             if (TestObject is object)
             {
-                appliedRevCpCal = TestObject.AppliedCalibrations.FirstOrDefault(x => x.InstrumentResponse.CalibrationType == CalibrationTypes.REVCP);
+                appliedRevCpCal = TestObject.AppliedCalibrations.FirstOrDefault(x => x.InstrumentResponse.CalibrationType == CalibrationTypes.RevCp);
             }
 
             record = getBucket.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_HEAT_CAPACITY_REV_CALIBRATION);

@@ -588,12 +588,12 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 				}
 				else
 				{
-					if (dsc.Cortex.Calibrations.ContainsKey(CalibrationTypes.DSC))
+					if (dsc.Cortex.Calibrations.ContainsKey(CalibrationTypes.TZero))
 					{
 						if (GetTestList(MercuryTestMode.CALIBRATION).
 							All(x => x.Key != test.TestType))
 						{
-							if (dsc.Cortex.GetCalibration(CalibrationTypes.DSC)
+							if (dsc.Cortex.GetCalibration(CalibrationTypes.TZero)
 								is DSCCmdGetTZeroCalibrationResponse)
 							{
 								var low = test.Procedure.GetLowestTempValue();
@@ -1383,7 +1383,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 			// When a DSC calibration is among the summaries, users at Admin level or below (by
 			// enum value) apply everything and always see errors. Other users have T1 summaries
 			// removed first.
-			if (summaries.Any(x => x.InstrumentResponse.CalibrationType == CalibrationTypes.DSC))
+			if (summaries.Any(x => x.InstrumentResponse.CalibrationType == CalibrationTypes.TZero))
 			{
 				if ((int)TheApplicationService.UserLevel <= (int)ApplicationUserLevel.Admin)
 				{
@@ -1774,18 +1774,18 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 			{
 				switch (type)
 				{
-					case CalibrationTypes.DSC:
+					case CalibrationTypes.TZero:
 					case CalibrationTypes.T1:
 						return new DscCalData(TheMercuryInstrument as IDSCInstrument, calRecord);
 
-					case CalibrationTypes.TempCal:
+					case CalibrationTypes.TempTransform:
 						return new TempCalData(this, calRecord);
 
 					case CalibrationTypes.KCell:
 						return new KcellCalData(this, calRecord);
 
-					case CalibrationTypes.HeatCapacityMod:
-					case CalibrationTypes.HeatCapacity:
+					case CalibrationTypes.RevCp:
+					case CalibrationTypes.DirectCp:
 						return new CpCalData(TheMercuryInstrument as IDSCInstrument, calRecord);
 					default:
 						break;
@@ -1808,21 +1808,21 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 		{
 			switch (type)
 			{
-				case CalibrationTypes.DSC:
+				case CalibrationTypes.TZero:
 				case CalibrationTypes.T1:
 					return new DscCalData(TheMercuryInstrument as IDSCInstrument, TheTestService, analysisFile, type);
 
 				case CalibrationTypes.KCell:
 					return new KcellCalData(TheMercuryInstrument as IDSCInstrument, TheTestService, analysisFile);
 
-				case CalibrationTypes.TempCal:
+				case CalibrationTypes.TempTransform:
 					return new TempCalData(TheMercuryInstrument as IDSCInstrument, TheTestService, analysisFile);
 
-				case CalibrationTypes.HeatCapacity:
-					return new CpCalData(TheMercuryInstrument as IDSCInstrument, TheTestService, analysisFile, CalibrationTypes.HeatCapacity);
+				case CalibrationTypes.DirectCp:
+					return new CpCalData(TheMercuryInstrument as IDSCInstrument, TheTestService, analysisFile, CalibrationTypes.DirectCp);
 
-				case CalibrationTypes.HeatCapacityMod:
-					return new CpCalData(TheMercuryInstrument as IDSCInstrument, TheTestService, analysisFile, CalibrationTypes.HeatCapacityMod);
+				case CalibrationTypes.RevCp:
+					return new CpCalData(TheMercuryInstrument as IDSCInstrument, TheTestService, analysisFile, CalibrationTypes.RevCp);
 
 				default: break;
 			}
@@ -1839,7 +1839,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
 			switch (type)
 			{
-				case CalibrationTypes.TempCal:
+				case CalibrationTypes.TempTransform:
 					result = new TempCalData(TheMercuryInstrument as IDSCInstrument, testservice);
 					success = result.FastRead(reader, null, null);
 					break;
@@ -1849,8 +1849,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 					success = result.FastRead(reader, null, null);
 					break;
 
-				case CalibrationTypes.HeatCapacity:
-				case CalibrationTypes.HeatCapacityMod:
+				case CalibrationTypes.DirectCp:
+				case CalibrationTypes.RevCp:
 					result = new CpCalData(TheMercuryInstrument as IDSCInstrument, testservice);
 					success = result.FastRead(reader, null, null);
 					break;

@@ -17,17 +17,13 @@ using CalroVex.MercuryCommonTestService;
 namespace CalroVex.MercuryCommonCalibrationService
 {
     /// <summary>
-    /// Calibration kinds. The files name one calibration in several vocabularies (the instrument's DSC, TempCal, KCell,
-    /// HeatCapacity, HeatCapacityMod; the device replies' TZero, TempTransform, DirectCp, RevCp; the summaries' *TYPE
-    /// and upper-case names): those are aliases of one value. The signal-association names are distinct.
+    /// Calibration kinds, one name each. The signal-association names (TotalHeatFlow, ReversingHeatFlow,
+    /// DirectHeatCapacity) are kinds of their own.
     /// </summary>
     public enum CalibrationTypes
     {
-        None = 0, T1, DSC, TempCal, KCell, HeatCapacity, HeatCapacityMod,
-        TZero = DSC, TempTransform = TempCal, DirectCp = HeatCapacity, RevCp = HeatCapacityMod,
-        TZEROTYPE = DSC, TZERO = DSC, Temperature = TempCal, TEMPERATURETYPE = TempCal, TEMPERATURE = TempCal,
-        KCELLTYPE = KCell, KCELL = KCell, HEATCAPACITYTYPE = HeatCapacity, CP = HeatCapacity, REVCP = HeatCapacityMod,
-        TotalHeatFlow = 7, ReversingHeatFlow, DirectHeatCapacity, HEATFLOWCURVESIMPLETZEROTYPE, Zero_RCond, Zero_Cp,
+        None = 0, T1, TZero, TempTransform, KCell, DirectCp, RevCp,
+        TotalHeatFlow, ReversingHeatFlow, DirectHeatCapacity, HEATFLOWCURVESIMPLETZEROTYPE, Zero_RCond, Zero_Cp,
         TzeroNormal, TzeroOrthogonal
     }
 

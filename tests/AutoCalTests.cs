@@ -15,14 +15,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
     public class AutoCalTests
     {
         [Theory]
-        [InlineData(CalibrationTypes.DSC)]
+        [InlineData(CalibrationTypes.TZero)]
         [InlineData(CalibrationTypes.T1)]
         public void AutoCalibrationAnalysesAndAppliesAfterItsLastRun(CalibrationTypes calibration)
         {
             var host = new TestHost();
             var guid = Guid.NewGuid();
             var queue = host.Instrument.TheExecutionService;
-            var tests = calibration == CalibrationTypes.DSC ? host.NewTZeroPair(guid)
+            var tests = calibration == CalibrationTypes.TZero ? host.NewTZeroPair(guid)
                 : new[] { host.NewTest(MercuryProcedureType.INITT1, autoCal: guid) };
             foreach (var test in tests)
                 queue.PushTest(test, MercuryTestStatus.RunningQueue);
@@ -31,7 +31,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             {
                 Assert.Empty(host.Device.DscCortex.Calibrations);
                 Assert.Same(test, queue.StartNext());
-                if (calibration == CalibrationTypes.DSC)
+                if (calibration == CalibrationTypes.TZero)
                     host.RunTZero(test);
                 else
                     host.RunT1Baseline(test);
@@ -64,7 +64,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             Assert.Same(tests[0], queue.StartNext());
             host.Run(tests[0], Melt(TestHost.IndiumOnset, TestHost.IndiumEnthalpy));
             Assert.True(host.Instrument.ContinueSequence(tests[0]));
-            var table = ((DSCCmdGetTemperatureCalibrationResponse)host.Device.DscCortex.GetCalibration(CalibrationTypes.TempCal)).TemperatureTableList.Single();
+            var table = ((DSCCmdGetTemperatureCalibrationResponse)host.Device.DscCortex.GetCalibration(CalibrationTypes.TempTransform)).TemperatureTableList.Single();
             Assert.Equal(TestHost.IndiumOnset, table.Measured, 2);
             Assert.Equal(indium.UserTemperature, table.Correct, 3);
 
@@ -96,8 +96,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             host.Run(test, run);
             Assert.True(host.Instrument.ContinueSequence(test));
 
-            var applied = (DSCCmdGetHeatCapacityCalibrationResponse)host.Device.DscCortex.GetCalibration(CalibrationTypes.HeatCapacity);
-            Assert.Equal(new[] { CalibrationTypes.HeatCapacity }, host.Device.DscCortex.Calibrations.Keys.ToArray());
+            var applied = (DSCCmdGetHeatCapacityCalibrationResponse)host.Device.DscCortex.GetCalibration(CalibrationTypes.DirectCp);
+            Assert.Equal(new[] { CalibrationTypes.DirectCp }, host.Device.DscCortex.Calibrations.Keys.ToArray());
             // Known over measured Cp from 10 degC above the equilibrate to the end of the ramp.
             Assert.InRange(applied.HeatCapacityTable.First().Temp, 10, 10.5);
             Assert.InRange(applied.HeatCapacityTable.Last().Temp, 199, 200);

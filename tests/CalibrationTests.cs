@@ -95,8 +95,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
         }
 
         [Theory]
-        [InlineData(LoginLevel.Operator, new[] { CalibrationTypes.DSC })]
-        [InlineData(LoginLevel.Service, new[] { CalibrationTypes.T1, CalibrationTypes.DSC })]
+        [InlineData(LoginLevel.Operator, new[] { CalibrationTypes.TZero })]
+        [InlineData(LoginLevel.Service, new[] { CalibrationTypes.T1, CalibrationTypes.TZero })]
         public void TZeroTransformGivesTheCellCoefficients(LoginLevel level, CalibrationTypes[] summaries)
         {
             var host = new TestHost(level);
@@ -169,7 +169,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             Assert.Equal(140, analysis.ScalarPool.MainBucket[ThermalScalarIds.LowerTempLimit].GetDouble(), 6);
             Assert.Equal(2100, analysis[0].Matrix.PointCount);
 
-            Assert.Equal(new[] { CalibrationTypes.KCell, CalibrationTypes.TempCal },
+            Assert.Equal(new[] { CalibrationTypes.KCell, CalibrationTypes.TempTransform },
                 analysis.AnalysisSummaries.Select(s => s.InstrumentResponse.CalibrationType).ToArray());
             var kcell = (DSCCmdGetCellConstantCalibrationResponse)analysis.AnalysisSummaries[0].InstrumentResponse;
             Assert.Equal(28.71 / row.KCellMeasured[MercuryHeatFlowType.T4P].Float, kcell.KcellEntry.KCellT4P, 4);
@@ -190,8 +190,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
         }
 
         [Theory]
-        [InlineData(MercuryProcedureType.HeatCapacity, CalibrationTypes.HeatCapacity)]
-        [InlineData(MercuryProcedureType.ModulatedHeatCapacity, CalibrationTypes.HeatCapacityMod)]
+        [InlineData(MercuryProcedureType.HeatCapacity, CalibrationTypes.DirectCp)]
+        [InlineData(MercuryProcedureType.ModulatedHeatCapacity, CalibrationTypes.RevCp)]
         public void HeatCapacityTransformGivesTheCalibrationFactor(MercuryProcedureType testType, CalibrationTypes summary)
         {
             var host = new TestHost();
@@ -260,7 +260,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             summary.SelectedStandard = null;    // as made from a run whose standard is no heat-capacity standard
 
             Assert.Null(((CpCalData)summary.Clone()).SelectedStandard);
-            var read = (CpCalData)host.Instrument.ReadDerivedCalSummary(CalibrationTypes.HeatCapacity, new BinaryReader(new MemoryStream(Write(summary))));
+            var read = (CpCalData)host.Instrument.ReadDerivedCalSummary(CalibrationTypes.DirectCp, new BinaryReader(new MemoryStream(Write(summary))));
             Assert.Equal(DefaultStandardsEnum.Unknown, read.SelectedStandard.Standard);
             Assert.Equal(summary.InstrumentResponse.GUID, read.InstrumentResponse.GUID);
         }
@@ -276,19 +276,19 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
                 HeatCapacityTableRows = 1
             });
 
-            var copy = (DscCalData)((DscCalData)host.Instrument.CreateCalSummaryFromInstrument(CalibrationTypes.HeatCapacity)).Clone();
+            var copy = (DscCalData)((DscCalData)host.Instrument.CreateCalSummaryFromInstrument(CalibrationTypes.DirectCp)).Clone();
             Assert.True(copy.IsMultiSample);
             var bytes = Write(copy);
             host.Device.IsMultiSample = false;
-            var read = (DscCalData)host.Instrument.ReadDerivedCalSummary(CalibrationTypes.HeatCapacity, new BinaryReader(new MemoryStream(bytes)));
+            var read = (DscCalData)host.Instrument.ReadDerivedCalSummary(CalibrationTypes.DirectCp, new BinaryReader(new MemoryStream(bytes)));
             Assert.True(read.IsMultiSample);
             Assert.Equal(1.02f, ((DSCCmdGetMultiSampleHeatCapacityCalibrationResponse)read.InstrumentResponse).HeatCapacityTable.Single().CpB);
             Assert.Equal(bytes, Write(read));
         }
 
         [Theory]
-        [InlineData(LoginLevel.Operator, new[] { CalibrationTypes.DSC })]
-        [InlineData(LoginLevel.Admin, new[] { CalibrationTypes.T1, CalibrationTypes.DSC })]
+        [InlineData(LoginLevel.Operator, new[] { CalibrationTypes.TZero })]
+        [InlineData(LoginLevel.Admin, new[] { CalibrationTypes.T1, CalibrationTypes.TZero })]
         public void ApplyCalibrationSendsTheSummariesAllowedToTheUser(LoginLevel level, CalibrationTypes[] applied)
         {
             var host = new TestHost(LoginLevel.Service);

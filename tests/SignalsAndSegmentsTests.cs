@@ -69,7 +69,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             var a = Assert.IsType<DSCVariableAssociations>(sampleUnc.Associations);
             Assert.Equal(new List<InstrumentType> { InstrumentType.M3_DSC }, a.InstrumentTypes);
             Assert.Equal(new List<MercuryHeatFlowType> { MercuryHeatFlowType.Cp, MercuryHeatFlowType.Conventional }, a.HeatFlowType);
-            Assert.Equal(new List<CalibrationTypes> { CalibrationTypes.None, CalibrationTypes.Temperature }, a.CalibrationTypes);
+            Assert.Equal(new List<CalibrationTypes> { CalibrationTypes.None, CalibrationTypes.TempTransform }, a.CalibrationTypes);
 
             // the overload without a unit, and the default heat-flow modes
             var time = signals.Get(MercuryInstrumentTypes.DscDtaMercury, (int)DSCSignalIds.KEY_EXPT_APP_TIME);

@@ -43,7 +43,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             Guid instrumentResponseGUID;
 
             //build the instrument response
-            if (type == CalibrationTypes.HEATCAPACITYTYPE)                   
+            if (type == CalibrationTypes.DirectCp)                   
             {
                 if (((DSCInstrument)instrumentService).IsMultiSample)
                 {
@@ -148,15 +148,15 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             }
 
             //fill in the dependencies
-            if (type == CalibrationTypes.HEATCAPACITYTYPE)
+            if (type == CalibrationTypes.DirectCp)
             {
                 // All three dependency ids come from scalars in the main bucket. A missing or
                 // malformed id string fails here through the casts or the Guid constructor.
                 Dependencies = new Dictionary<CalibrationTypes, Guid>()
                 {
-                    {CalibrationTypes.TZEROTYPE, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TZereoCalId]).GetString())},
-                    {CalibrationTypes.TEMPERATURETYPE, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TempCalId]).GetString())},
-                    {CalibrationTypes.KCELLTYPE, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.KCellCalId]).GetString())}
+                    {CalibrationTypes.TZero, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TZereoCalId]).GetString())},
+                    {CalibrationTypes.TempTransform, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TempCalId]).GetString())},
+                    {CalibrationTypes.KCell, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.KCellCalId]).GetString())}
                 };
             }
             else
@@ -166,14 +166,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                 // calibration instead of Tzero. Both read the same scalar id.
                 if (SelectedHeatFlowType != MercuryHeatFlowType.TWOSENSORVTFORMULATIONTYPE)
                 {
-                    Dependencies.Add(CalibrationTypes.TZEROTYPE, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TZereoCalId]).GetString()));
+                    Dependencies.Add(CalibrationTypes.TZero, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TZereoCalId]).GetString()));
                 }
                 else
                 {
                     Dependencies.Add(CalibrationTypes.HEATFLOWCURVESIMPLETZEROTYPE, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TZereoCalId]).GetString()));
                 }
-                Dependencies.Add(CalibrationTypes.TEMPERATURETYPE, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TempCalId]).GetString()));
-                Dependencies.Add(CalibrationTypes.KCELLTYPE, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.KCellCalId]).GetString()));
+                Dependencies.Add(CalibrationTypes.TempTransform, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TempCalId]).GetString()));
+                Dependencies.Add(CalibrationTypes.KCell, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.KCellCalId]).GetString()));
             }
 
             // The response GUID comes from the procedure metadata when it parses to a non-empty

@@ -33,7 +33,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
       /// Constructor that also sets the CalibrationType to Temperature calibration.
       /// </summary>
       public TempCalData(IDSCInstrument instrumentService, ITestService testService, ResultsFile analysisFile)
-         : base(instrumentService, testService, analysisFile, CalibrationTypes.Temperature)
+         : base(instrumentService, testService, analysisFile, CalibrationTypes.TempTransform)
       {
          // The cast gives null if "TempCalRows" is missing or holds another type.
          // FillResponseWithAverageApplied then skips its work and returns an empty list, so the

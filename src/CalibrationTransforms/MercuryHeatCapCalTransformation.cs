@@ -88,7 +88,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
         {
             // The modulated flag is set in Transform, so this must run after Transform to pick the
             // reversing calibration type.
-            ICalibrationSummaryBase cs = instrument.CreateSpecificCalSummary(mDSCFlag ? CalibrationTypes.HeatCapacityMod : CalibrationTypes.HeatCapacity, file);
+            ICalibrationSummaryBase cs = instrument.CreateSpecificCalSummary(mDSCFlag ? CalibrationTypes.RevCp : CalibrationTypes.DirectCp, file);
             if (cs == null)
                 return false;
             file.AnalysisSummaries = new List<ICalibrationSummaryBase> { cs };

@@ -278,7 +278,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             }
 
             ICalibrationSummaryBase t4;
-            t4= instrument.CreateSpecificCalSummary(CalibrationTypes.TempCal, (ResultsFile)file);
+            t4= instrument.CreateSpecificCalSummary(CalibrationTypes.TempTransform, (ResultsFile)file);
             if (t4 == null)
             {
                 return false;
