@@ -216,7 +216,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
             // When no heat flow reply exists, the type stays unknown, and the reference rows
             // guarded below are left out.
-            var heatFlow = MercuryHeatFlowType.TA_DSC_UNKNOWN_HEATFLOW;
+            var heatFlow = MercuryHeatFlowType.Unknown;
             var heatFlowResponse = new DSCCmdGetHeatFlowTypeResponse();
             record = getBucket.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_HEATFLOW);
             if (record != null)
@@ -245,13 +245,13 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                     retParameters.Add(new[] { AppResources.SampleMass, $"{dscSetup.SampleSize} {AppResources.mg}", "SampleMass" });      //Localized
                     // This depends on enum order: T4P and every value declared after it, such as
                     // T4PX, show the reference size and reference pan mass. T1 and T4 do not.
-                    if (heatFlow >= MercuryHeatFlowType.TA_DSC_T4P)
+                    if (heatFlow >= MercuryHeatFlowType.T4P)
                     {
                         retParameters.Add(new[] { AppResources.ReferenceSize, $"{dscSetup.ReferenceSize} {AppResources.mg}", "ReferenceSize" });      //Localized
                     }
                     retParameters.Add(new[] { AppResources.SamplePanMass, $"{dscSetup.SamplePanMass} {AppResources.mg}", "SamplePanMass" });      //Localized
                     retParameters.Add(new[] { AppResources.SamplePanNumber, dscSetup.SamplePanNumberToLoad.ToString(CultureInfo.CurrentCulture), "SamplePanNumber" });      //Localized
-                    if (heatFlow >= MercuryHeatFlowType.TA_DSC_T4P)
+                    if (heatFlow >= MercuryHeatFlowType.T4P)
                     {
                         retParameters.Add(new[] { AppResources.ReferencePanMass, $"{dscSetup.ReferencePanMass} {AppResources.mg}", "ReferencePanMass" }); //Localized
                     }
@@ -400,16 +400,16 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                 heatFlow = heatFlowResponse.HeatFlowType;
                 switch (heatFlow)
                 {
-                    case MercuryHeatFlowType.TA_DSC_T1:
+                    case MercuryHeatFlowType.T1:
                         retParameters.Add(new[] { AppResources.SelectedHeatFlow, AppResources.T1, "SelectedHeatFlow" });      //localized
                         break;
-                    case MercuryHeatFlowType.TA_DSC_T4:
+                    case MercuryHeatFlowType.T4:
                         retParameters.Add(new[] { AppResources.SelectedHeatFlow, AppResources.T4, "SelectedHeatFlow" });      //localized
                         break;
-                    case MercuryHeatFlowType.TA_DSC_T4P:
+                    case MercuryHeatFlowType.T4P:
                         retParameters.Add(new[] { AppResources.SelectedHeatFlow, AppResources.T4P, "SelectedHeatFlow" });      //localized
                         break;
-                    case MercuryHeatFlowType.TA_DSC_T4PX:
+                    case MercuryHeatFlowType.T4PX:
                         // T4PX has no resource of its own and is shown as the T4P text followed by
                         // "X".
                         retParameters.Add(new[] { AppResources.SelectedHeatFlow, AppResources.T4P + "X", "SelectedHeatFlow" });      //localized
@@ -440,7 +440,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             }
 
             //T4PX Factor Applied
-            if (heatFlowResponse is object && heatFlowResponse.HeatFlowType == MercuryHeatFlowType.TA_DSC_T4PX)
+            if (heatFlowResponse is object && heatFlowResponse.HeatFlowType == MercuryHeatFlowType.T4PX)
             {
                 var panResistFactor = new DSCCmdGetPanResistanceFactorResponse();
                 record = getBucket.FirstOrDefault(x => x.Substatus == (uint)MercuryCmdExtIds.TA_CMD_EXTID_DSC_GET_PAN_RESISTANCE_FACTOR);
@@ -1106,8 +1106,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                         // are added.
                         switch (Enum.TryParse(ThermalCommonUI.ScalarFormHelper.FromScalarStr(ScalarPool.MainBucket, ThermalScalarIds.SelectHeatFlow), out MercuryHeatFlowType selectedHeatFlow) ? selectedHeatFlow : MercuryHeatFlowType.Unknown)
                         {
-                            case MercuryHeatFlowType.TA_DSC_T4P:
-                            case MercuryHeatFlowType.TA_DSC_T4PX:
+                            case MercuryHeatFlowType.T4P:
+                            case MercuryHeatFlowType.T4PX:
                                 // A cell constant of exactly 1 is shown as not applied. Any other
                                 // value is printed, and in that case the onset slope is printed as
                                 // well.
@@ -1120,14 +1120,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                                     retParameters.Add(new[] { AppResources.OnsetSlope, (kcellCal.KcellEntry.OnsetSlopeT4P * 1000).ToString(CultureInfo.CurrentCulture) + " " + AppResources.mW + "/" + AppResources.DegreesC, "KCellSlope" });   //Localized
                                 }
                                 break;
-                            case MercuryHeatFlowType.TA_DSC_T4:
+                            case MercuryHeatFlowType.T4:
                                 retParameters.Add(kcellCal.KcellEntry.KCellT4 == 1 ? new[] { AppResources.T4KCell, AppResources.NotApplied, "KCell" } : new[] { AppResources.T4KCell, kcellCal.KcellEntry.KCellT4.ToString(CultureInfo.CurrentCulture), "KCell" });
                                 if (kcellCal.KcellEntry.KCellT4 != 1)
                                 {
                                     retParameters.Add(new[] { AppResources.OnsetSlope, (kcellCal.KcellEntry.OnsetSlopeT4 * 1000).ToString(CultureInfo.CurrentCulture) + " " + AppResources.mW + "/" + AppResources.DegreesC, "KCellSlope" });   //Localized
                                 }
                                 break;
-                            case MercuryHeatFlowType.TA_DSC_T1:
+                            case MercuryHeatFlowType.T1:
                                 retParameters.Add(kcellCal.KcellEntry.KCellT1 == 1 ? new[] { AppResources.T1KCell, AppResources.NotApplied, "KCell" } : new[] { AppResources.T1KCell, kcellCal.KcellEntry.KCellT1.ToString(CultureInfo.CurrentCulture), "KCell" });
                                 if (kcellCal.KcellEntry.KCellT1 != 1)
                                 {
@@ -1785,16 +1785,16 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                                 float onsetSlope = float.NaN;
                                 switch (heatFlowResponse.HeatFlowType)
                                 {
-                                    case MercuryHeatFlowType.TA_DSC_T1:
+                                    case MercuryHeatFlowType.T1:
                                         kCell = kcellCalResponse.KcellEntry.KCellT1;
                                         onsetSlope = kcellCalResponse.KcellEntry.OnsetSlopeT1;
                                         break;
-                                    case MercuryHeatFlowType.TA_DSC_T4:
+                                    case MercuryHeatFlowType.T4:
                                         kCell = kcellCalResponse.KcellEntry.KCellT4;
                                         onsetSlope = kcellCalResponse.KcellEntry.OnsetSlopeT4;
                                         break;
-                                    case MercuryHeatFlowType.TA_DSC_T4P:
-                                    case MercuryHeatFlowType.TA_DSC_T4PX:
+                                    case MercuryHeatFlowType.T4P:
+                                    case MercuryHeatFlowType.T4PX:
                                         kCell = kcellCalResponse.KcellEntry.KCellT4P;
                                         onsetSlope = kcellCalResponse.KcellEntry.OnsetSlopeT4P;
                                         break;

@@ -70,19 +70,19 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                     // later step.
                     MercuryHeatFlowType heatFlowType = (MercuryHeatFlowType)Enum.Parse(typeof(MercuryHeatFlowType),
                         ((SuperValue) scalarPool[ThermalScalarIds.SelectHeatFlow]).GetString());
-                    if (heatFlowType == MercuryHeatFlowType.HeatFlowT1)
+                    if (heatFlowType == MercuryHeatFlowType.T1)
                     {
                         tempVarId = ThermalVariableConstants.SampleTCUncalib;
                         hfVarId = ThermalVariableConstants.NormalizedHeatFlowT1Filt;
                     }
-                    else if (heatFlowType == MercuryHeatFlowType.HeatFlowT4)
+                    else if (heatFlowType == MercuryHeatFlowType.T4)
                     {
                         tempVarId = ThermalVariableConstants.SampleTCUncalib;
                         hfVarId = ThermalVariableConstants.NormalizedHeatFlowT4Filt;
                     }
                     // This is a separate if, not an else-if, but the three types are exclusive, so
                     // at most one branch assigns. T4P restates the defaults set above.
-                    if (heatFlowType == MercuryHeatFlowType.HeatFlowT4P)
+                    if (heatFlowType == MercuryHeatFlowType.T4P)
                     {
                         tempVarId = ThermalVariableConstants.SamplePanTCUncalib;
                         hfVarId = ThermalVariableConstants.NormalizedHeatFlowT4PFilt;

@@ -15,18 +15,12 @@ using CalroVex.MercuryDeviceSupport;
 namespace CalroVex.InstrumentSupport
 {
     /// <summary>Heat-flow types. T1 &lt; T4 &lt; T4P &lt; T4PX (the files compare with &gt;= T4P), T4P = 3 (the print helper
-    /// compares with (MercuryHeatFlowType)3). The files name the
-    /// instrument's heat-flow type in several vocabularies that never meet in one switch: the device reply's TA_DSC_*,
-    /// the selected-heat-flow scalar's HeatFlowT*, Uni (single sensor) and the cell-constant summary's BaseTAZ / SingleSlope /
-    /// DualSlope (its T4P / T4 / T1 columns, filled from the temperature calibration's T4P / T4 / T1 rows) are the same
-    /// values.</summary>
+    /// compares with (MercuryHeatFlowType)3).</summary>
     public enum MercuryHeatFlowType
     {
         Unknown = 0, T1 = 1, T4 = 2, T4P = 3, T4PX = 4,
         Standard, FastStatic, FastDynamic, FastStep, Cp, Conventional, RawSample, TWOSENSORVTFORMULATIONTYPE,
-        RCond, Exothermic_Down_Pos, SignalSeparate,
-        TA_DSC_UNKNOWN_HEATFLOW = Unknown, TA_DSC_T1 = T1, TA_DSC_T4 = T4, TA_DSC_T4P = T4P, TA_DSC_T4PX = T4PX,
-        HeatFlowT1 = T1, HeatFlowT4 = T4, HeatFlowT4P = T4P, Uni = T1, BaseTAZ = T4P, SingleSlope = T4, DualSlope = T1
+        RCond, Exothermic_Down_Pos, SignalSeparate
     }
 
     /// <summary>Test (procedure) types. The plug-in names one calibration test type differently in different places:

@@ -218,7 +218,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             SelectedHeatFlowType = theMercuryInstrument.DscCortex.HeatFlowType;
 
             // check dependencies
-            var dependencyType = SelectedHeatFlowType == MercuryHeatFlowType.Uni ? CalibrationTypes.T1 : CalibrationTypes.TZero;
+            var dependencyType = SelectedHeatFlowType == MercuryHeatFlowType.T1 ? CalibrationTypes.T1 : CalibrationTypes.TZero;
 
             // Dependencies are set only when every prerequisite exists on the instrument.
             // Otherwise they stay as the base class left them, and TZero and T1 get none here.

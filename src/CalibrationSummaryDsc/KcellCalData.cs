@@ -133,7 +133,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             Dependencies = new Dictionary<CalibrationTypes, Guid>
             {
                 {
-                    SelectedHeatFlowType != MercuryHeatFlowType.DualSlope ? CalibrationTypes.TzeroNormal : CalibrationTypes.TzeroOrthogonal, 
+                    SelectedHeatFlowType != MercuryHeatFlowType.T1 ? CalibrationTypes.TzeroNormal : CalibrationTypes.TzeroOrthogonal, 
                     new Guid(bucket[ThermalScalarIds.TZereoCalId].GetString())
                 }
             };
@@ -193,15 +193,15 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                     KCellMeasured = new Dictionary<MercuryHeatFlowType, FloatPropertyChangeWrapper>
                     {
                         {
-                            MercuryHeatFlowType.BaseTAZ, 
+                            MercuryHeatFlowType.T4P, 
                             new FloatPropertyChangeWrapper {Float = response.KcellEntry.KCellT4P}
                         },
                         {
-                            MercuryHeatFlowType.SingleSlope, 
+                            MercuryHeatFlowType.T4, 
                             new FloatPropertyChangeWrapper {Float = response.KcellEntry.KCellT4}
                         },
                         {
-                            MercuryHeatFlowType.DualSlope, 
+                            MercuryHeatFlowType.T1, 
                             new FloatPropertyChangeWrapper {Float = response.KcellEntry.KCellT1}
                         }
                     },
@@ -344,17 +344,17 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                                         // measured 28.0 and 29.0 gives 1.016 and 0.981, so the
                                         // average is 0.999.
                                         kCellT4P += analysis.Standard.UserEnthalpy /
-                                                    analysis.KCellMeasured[MercuryHeatFlowType.BaseTAZ].Float;
+                                                    analysis.KCellMeasured[MercuryHeatFlowType.T4P].Float;
                                         kCellT4 += analysis.Standard.UserEnthalpy /
-                                                   analysis.KCellMeasured[MercuryHeatFlowType.SingleSlope].Float;
+                                                   analysis.KCellMeasured[MercuryHeatFlowType.T4].Float;
                                         kCellT1 += analysis.Standard.UserEnthalpy /
-                                                   analysis.KCellMeasured[MercuryHeatFlowType.DualSlope].Float;
+                                                   analysis.KCellMeasured[MercuryHeatFlowType.T1].Float;
 
                                         slopeT4P +=
-                                            analysis.OnsetSlope[MercuryHeatFlowType.BaseTAZ].Float;
+                                            analysis.OnsetSlope[MercuryHeatFlowType.T4P].Float;
                                         slopeT4 +=
-                                            analysis.OnsetSlope[MercuryHeatFlowType.SingleSlope].Float;
-                                        slopeT1 += analysis.OnsetSlope[MercuryHeatFlowType.DualSlope].Float;
+                                            analysis.OnsetSlope[MercuryHeatFlowType.T4].Float;
+                                        slopeT1 += analysis.OnsetSlope[MercuryHeatFlowType.T1].Float;
                                         count++;
                                     }
                                 }
@@ -378,19 +378,19 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                                     KCellMeasured = new Dictionary<MercuryHeatFlowType, FloatPropertyChangeWrapper>
                                     {
                                         {
-                                            MercuryHeatFlowType.BaseTAZ, new FloatPropertyChangeWrapper
+                                            MercuryHeatFlowType.T4P, new FloatPropertyChangeWrapper
                                             {
                                                 Float = standardSelected.UserEnthalpy / kCellPoint.KcellT4P
                                             }
                                         },
                                         {
-                                            MercuryHeatFlowType.SingleSlope, new FloatPropertyChangeWrapper
+                                            MercuryHeatFlowType.T4, new FloatPropertyChangeWrapper
                                             {
                                                 Float = standardSelected.UserEnthalpy / kCellPoint.KcellT4
                                             }
                                         },
                                         {
-                                            MercuryHeatFlowType.DualSlope, new FloatPropertyChangeWrapper
+                                            MercuryHeatFlowType.T1, new FloatPropertyChangeWrapper
                                             {
                                                 Float = standardSelected.UserEnthalpy / kCellPoint.KcellT1
                                             }
@@ -399,19 +399,19 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                                     OnsetSlope = new Dictionary<MercuryHeatFlowType, FloatPropertyChangeWrapper>
                                     {
                                         {
-                                            MercuryHeatFlowType.BaseTAZ, new FloatPropertyChangeWrapper
+                                            MercuryHeatFlowType.T4P, new FloatPropertyChangeWrapper
                                             {
                                                 Float = kCellPoint.OnsetSlopeT4P
                                             }
                                         },
                                         {
-                                            MercuryHeatFlowType.SingleSlope, new FloatPropertyChangeWrapper
+                                            MercuryHeatFlowType.T4, new FloatPropertyChangeWrapper
                                             {
                                                 Float = kCellPoint.OnsetSlopeT4
                                             }
                                         },
                                         {
-                                            MercuryHeatFlowType.DualSlope, new FloatPropertyChangeWrapper
+                                            MercuryHeatFlowType.T1, new FloatPropertyChangeWrapper
                                             {
                                                 Float = kCellPoint.OnsetSlopeT1
                                             }
@@ -448,12 +448,12 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             {
                 if (analysis.ApplyKCell)
                 {
-                    kCellT4P += analysis.Standard.UserEnthalpy / analysis.KCellMeasured[MercuryHeatFlowType.BaseTAZ].Float;
-                    kCellT4 += analysis.Standard.UserEnthalpy / analysis.KCellMeasured[MercuryHeatFlowType.SingleSlope].Float;
-                    kCellT1 += analysis.Standard.UserEnthalpy / analysis.KCellMeasured[MercuryHeatFlowType.DualSlope].Float;
-                    slopeT4P += analysis.OnsetSlope[MercuryHeatFlowType.BaseTAZ].Float;
-                    slopeT4 += analysis.OnsetSlope[MercuryHeatFlowType.SingleSlope].Float;
-                    slopeT1 += analysis.OnsetSlope[MercuryHeatFlowType.DualSlope].Float;
+                    kCellT4P += analysis.Standard.UserEnthalpy / analysis.KCellMeasured[MercuryHeatFlowType.T4P].Float;
+                    kCellT4 += analysis.Standard.UserEnthalpy / analysis.KCellMeasured[MercuryHeatFlowType.T4].Float;
+                    kCellT1 += analysis.Standard.UserEnthalpy / analysis.KCellMeasured[MercuryHeatFlowType.T1].Float;
+                    slopeT4P += analysis.OnsetSlope[MercuryHeatFlowType.T4P].Float;
+                    slopeT4 += analysis.OnsetSlope[MercuryHeatFlowType.T4].Float;
+                    slopeT1 += analysis.OnsetSlope[MercuryHeatFlowType.T1].Float;
                     count++;
                 }
             }
@@ -474,21 +474,21 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                 KCellMeasured = new Dictionary<MercuryHeatFlowType, FloatPropertyChangeWrapper>
                 {
                     {
-                        MercuryHeatFlowType.BaseTAZ, new FloatPropertyChangeWrapper
+                        MercuryHeatFlowType.T4P, new FloatPropertyChangeWrapper
                         {
                             Float = KCellInputAnalysis[mercuryStandard.Key].FirstOrDefault().Standard
                                 .UserEnthalpy / response.KcellEntry.KCellT4P
                         }
                     },
                     {
-                        MercuryHeatFlowType.SingleSlope, new FloatPropertyChangeWrapper
+                        MercuryHeatFlowType.T4, new FloatPropertyChangeWrapper
                         {
                             Float = KCellInputAnalysis[mercuryStandard.Key].FirstOrDefault().Standard
                                 .UserEnthalpy / response.KcellEntry.KCellT4
                         }
                     },
                     {
-                        MercuryHeatFlowType.DualSlope, new FloatPropertyChangeWrapper
+                        MercuryHeatFlowType.T1, new FloatPropertyChangeWrapper
                         {
                             Float = KCellInputAnalysis[mercuryStandard.Key].FirstOrDefault().Standard
                                 .UserEnthalpy / response.KcellEntry.KCellT1
@@ -498,19 +498,19 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                 OnsetSlope = new Dictionary<MercuryHeatFlowType, FloatPropertyChangeWrapper>
                 {
                     {
-                        MercuryHeatFlowType.BaseTAZ, new FloatPropertyChangeWrapper
+                        MercuryHeatFlowType.T4P, new FloatPropertyChangeWrapper
                         {
                             Float = response.KcellEntry.OnsetSlopeT4P
                         }
                     },
                     {
-                        MercuryHeatFlowType.SingleSlope, new FloatPropertyChangeWrapper
+                        MercuryHeatFlowType.T4, new FloatPropertyChangeWrapper
                         {
                             Float = response.KcellEntry.OnsetSlopeT4
                         }
                     },
                     {
-                        MercuryHeatFlowType.DualSlope, new FloatPropertyChangeWrapper
+                        MercuryHeatFlowType.T1, new FloatPropertyChangeWrapper
                         {
                             Float = response.KcellEntry.OnsetSlopeT1
                         }

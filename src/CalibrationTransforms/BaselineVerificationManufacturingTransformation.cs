@@ -245,7 +245,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 						passed &= resultT1 == (int) TestResult.Pass;
 						}
 
-					passed &= (heatFlow >= MercuryHeatFlowType.TA_DSC_T4P ? resultT4P : resultT4) == (int) TestResult.Pass;
+					passed &= (heatFlow >= MercuryHeatFlowType.T4P ? resultT4P : resultT4) == (int) TestResult.Pass;
 					}
 
 				file.FullFileName = "[override]" + Path.GetFileNameWithoutExtension(input.FullFileName) + FileNameModifier + (passed ? PassText : FailText).TrimEnd();
