@@ -19,8 +19,7 @@ namespace CalroVex.InstrumentSupport
     public enum MercuryHeatFlowType
     {
         Unknown = 0, T1 = 1, T4 = 2, T4P = 3, T4PX = 4,
-        Standard, FastStatic, FastDynamic, FastStep, Cp, Conventional, RawSample, TWOSENSORVTFORMULATIONTYPE,
-        RCond, Exothermic_Down_Pos, SignalSeparate
+        Standard, FastStatic, FastDynamic, FastStep, Cp, Conventional, RawSample, SignalSeparate
     }
 
     /// <summary>Test (procedure) types. The plug-in names one calibration test type differently in different places:

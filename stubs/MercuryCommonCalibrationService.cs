@@ -23,8 +23,7 @@ namespace CalroVex.MercuryCommonCalibrationService
     public enum CalibrationTypes
     {
         None = 0, T1, TZero, TempTransform, KCell, DirectCp, RevCp,
-        TotalHeatFlow, ReversingHeatFlow, DirectHeatCapacity, HEATFLOWCURVESIMPLETZEROTYPE, Zero_RCond, Zero_Cp,
-        TzeroNormal, TzeroOrthogonal
+        TotalHeatFlow, ReversingHeatFlow, DirectHeatCapacity
     }
 
     public interface ICalibrationSummaryBase : IVeryFastSerializable

@@ -162,15 +162,15 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             else
             {
                 Dependencies = new Dictionary<CalibrationTypes, Guid>();
-                // The two-sensor formulation depends on the simple Tzero heat flow curve
-                // calibration instead of Tzero. Both read the same scalar id.
-                if (SelectedHeatFlowType != MercuryHeatFlowType.TWOSENSORVTFORMULATIONTYPE)
+                // T1 heat flow depends on the T1 calibration instead of Tzero. Both read the
+                // same scalar id.
+                if (SelectedHeatFlowType != MercuryHeatFlowType.T1)
                 {
                     Dependencies.Add(CalibrationTypes.TZero, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TZereoCalId]).GetString()));
                 }
                 else
                 {
-                    Dependencies.Add(CalibrationTypes.HEATFLOWCURVESIMPLETZEROTYPE, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TZereoCalId]).GetString()));
+                    Dependencies.Add(CalibrationTypes.T1, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TZereoCalId]).GetString()));
                 }
                 Dependencies.Add(CalibrationTypes.TempTransform, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TempCalId]).GetString()));
                 Dependencies.Add(CalibrationTypes.KCell, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.KCellCalId]).GetString()));

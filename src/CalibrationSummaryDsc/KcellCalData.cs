@@ -133,7 +133,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             Dependencies = new Dictionary<CalibrationTypes, Guid>
             {
                 {
-                    SelectedHeatFlowType != MercuryHeatFlowType.T1 ? CalibrationTypes.TzeroNormal : CalibrationTypes.TzeroOrthogonal, 
+                    SelectedHeatFlowType != MercuryHeatFlowType.T1 ? CalibrationTypes.TZero : CalibrationTypes.T1, 
                     new Guid(bucket[ThermalScalarIds.TZereoCalId].GetString())
                 }
             };

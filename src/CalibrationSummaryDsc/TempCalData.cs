@@ -53,7 +53,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
          Dependencies = new Dictionary<CalibrationTypes, Guid>
          {
             {
-               SelectedHeatFlowType == MercuryHeatFlowType.RCond ? CalibrationTypes.Zero_RCond : CalibrationTypes.Zero_Cp,
+               SelectedHeatFlowType == MercuryHeatFlowType.T1 ? CalibrationTypes.T1 : CalibrationTypes.TZero,
                new Guid(((SuperValue)mainBucket[ThermalScalarIds.TZereoCalId]).GetString())
             }
          };

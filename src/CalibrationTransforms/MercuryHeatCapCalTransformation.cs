@@ -374,9 +374,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             //set tZeroCalId
             string tZeroGuid = GetTzeroGuidFromFile((ResultsFileMercuryDSC)results[0]);
             string tOnsetGuid = GetT1GuidFromFile((ResultsFileMercuryDSC)results[0]);
-            // Exothermic-down-positive heat flow links the T1 calibration id. Every other heat
-            // flow type links the Tzero id.
-            string tZeroSelection = GetHeatFlowFromFile((ResultsFileMercuryDSC)results[0]) == MercuryHeatFlowType.Exothermic_Down_Pos ? tOnsetGuid : tZeroGuid;
+            // T1 heat flow links the T1 calibration id. Every other heat flow type links the
+            // Tzero id.
+            string tZeroSelection = GetHeatFlowFromFile((ResultsFileMercuryDSC)results[0]) == MercuryHeatFlowType.T1 ? tOnsetGuid : tZeroGuid;
             sb[ThermalScalarIds.TZereoCalId].SetValue(tZeroSelection);
             sb[ThermalScalarIds.ExperimentId].SetValue(experimentId);
             sb[ThermalScalarIds.CalibrationId].SetValue(calId);
