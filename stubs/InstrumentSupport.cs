@@ -22,11 +22,7 @@ namespace CalroVex.InstrumentSupport
         Standard, FastStatic, FastDynamic, FastStep, Cp, Conventional, RawSample, SignalSeparate
     }
 
-    /// <summary>Test (procedure) types. The plug-in names one calibration test type differently in different places:
-    /// a test's type picks its auto-calibration (INITTZERO, INITT1, DscTemperatureCalibration, MS_HEATCAP_MANUAL_EDIT /
-    /// MODULATED_EDIT, StabilityVerification) and its zones in InitializeZone, while the transformation that auto-calibration
-    /// runs checks the same test's type under another name (TZeroCalibration, and TZERO for the rest of the T-zero group;
-    /// Tzero; TemperatureCalibration; HeatCapacity / ModulatedHeatCapacity; Stability). Those names are aliases.</summary>
+    /// <summary>Test (procedure) types.</summary>
     public enum MercuryProcedureType
     {
         Unknown = 0, INITT1, INITTZERO, MS_HEATCAP_STABILITY_EDIT, MS_HEATCAP_FAST_EDIT, MS_HEATCAP_MODULATED_EDIT,
@@ -34,9 +30,7 @@ namespace CalroVex.InstrumentSupport
         ReactionTemperatureCalibration, TGA, TempJump, ConstRate, TgaTemperatureCalibration, DscTemperatureCalibration,
         TgaBaselineIsothermal, DscBaselineFast, StabilityVerification, MeasureEnthalpy, MeasureTemperature,
         Shrinkage, KCell, SaphireTzero, TriosBaseline, TriosBaseline2, DSC_ADJUST, DSC_VERIFY, DSC_KCELL_VERIFY,
-        DSC_KCELL_REVERIFY,
-        TZeroCalibration = INITTZERO, TZERO = INITTZERO, Tzero = INITT1, TemperatureCalibration = DscTemperatureCalibration,
-        HeatCapacity = MS_HEATCAP_MANUAL_EDIT, ModulatedHeatCapacity = MS_HEATCAP_MODULATED_EDIT, Stability = StabilityVerification
+        DSC_KCELL_REVERIFY
     }
 
     public enum MercuryTestMode { STANDARD = 0, CALIBRATION, SPECIALTY, VERIFICATION }

@@ -83,13 +83,13 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             var host = new TestHost();
             var queue = host.Instrument.TheExecutionService;
             var sapphire = host.Instrument.HeatCpStandardsList.First(s => s.Standard == DefaultStandardsEnum.Sapphire);
-            var test = host.NewTest(MercuryProcedureType.HeatCapacity, TestHost.CpSampleMg, standard: sapphire, autoCal: Guid.NewGuid());
+            var test = host.NewTest(MercuryProcedureType.MS_HEATCAP_MANUAL_EDIT, TestHost.CpSampleMg, standard: sapphire, autoCal: Guid.NewGuid());
             queue.PushTest(test, MercuryTestStatus.RunningQueue);
 
             // Sapphire (20 mg): equilibrate at 0 degC, ramp to 200 degC at 20 degC/min, isotherm; its direct Cp (J/K) reads 0.95 of the table.
             var table = new CpTempToCpStandard(sapphire.LowLimit, sapphire.HighLimit, sapphire.Temps, sapphire.CPs);
             Func<double, double, double[]> row = (t, temp) => new[] { t, temp, temp, TestHost.CpRatio * table.Cp(temp) * TestHost.CpSampleMg * 1e-3 };
-            var run = Run(MercuryProcedureType.HeatCapacity,
+            var run = Run(MercuryProcedureType.MS_HEATCAP_MANUAL_EDIT,
                 new[] { DSCSignalIds.KEY_EXPT_APP_TIME, DSCSignalIds.KEY_TC, DSCSignalIds.KEY_SAMPLEPANTC, DSCSignalIds.KEY_DIRECTHEATCAPACITY_UNC },
                 (0x30001, 100, i => row(0.5 * i, 0)), (0x30006, 1200, i => row(50 + 0.5 * i, i / 6.0)), (0x30004, 100, i => row(650 + 0.5 * i, 200)));
             Assert.Same(test, queue.StartNext());

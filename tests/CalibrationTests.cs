@@ -54,7 +54,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
                     wrong = new[] { host.RunT1Baseline() };
                     break;
                 case "HeatCap":
-                    right = new[] { host.RunHeatCapacity(MercuryProcedureType.HeatCapacity) };
+                    right = new[] { host.RunHeatCapacity(MercuryProcedureType.MS_HEATCAP_MANUAL_EDIT) };
                     wrong = new[] { host.RunIndium() };
                     break;
                 case "UserBaseline":
@@ -66,8 +66,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
                     wrongLevel = LoginLevel.Operator;
                     break;
                 default:
-                    right = new[] { host.RunBaseline(MercuryProcedureType.Stability, MercuryProcedureType.Stability, 3) };
-                    wrong = new[] { host.RunBaseline(MercuryProcedureType.Stability, MercuryProcedureType.Stability, 2) };
+                    right = new[] { host.RunBaseline(MercuryProcedureType.StabilityVerification, MercuryProcedureType.StabilityVerification, 3) };
+                    wrong = new[] { host.RunBaseline(MercuryProcedureType.StabilityVerification, MercuryProcedureType.StabilityVerification, 2) };
                     break;
             }
             var transformation = AnalysisManager.Instance.GetTransformation(type);
@@ -190,8 +190,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
         }
 
         [Theory]
-        [InlineData(MercuryProcedureType.HeatCapacity, CalibrationTypes.DirectCp)]
-        [InlineData(MercuryProcedureType.ModulatedHeatCapacity, CalibrationTypes.RevCp)]
+        [InlineData(MercuryProcedureType.MS_HEATCAP_MANUAL_EDIT, CalibrationTypes.DirectCp)]
+        [InlineData(MercuryProcedureType.MS_HEATCAP_MODULATED_EDIT, CalibrationTypes.RevCp)]
         public void HeatCapacityTransformGivesTheCalibrationFactor(MercuryProcedureType testType, CalibrationTypes summary)
         {
             var host = new TestHost();
@@ -216,7 +216,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
         {
             var host = new TestHost(LoginLevel.Service);
             var inputs = name == "TZero" ? host.RunTZeroPair()
-                : name == "Temperature" ? new[] { host.RunIndium() } : new[] { host.RunHeatCapacity(MercuryProcedureType.ModulatedHeatCapacity) };
+                : name == "Temperature" ? new[] { host.RunIndium() } : new[] { host.RunHeatCapacity(MercuryProcedureType.MS_HEATCAP_MODULATED_EDIT) };
             var type = (string)typeof(MercuryDscTransformationTypes).GetField(name).GetValue(null);
             var analysis = (ResultsFileMercuryCalAnalysis)host.Transform(type, inputs).Single();
 
@@ -256,7 +256,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
         {
             var host = new TestHost();
             var summary = (CpCalData)((ResultsFileMercuryCalAnalysis)host.Transform(MercuryDscTransformationTypes.HeatCap,
-                host.RunHeatCapacity(MercuryProcedureType.HeatCapacity)).Single()).AnalysisSummaries.Single();
+                host.RunHeatCapacity(MercuryProcedureType.MS_HEATCAP_MANUAL_EDIT)).Single()).AnalysisSummaries.Single();
             summary.SelectedStandard = null;    // as made from a run whose standard is no heat-capacity standard
 
             Assert.Null(((CpCalData)summary.Clone()).SelectedStandard);

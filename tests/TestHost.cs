@@ -127,8 +127,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
         /// <summary>The two T-zero calibration tests: empty-cell baseline, then sapphire on both sensors.</summary>
         public DscTest[] NewTZeroPair(Guid autoCal = default(Guid)) => new[]
         {
-            NewTest(MercuryProcedureType.TZeroCalibration, autoCal: autoCal),
-            NewTest(MercuryProcedureType.TZeroCalibration, SapphireSampleMg, SapphireReferenceMg, autoCal: autoCal)
+            NewTest(MercuryProcedureType.INITTZERO, autoCal: autoCal),
+            NewTest(MercuryProcedureType.INITTZERO, SapphireSampleMg, SapphireReferenceMg, autoCal: autoCal)
         };
 
         /// <summary>A T-zero calibration run of the cell with the test's sapphire masses.</summary>
@@ -138,12 +138,12 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
         public ResultsFile[] RunTZeroPair() => NewTZeroPair().Select(RunTZero).ToArray();
 
         public ResultsFile RunT1Baseline(DscTest test = null, int rampPoints = 4000, int isotherms = 1) =>
-            Run(test ?? NewTest(MercuryProcedureType.Tzero), T1Run(rampPoints, isotherms));
+            Run(test ?? NewTest(MercuryProcedureType.INITT1), T1Run(rampPoints, isotherms));
 
         public ResultsFile RunIndium() => RunMelt(DefaultStandardsEnum.Indium, 0);
 
         /// <summary>The indium run of a standard, its temperatures shifted by the given degrees.</summary>
-        public ResultsFile RunMelt(DefaultStandardsEnum standard, double shift) => Run(NewTest(MercuryProcedureType.TemperatureCalibration, IndiumMg,
+        public ResultsFile RunMelt(DefaultStandardsEnum standard, double shift) => Run(NewTest(MercuryProcedureType.DscTemperatureCalibration, IndiumMg,
             standard: Instrument.DefaultTemperatureKCellStandards.First(s => s.Standard == standard)), IndiumRun(shift));
 
         public ResultsFile RunHeatCapacity(MercuryProcedureType type)
@@ -236,7 +236,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
                 double w = q * IndiumMg * 1e-3;
                 return new[] { t, temp, temp, temp, w, w, w };
             };
-            return PreparedRun(MercuryProcedureType.TemperatureCalibration, MercuryHeatFlowType.T4P,
+            return PreparedRun(MercuryProcedureType.DscTemperatureCalibration, MercuryHeatFlowType.T4P,
                 Segment(0x30001, cols, 100, i => row(0)),
                 Segment(0x30006, cols, 2100, i => row(0.1 * i)));
         }

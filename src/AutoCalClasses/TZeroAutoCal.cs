@@ -42,7 +42,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
                         {
                             return true;
                         }
-                        else if (test != null && (test.TestType != CalroVex.InstrumentSupport.MercuryProcedureType.TZERO && ResultsFiles.Count > 0))
+                        else if (test != null && (test.TestType != CalroVex.InstrumentSupport.MercuryProcedureType.INITTZERO && ResultsFiles.Count > 0))
                         {
                             return true;
                         }

@@ -146,7 +146,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                     return false;
                 }
 
-                if (test.TestType != MercuryProcedureType.ModulatedHeatCapacity && test.TestType != MercuryProcedureType.HeatCapacity)
+                if (test.TestType != MercuryProcedureType.MS_HEATCAP_MODULATED_EDIT && test.TestType != MercuryProcedureType.MS_HEATCAP_MANUAL_EDIT)
                 {
                     if (CanTransformLoggingEnabled)
                         MainAppNotify.NotifyNoDialogDebug("Calibration options disabled: Test type is not Heat Capacity or Reversing Heat Capacity", null, false);
@@ -170,7 +170,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 StringBuilder missingVariables = new StringBuilder();
                 // Standard runs need the sample pan temperature and direct Cp signals. Modulated
                 // runs need the temperature and reversing Cp signals.
-                if (!MercuryTransformationBase.HasVariables(resultsFile, test.TestType != MercuryProcedureType.ModulatedHeatCapacity ? RequiredSignalsStd : RequiredSignalsMDSC, lastZone, out missingVariables))
+                if (!MercuryTransformationBase.HasVariables(resultsFile, test.TestType != MercuryProcedureType.MS_HEATCAP_MODULATED_EDIT ? RequiredSignalsStd : RequiredSignalsMDSC, lastZone, out missingVariables))
                 {
                     MainAppNotify.NotifyNoDialog(NotificationLevel.Information, (UInt16)NotifyCodes.DirectCpFileMissingVariables, "Failed DirectCp Analysis condition: " + missingVariables?.ToString(), null);
                     LastResult = AutoCalResult.ErrorMissingRequiredSignalsCp;
@@ -200,7 +200,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             MercuryHeatCpStandard test_standard = premable.Test_Standard as MercuryHeatCpStandard;
             cpStd = new CpTempToCpStandard(test_standard.LowLimit, test_standard.HighLimit, test_standard.Temps, test_standard.CPs);
 
-            mDSCFlag = premable.Test_TestType == MercuryProcedureType.ModulatedHeatCapacity;
+            mDSCFlag = premable.Test_TestType == MercuryProcedureType.MS_HEATCAP_MODULATED_EDIT;
             // Guid.Empty adds a third, empty column to the working matrix. It receives the
             // reference Cp values (column iCpCalc).
             List<Guid> requiredSignals = new List<Guid>(mDSCFlag ? RequiredSignalsMDSC : RequiredSignalsStd)

@@ -105,7 +105,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 return false;
             }
 
-            if (tt.TestObject.TestType != MercuryProcedureType.Tzero)
+            if (tt.TestObject.TestType != MercuryProcedureType.INITT1)
             {
                 //special compsite Handling to deal with sapphire tzero run
                 if (tt.TestObject.TestType == MercuryProcedureType.SaphireTzero)

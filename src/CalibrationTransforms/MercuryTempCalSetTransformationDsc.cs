@@ -84,7 +84,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 }
                 var records = castFile.Records.OfType<MercuryGetRecord>().Select(item => item).ToList();
                 if ((castFile.TestObject.TestType != MercuryProcedureType.KCell &&
-                     castFile.TestObject.TestType != MercuryProcedureType.TemperatureCalibration))
+                     castFile.TestObject.TestType != MercuryProcedureType.DscTemperatureCalibration))
                 {
                     if (CanTransformLoggingEnabled)
                         MainAppNotify.NotifyNoDialogDebug("Calibration options disabled: Test type is not KCell or Temperature calibration ");

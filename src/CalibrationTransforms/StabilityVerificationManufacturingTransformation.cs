@@ -107,7 +107,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                         if ((!(file is ResultsFileMercuryDSC)) ||
                             (((file as ResultsFileMercuryDSC)).ProcedurePreamble == null) ||
                             (((file as ResultsFileMercuryDSC)).ProcedurePreamble.Test_TestType !=
-                             MercuryProcedureType.Stability))
+                             MercuryProcedureType.StabilityVerification))
                         {
                             canTransform = false;
                         }

@@ -171,7 +171,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
                     return false;
                 }
 
-                if (testObject.TestType != MercuryProcedureType.TZeroCalibration)
+                if (testObject.TestType != MercuryProcedureType.INITTZERO)
                 {
                     if (this.CanTransformLoggingEnabled)
                     {
