@@ -273,7 +273,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                     retParameters.Add(new[] { AppResources.UnloadMinTemperature, dscSetup.MinUnloadTemperature.ToString(CultureInfo.CurrentCulture), "UnloadMinTemperature" });     //Localized
                     // The fill cooler row appears only for an LN2P cooler. Without a cooler type
                     // reply, the default response is used.
-                    if (feCellInfoResponse.CoolerType == MercuryCoolerTypeEnum.TA_LN2P)
+                    if (feCellInfoResponse.CoolerType == MercuryCoolerTypeEnum.LNPCooler)
                     {
                         retParameters.Add(new[] { AppResources.FillCooler,
                                                   dscSetup.FillCoolerAtEndOfRun == DSCCmdSetProcedureAction.CoolerEndOfRun.CoolerNone?
@@ -535,22 +535,22 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                     string cooler;
                     switch (coolerType.CoolerType)
                     {
-                        case MercuryCoolerTypeEnum.FAC:
+                        case MercuryCoolerTypeEnum.FinedAirCooler:
                             cooler = AppResources.FinnedAirCooler;
                             break;
-                        case MercuryCoolerTypeEnum.TA_LN2P:
+                        case MercuryCoolerTypeEnum.LNPCooler:
                             cooler = AppResources.LN2P;
                             break;
-                        case MercuryCoolerTypeEnum.TA_QUENCH_COOLER:
+                        case MercuryCoolerTypeEnum.QuenchCooler:
                             cooler = AppResources.QuenchCooler;
                             break;
-                        case MercuryCoolerTypeEnum.TA_RCS40:
+                        case MercuryCoolerTypeEnum.RCS40:
                             cooler = AppResources.RCS40;
                             break;
-                        case MercuryCoolerTypeEnum.TA_RCS90:
+                        case MercuryCoolerTypeEnum.RCS90:
                             cooler = AppResources.RCS90;
                             break;
-                        case MercuryCoolerTypeEnum.TA_RCS120:
+                        case MercuryCoolerTypeEnum.RCS120:
                             cooler = AppResources.RCS120;
                             break;
                         default:

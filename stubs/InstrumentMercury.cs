@@ -162,7 +162,7 @@ namespace CalroVex.InstrumentMercury.Nodes
             set => Set(ref _standbyTemperature, value);
         }
 
-        public MercuryCoolerTypeEnum CoolerType { get; set; } = MercuryCoolerTypeEnum.TA_RCS90;
+        public MercuryCoolerTypeEnum CoolerType { get; set; } = MercuryCoolerTypeEnum.RCS90;
 
         public int FirmwareRevision { get; set; } = 1;
 

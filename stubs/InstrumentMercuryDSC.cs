@@ -166,7 +166,7 @@ namespace CalroVex.InstrumentMercuryDSC
             setup.MaxLoadTemperature = DscSettings.MaxLoadTemperature;
             setup.MinUnloadTemperature = DscSettings.MinUnloadTemperature;
             setup.MaxUnloadTemperature = DscSettings.MaxUnloadTemperature;
-            setup.FillCoolerAtEndOfRun = DscFEP.CoolerType == MercuryCoolerTypeEnum.TA_LN2P
+            setup.FillCoolerAtEndOfRun = DscFEP.CoolerType == MercuryCoolerTypeEnum.LNPCooler
                 ? DSCCmdSetProcedureAction.CoolerEndOfRun.CoolerFill : DSCCmdSetProcedureAction.CoolerEndOfRun.CoolerNone;
 
             procedure.TemplateType = run?.Template ?? test?.TestType ?? run?.TestType ?? default(MercuryProcedureType);

@@ -37,13 +37,9 @@ namespace CalroVex.InstrumentSupport
 
     public enum MercuryTestStatus { UNDEFINED = 0, TestQueue, RunningQueue, Running, Completed, Incomplete, PriorityRepeat }
 
-    /// <summary>Cooler types. The device reply's names (FAC, TA_*) are aliases of the instrument's names; no switch in
-    /// the files mixes the two.</summary>
     public enum MercuryCoolerTypeEnum
     {
-        Unknown = 0, None, FinedAirCooler, RCS90, RCS40, LNPCooler, QuenchCooler, RCS120, WaterCooler,
-        FAC = FinedAirCooler, TA_RCS90 = RCS90, TA_RCS40 = RCS40, TA_RCS120 = RCS120, TA_LN2P = LNPCooler,
-        TA_QUENCH_COOLER = QuenchCooler
+        Unknown = 0, None, FinedAirCooler, RCS90, RCS40, LNPCooler, QuenchCooler, RCS120, WaterCooler
     }
 
     public enum MercuryLidTypeEnum { Std = 0, STANDARD, HIGH_TEMP_520_MAX_RATED }

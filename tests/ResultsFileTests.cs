@@ -134,7 +134,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             file.AddRecord(Get(TA_DSC_CMD_EXTID.GET_KCELL_CALIBRATION, new DSCCmdGetCellConstantCalibrationResponse { GUID = kcell }));
             file.AddRecord(Get(TA_DSC_CMD_EXTID.GET_HEAT_CAPACITY_REV_CALIBRATION, new DSCCmdGetRevHeatCapacityCalibrationResponse { GUID = revCp }));
             file.AddRecord(Get(TA_DSC_CMD_EXTID.GET_PROCEDURE, Procedure()));
-            file.AddRecord(Get(TA_DSC_CMD_EXTID.FEP_GET_COOLER_TYPE, new DSCCmdGetFEPCoolerTypeResponse { CoolerType = MercuryCoolerTypeEnum.TA_LN2P }));
+            file.AddRecord(Get(TA_DSC_CMD_EXTID.FEP_GET_COOLER_TYPE, new DSCCmdGetFEPCoolerTypeResponse { CoolerType = MercuryCoolerTypeEnum.LNPCooler }));
             file.AddRecord(Get(TA_DSC_CMD_EXTID.GET_LID_TYPE, new DSCCmdGetLidTypeResponse { LidType = MercuryLidTypeEnum.HIGH_TEMP_520_MAX_RATED }));
 
             Assert.Equal(8, file.Records.Count);
@@ -144,7 +144,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             Assert.Equal(kcell.ToString(), Scalar(file, ThermalScalarIds.KCellCalId));
             Assert.Equal(revCp.ToString(), Scalar(file, ThermalScalarIds.RevCpCalId));
             Assert.Equal(MercuryPanType.TzeroAluminum.ToString(), Scalar(file, ThermalScalarIds.PanTypeId));
-            Assert.Equal(MercuryCoolerTypeEnum.TA_LN2P.ToString(), Scalar(file, ThermalScalarIds.CoolerTypeId));
+            Assert.Equal(MercuryCoolerTypeEnum.LNPCooler.ToString(), Scalar(file, ThermalScalarIds.CoolerTypeId));
             Assert.Equal(MercuryLidTypeEnum.HIGH_TEMP_520_MAX_RATED.ToString(), Scalar(file, ThermalScalarIds.LidType));
             // Masses in mg on the instrument, kg in the sample.
             Assert.Equal(5.25e-6, sample.SampleSize, 12);
@@ -180,7 +180,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
             cortex.ExothermDirection = MercuryExothermDirectionEnum.EXOTHERM_DOWN;
             cortex.LidType = MercuryLidTypeEnum.HIGH_TEMP_520_MAX_RATED;
             cortex.Version = new MercuryGetVersionResponse { Major = 4, Minor = 2, Build = 17 };
-            device.DscFEP.CoolerType = MercuryCoolerTypeEnum.TA_LN2P;
+            device.DscFEP.CoolerType = MercuryCoolerTypeEnum.LNPCooler;
             device.DscFEP.CellSerialNumber = "CELL-42";
             device.DscFEP.Version = new MercuryGetVersionResponse { Major = 2, Minor = 3, Build = 4 };
             device.ApplyCalibration(new DSCCmdGetT1CalibrationResponse { GUID = t1, Slope = 1.5f, Offset = -0.25f });
