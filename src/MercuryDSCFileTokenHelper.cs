@@ -30,7 +30,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             {
                 // Users above HighEnd get the base Mercury tokens without the cell serial number
                 // token.
-                if (App.UserLevel > UserLevels.HighEnd)
+                if (App.UserLevel > UserLevel.HighEnd)
                 {
                     return MercuryTokenList;
                 }

@@ -37,8 +37,7 @@ namespace CalroVex.PublicInterfaces.SystemIntegrity
     /// tests "this level or more privileged" with <c>&lt;=</c>.</summary>
     public enum LoginLevel
     {
-        Factory = 0, Service = 1, SERVICE = 1, HighEnd = 2, Admin = 3, ADMIN = 3, Engineer = 4, Engineering = 4,
-        Operator = 5, Normal = 5
+        Factory = 0, Service = 1, HighEnd = 2, Admin = 3, Engineer = 4, Operator = 5, Normal = 5
     }
 }
 
@@ -49,8 +48,7 @@ namespace CalroVex.PublicInterfaces.Utils.Enums
     /// <summary>User level as the plug-in API takes it; same names and values as LoginLevel.</summary>
     public enum ApplicationUserLevel
     {
-        Factory = 0, Service = 1, SERVICE = 1, HighEnd = 2, Admin = 3, ADMIN = 3, Engineer = 4, Engineering = 4,
-        Operator = 5, Normal = 5
+        Factory = 0, Service = 1, HighEnd = 2, Admin = 3, Engineer = 4, Operator = 5, Normal = 5
     }
 }
 

@@ -552,7 +552,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                 {
                     // Only Engineer level or higher moves the selected standard to the run just
                     // applied.
-                    if (_testService.ApplicationService.UserLevel >= UserLevels.Engineer)
+                    if (_testService.ApplicationService.UserLevel >= UserLevel.Engineer)
                         // power user or admin
                         SelectedStandard = calAnalysis.Standard;
 
@@ -562,7 +562,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                 }
 
                 // At Operator level or below, applying a run never unapplies other runs.
-                if (_testService.ApplicationService.UserLevel <= UserLevels.Operator)
+                if (_testService.ApplicationService.UserLevel <= UserLevel.Operator)
                     // standard users can't change anything after baseline they only have wizard
                     return;
 

@@ -106,7 +106,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 			{
 			bool passed = false;
 
-			if (MainApp.App.UserLevel <= UserLevel.Engineering && results.Count > 0)
+			if (MainApp.App.UserLevel <= UserLevel.Engineer && results.Count > 0)
 				{
 				passed = true;
 				foreach (ResultsFile file in results)

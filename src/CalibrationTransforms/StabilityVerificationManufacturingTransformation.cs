@@ -93,8 +93,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
         {
             var canTransform = false;
             // Only factory, engineering and service users can run this transform.
-            if ((App.UserLevel == UserLevels.Factory) || (App.UserLevel == UserLevels.Engineering) ||
-                (App.UserLevel == UserLevels.Service))
+            if ((App.UserLevel == UserLevel.Factory) || (App.UserLevel == UserLevel.Engineer) ||
+                (App.UserLevel == UserLevel.Service))
             {
                 if (results.Count > 0)
                 {
