@@ -154,9 +154,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                 // malformed id string fails here through the casts or the Guid constructor.
                 Dependencies = new Dictionary<CalibrationTypes, Guid>()
                 {
-                    {CalibrationTypes.TZero, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TZereoCalId]).GetString())},
-                    {CalibrationTypes.TempTransform, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TempCalId]).GetString())},
-                    {CalibrationTypes.KCell, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.KCellCalId]).GetString())}
+                    {CalibrationTypes.TZero, new Guid(scalarBucket[ThermalScalarIds.TZereoCalId].GetString())},
+                    {CalibrationTypes.TempTransform, new Guid(scalarBucket[ThermalScalarIds.TempCalId].GetString())},
+                    {CalibrationTypes.KCell, new Guid(scalarBucket[ThermalScalarIds.KCellCalId].GetString())}
                 };
             }
             else
@@ -166,14 +166,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                 // same scalar id.
                 if (SelectedHeatFlowType != MercuryHeatFlowType.T1)
                 {
-                    Dependencies.Add(CalibrationTypes.TZero, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TZereoCalId]).GetString()));
+                    Dependencies.Add(CalibrationTypes.TZero, new Guid(scalarBucket[ThermalScalarIds.TZereoCalId].GetString()));
                 }
                 else
                 {
-                    Dependencies.Add(CalibrationTypes.T1, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TZereoCalId]).GetString()));
+                    Dependencies.Add(CalibrationTypes.T1, new Guid(scalarBucket[ThermalScalarIds.TZereoCalId].GetString()));
                 }
-                Dependencies.Add(CalibrationTypes.TempTransform, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.TempCalId]).GetString()));
-                Dependencies.Add(CalibrationTypes.KCell, new Guid(((SuperValue)scalarBucket[ThermalScalarIds.KCellCalId]).GetString()));
+                Dependencies.Add(CalibrationTypes.TempTransform, new Guid(scalarBucket[ThermalScalarIds.TempCalId].GetString()));
+                Dependencies.Add(CalibrationTypes.KCell, new Guid(scalarBucket[ThermalScalarIds.KCellCalId].GetString()));
             }
 
             // The response GUID comes from the procedure metadata when it parses to a non-empty

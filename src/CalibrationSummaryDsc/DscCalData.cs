@@ -80,25 +80,25 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                     if (((DSCInstrument)instrumentService).IsMultiSample)
                     {
                         tZeroCalResponse = new DSCCmdGetMultiTZeroResponse();
-                        var multitZeroResponse = tZeroCalResponse as DSCCmdGetMultiTZeroResponse;
+                        var multiTZeroResponse = tZeroCalResponse as DSCCmdGetMultiTZeroResponse;
                         // The multi-sample scalars are copied as stored, but the single-sample
                         // branch below scales them by 1E6. The same file values therefore end up a
                         // million times larger there.
-                        multitZeroResponse.DeltaT0uVR.Slope = (float)bucket[ThermalScalarIds.DeltaT0RCalSlope].GetDouble();
-                        multitZeroResponse.DeltaT0uVR.Offset = (float)bucket[ThermalScalarIds.DeltaT0RCalOffset].GetDouble();
-                        multitZeroResponse.DeltaT0uVR.InitialTemp = (float)bucket[ThermalScalarIds.DeltaT0RCalTempOffset].GetDouble();
+                        multiTZeroResponse.DeltaT0uVR.Slope = (float)bucket[ThermalScalarIds.DeltaT0RCalSlope].GetDouble();
+                        multiTZeroResponse.DeltaT0uVR.Offset = (float)bucket[ThermalScalarIds.DeltaT0RCalOffset].GetDouble();
+                        multiTZeroResponse.DeltaT0uVR.InitialTemp = (float)bucket[ThermalScalarIds.DeltaT0RCalTempOffset].GetDouble();
 
-                        multitZeroResponse.DeltaT0uVA.Slope = (float)bucket[ThermalScalarIds.DeltaT0ACalSlope].GetDouble();
-                        multitZeroResponse.DeltaT0uVA.Offset = (float)bucket[ThermalScalarIds.DeltaT0ACalOffset].GetDouble();
-                        multitZeroResponse.DeltaT0uVA.InitialTemp = (float)bucket[ThermalScalarIds.DeltaT0ACalTempOffset].GetDouble();
+                        multiTZeroResponse.DeltaT0uVA.Slope = (float)bucket[ThermalScalarIds.DeltaT0ACalSlope].GetDouble();
+                        multiTZeroResponse.DeltaT0uVA.Offset = (float)bucket[ThermalScalarIds.DeltaT0ACalOffset].GetDouble();
+                        multiTZeroResponse.DeltaT0uVA.InitialTemp = (float)bucket[ThermalScalarIds.DeltaT0ACalTempOffset].GetDouble();
 
-                        multitZeroResponse.DeltaT0uVB.Slope = (float)bucket[ThermalScalarIds.DeltaT0BCalSlope].GetDouble();
-                        multitZeroResponse.DeltaT0uVB.Offset = (float)bucket[ThermalScalarIds.DeltaT0BCalOffset].GetDouble();
-                        multitZeroResponse.DeltaT0uVB.InitialTemp = (float)bucket[ThermalScalarIds.DeltaT0BCalTempOffset].GetDouble();
+                        multiTZeroResponse.DeltaT0uVB.Slope = (float)bucket[ThermalScalarIds.DeltaT0BCalSlope].GetDouble();
+                        multiTZeroResponse.DeltaT0uVB.Offset = (float)bucket[ThermalScalarIds.DeltaT0BCalOffset].GetDouble();
+                        multiTZeroResponse.DeltaT0uVB.InitialTemp = (float)bucket[ThermalScalarIds.DeltaT0BCalTempOffset].GetDouble();
 
-                        multitZeroResponse.DeltaT0uVC.Slope = (float)bucket[ThermalScalarIds.DeltaT0CCalSlope].GetDouble();
-                        multitZeroResponse.DeltaT0uVC.Offset = (float)bucket[ThermalScalarIds.DeltaT0CCalOffset].GetDouble();
-                        multitZeroResponse.DeltaT0uVC.InitialTemp = (float)bucket[ThermalScalarIds.DeltaT0CCalTempOffset].GetDouble();
+                        multiTZeroResponse.DeltaT0uVC.Slope = (float)bucket[ThermalScalarIds.DeltaT0CCalSlope].GetDouble();
+                        multiTZeroResponse.DeltaT0uVC.Offset = (float)bucket[ThermalScalarIds.DeltaT0CCalOffset].GetDouble();
+                        multiTZeroResponse.DeltaT0uVC.InitialTemp = (float)bucket[ThermalScalarIds.DeltaT0CCalTempOffset].GetDouble();
 
                         List<TZeroMultiCoefficients> coefficientsTable = new List<TZeroMultiCoefficients>();
                         // Only the first result in the file supplies the coefficient table, with
@@ -130,10 +130,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                             });
                         }
 
-                        multitZeroResponse.SetTzeroCoefficientsTable(coefficientsTable);
+                        multiTZeroResponse.SetTzeroCoefficientsTable(coefficientsTable);
                         // The point count is read back from the table after setting it, so it
                         // always equals the number of matrix points.
-                        multitZeroResponse.NumberOfCalibrationPoint = multitZeroResponse.TZeroCoefficientsTable.Count;
+                        multiTZeroResponse.NumberOfCalibrationPoint = multiTZeroResponse.TZeroCoefficientsTable.Count;
 
                         IsMultiSample = true;
                     }

@@ -140,7 +140,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
 
             // read in the procedure guid if one was not set already
             Guid guidToUse = Guid.Empty;
-            if (analysisFile.Metadata.ContainsKey("procedureGUID") == true)
+            if (analysisFile.Metadata.ContainsKey("procedureGUID"))
             {
                 // A missing or unparsable procedure GUID leaves Guid.Empty, and a new GUID is
                 // generated below.

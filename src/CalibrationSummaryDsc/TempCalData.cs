@@ -54,7 +54,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
          {
             {
                SelectedHeatFlowType == MercuryHeatFlowType.T1 ? CalibrationTypes.T1 : CalibrationTypes.TZero,
-               new Guid(((SuperValue)mainBucket[ThermalScalarIds.TZereoCalId]).GetString())
+               new Guid(mainBucket[ThermalScalarIds.TZereoCalId].GetString())
             }
          };
          // A missing or unparseable "procedureGUID" leaves this empty, so the response gets a
@@ -90,20 +90,20 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             return;
          }
 
-         var tempListTemp = new Dictionary<DefaultStandardsEnum, List<TempCalKCellAnalysis>>();
+         var analysisByStandard = new Dictionary<DefaultStandardsEnum, List<TempCalKCellAnalysis>>();
          foreach (var s in tempResponse.TemperatureTableList)
          {
 
             //for each standard in temperatureComboLists, find an instrumentitembase to construct a calkcell analysis with
-            var instbase = triosInstrument.DefaultTemperatureKCellStandards
+            var defaultStandard = triosInstrument.DefaultTemperatureKCellStandards
                   .FirstOrDefault(x => x.DefaultTemperature == s.Correct);
             // Standards are matched by exact float equality on the correct temperature. A row with
             // no match is filed under CUSTOM, with an Unknown name and zero enthalpy.
-            var standard = instbase == null
+            var standard = defaultStandard == null
                ? new MercuryTemperatureKCellStandard(DefaultStandardsEnum.CUSTOM,
                   Resources.Unknown, s.Correct, 0f)
-               : new MercuryTemperatureKCellStandard(instbase.Standard, instbase.UserName,
-                  instbase.DefaultTemperature, instbase.DefaultEnthalpy);
+               : new MercuryTemperatureKCellStandard(defaultStandard.Standard, defaultStandard.UserName,
+                  defaultStandard.DefaultTemperature, defaultStandard.DefaultEnthalpy);
             var calKCellTemp = new TempCalKCellAnalysis
             {
                TempMeasured = new Dictionary<MercuryHeatFlowType, FloatPropertyChangeWrapper>
@@ -117,18 +117,18 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                Standard = standard
             };
             // Several rows for the same standard are collected into one list, one entry per run.
-            if (tempListTemp.ContainsKey(standard.Standard))
+            if (analysisByStandard.ContainsKey(standard.Standard))
             {
-               tempListTemp[standard.Standard].Add(calKCellTemp);
+               analysisByStandard[standard.Standard].Add(calKCellTemp);
             }
             else
             {
-               tempListTemp.Add(standard.Standard, new List<TempCalKCellAnalysis>() { calKCellTemp });
+               analysisByStandard.Add(standard.Standard, new List<TempCalKCellAnalysis>() { calKCellTemp });
             }
          }
 
 
-         TemperatureKCellInputAnalysis = tempListTemp;
+         TemperatureKCellInputAnalysis = analysisByStandard;
       }
 
       /// <summary>
@@ -173,11 +173,11 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
          var outputList = new List<TempCalKCellAnalysis>();
          if (tempTables != null)
          {
-            var comm = InstrumentResponse as DSCCmdGetTemperatureCalibrationResponse;
-            if (comm == null)
+            var response = InstrumentResponse as DSCCmdGetTemperatureCalibrationResponse;
+            if (response == null)
                return null;
             //reset the output table
-            comm.TemperatureTableList = new List<DSCTemperatureOffsetTable>();
+            response.TemperatureTableList = new List<DSCTemperatureOffsetTable>();
 
             //loop every inputtemp
             foreach (var item in tempTables.Keys)
@@ -186,7 +186,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                if (item == DefaultStandardsEnum.CUSTOM)
                {
                   //Handle Custom
-                  AverageCustomStandards(tempTables, ref outputList, ref comm, heatFlow);
+                  AverageCustomStandards(tempTables, ref outputList, ref response, heatFlow);
 
                }
                else
@@ -196,7 +196,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                   float onsetSum = 0f;
                   // Counts only the applied runs. For example, applied runs at 156.5 and 156.7
                   // with a third unapplied run give 313.2 / 2 = 156.6.
-                  var ce = 0;
+                  var appliedCount = 0;
                   foreach (var temp in tempTables[item])
                   {
                      //we only average the applied ones
@@ -204,7 +204,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                      {
                         tempSum += temp.TempMeasured[heatFlow].Float;
                         onsetSum += temp.OnsetSlope[heatFlow].Float;
-                        ce++;
+                        appliedCount++;
 
                      }
 
@@ -215,10 +215,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                   // When no run is applied, the division is skipped and the average stays 0. The
                   // check at the add below then leaves that standard out of both the table and the
                   // output.
-                  if (ce != 0)
+                  if (appliedCount != 0)
                   {
-                     avg = tempSum / (float)ce;
-                     avgOnset = onsetSum / (float)ce;
+                     avg = tempSum / appliedCount;
+                     avgOnset = onsetSum / appliedCount;
                   }
 
 
@@ -229,9 +229,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                      Measured = float.IsNaN(avg) ? tempTables[item][0].Standard.UserTemperature : avg,
 
                   };
-                  if (ce != 0)
+                  if (appliedCount != 0)
                   {
-                     comm.TemperatureTableList.Add(tempTable);
+                     response.TemperatureTableList.Add(tempTable);
                      outputList.Add(new TempCalKCellAnalysis
                      {
                         TempMeasured = new Dictionary<MercuryHeatFlowType, FloatPropertyChangeWrapper>
@@ -258,7 +258,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
 
             // NumberOfPoints must equal the number of rows, so it is set only after both the
             // standard and the custom rows have been added.
-            comm.NumberOfPoints = (uint)comm.TemperatureTableList.Count;
+            response.NumberOfPoints = (uint)response.TemperatureTableList.Count;
             RaisePropertyChanged("InstrumentResponse");
          }
          return outputList;
@@ -278,7 +278,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
          {
             //here we take all of the runs (of 1 specific standard) and avg the temp and TC
             float tempSum = 0f;
-            var ce = 0;
+            var appliedCount = 0;
 
             foreach (var temp in item)
             {
@@ -286,16 +286,16 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                if (temp.ApplyTempOffset)
                {
                   tempSum += temp.TempMeasured[heatFlow].Float;
-                  ce++;
+                  appliedCount++;
                }
             }
 
             // Custom output entries carry only TempMeasured and no OnsetSlope, unlike the entries
             // for named standards.
             float avg = 0f;
-            if (ce != 0)
+            if (appliedCount != 0)
             {
-               avg = tempSum / (float)ce;
+               avg = tempSum / appliedCount;
             }
             //construct the table
             var tempTable = new DSCTemperatureOffsetTable
@@ -303,7 +303,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                Correct = item[0].Standard.UserTemperature,
                Measured = float.IsNaN(avg) ? item[0].Standard.UserTemperature : avg,
             };
-            if (ce != 0)
+            if (appliedCount != 0)
             {
                response.TemperatureTableList.Add(tempTable);
                outputList.Add(new TempCalKCellAnalysis
