@@ -9,7 +9,6 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
     /// </summary>
     internal interface ICpCalData : IDscCalData, CalroVex.MercuryCommonCalibrationService.ICalibrationSummaryBase, System.ComponentModel.INotifyPropertyChanged, CalroVex.CommonComponents.General.FastSerialization.IVeryFastSerializable, ICloneable, CalroVex.CommonComponents.General.IDeepCopyableFrom, IDisposable
     {
-        //Member
         CalroVex.InstrumentSupport.MercuryHeatCpStandard SelectedStandard { get; set; }
     }
 
@@ -19,7 +18,6 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
     /// </summary>
     public interface IDscCalData : CalroVex.MercuryCommonCalibrationService.ICalibrationSummaryBase, System.ComponentModel.INotifyPropertyChanged, CalroVex.CommonComponents.General.FastSerialization.IVeryFastSerializable, ICloneable, CalroVex.CommonComponents.General.IDeepCopyableFrom, IDisposable
     {
-        //Member
         CalroVex.InstrumentSupport.MercuryLidTypeEnum LidType { get; set; }
         CalroVex.InstrumentSupport.MercuryCoolerTypeEnum CoolerType { get; set; }
         CalroVex.InstrumentSupport.MercuryHeatFlowType SelectedHeatFlowType { get; set; }
@@ -34,7 +32,6 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
     /// </summary>
     public interface IKcellCalData : IDscCalData, CalroVex.MercuryCommonCalibrationService.ICalibrationSummaryBase, System.ComponentModel.INotifyPropertyChanged, CalroVex.CommonComponents.General.FastSerialization.IVeryFastSerializable, ICloneable, CalroVex.CommonComponents.General.IDeepCopyableFrom, IDisposable
     {
-        //Member
         Dictionary<CalroVex.InstrumentSupport.DefaultStandardsEnum, List<CalroVex.Mercury.General.CalibrationSummary.TempCalKCellAnalysis>> KCellInputAnalysis { get; set; }
         /// <summary>
         /// Returns the response list with averaging applied across the analyses.
@@ -50,7 +47,6 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
     /// </summary>
     public interface ITempCalData : IDscCalData, CalroVex.MercuryCommonCalibrationService.ICalibrationSummaryBase, System.ComponentModel.INotifyPropertyChanged, CalroVex.CommonComponents.General.FastSerialization.IVeryFastSerializable, ICloneable, CalroVex.CommonComponents.General.IDeepCopyableFrom, IDisposable
     {
-        //Member        
         Dictionary<CalroVex.InstrumentSupport.DefaultStandardsEnum, List<CalroVex.Mercury.General.CalibrationSummary.TempCalKCellAnalysis>> TemperatureKCellInputAnalysis { get; set; }
         List<CalroVex.Mercury.General.CalibrationSummary.TempCalKCellAnalysis> FillResponseWithAverageApplied(CalroVex.InstrumentSupport.MercuryHeatFlowType heatFlow);
     }
