@@ -216,7 +216,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             }
 
             // No property-change handlers are hooked in this constructor, so toggling rows does
-            // not reach FileOnPropertyChanged.
+            // not reach AnalysisOnPropertyChanged.
             KCellInputAnalysis = kCellInputAnalysis;
 
             SelectedStandard = new MercuryTemperatureKCellStandard(DefaultStandardsEnum.Unknown,
@@ -530,7 +530,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
             {
                 foreach (var calAnalysis in KCellInputAnalysis[standard])
                 {
-                    calAnalysis.PropertyChanged += FileOnPropertyChanged;
+                    calAnalysis.PropertyChanged += AnalysisOnPropertyChanged;
                 }
             }
         }
@@ -540,7 +540,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
         /// </summary>
         /// <param name="sender">sender</param>
         /// <param name="propertyChangedEventArgs">event args</param>
-        private void FileOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
+        private void AnalysisOnPropertyChanged(object sender, PropertyChangedEventArgs propertyChangedEventArgs)
         {
             var calAnalysis = sender as TempCalKCellAnalysis;
             if (calAnalysis == null)
@@ -791,7 +791,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                     // longer be reached from this object.
                     foreach (var row in KCellInputAnalysis[standard])
                         // event unsubscription
-                        row.PropertyChanged -= FileOnPropertyChanged;
+                        row.PropertyChanged -= AnalysisOnPropertyChanged;
                 }
 
                 KCellInputAnalysis.Clear();
