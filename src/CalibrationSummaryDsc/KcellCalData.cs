@@ -288,13 +288,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationSummaryDsc
                     return null;
                 default:
                 {
-                    // get the file
-                    var kCellInputAnalysis = KCellInputAnalysis;
-
                     var tempCalBases = new List<TempCalKCellAnalysis>();
 
                     // if there are existing points in the response
-                    if (kCellInputAnalysis != null)
+                    if (KCellInputAnalysis != null)
                     {
                         // cast response as needed
                         var response = InstrumentResponse as DSCCmdGetCellConstantCalibrationResponse;
