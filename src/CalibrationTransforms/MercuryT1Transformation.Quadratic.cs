@@ -30,10 +30,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             {
                 defSampRate = bucket[ThermalScalarIds.DefaultSamplingRate].GetFloat();
             }
-            var SegInSeconds = float.IsNaN(defSampRate) ? 1500 : (int)(150f * (1f / defSampRate));
+            var trimPoints = float.IsNaN(defSampRate) ? 1500 : (int)(150f * (1f / defSampRate));
 
-            var firstPoint = SegInSeconds;
-            var pointCount = rm.PointCount - 2 * SegInSeconds;
+            var firstPoint = trimPoints;
+            var pointCount = rm.PointCount - 2 * trimPoints;
             // Three coefficients need at least three points.
             if (pointCount < 3)
             {

@@ -93,8 +93,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 return false;
             }
 
-            var tt = (ResultsFileMercuryDSC)results[0];
-            if (tt.TestObject == null)
+            var dscFile = (ResultsFileMercuryDSC)results[0];
+            if (dscFile.TestObject == null)
             {
                 if (CanTransformLoggingEnabled)
                 {
@@ -105,13 +105,13 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 return false;
             }
 
-            if (tt.TestObject.TestType != MercuryProcedureType.INITT1)
+            if (dscFile.TestObject.TestType != MercuryProcedureType.INITT1)
             {
                 //special compsite Handling to deal with sapphire tzero run
-                if (tt.TestObject.TestType == MercuryProcedureType.SaphireTzero)
+                if (dscFile.TestObject.TestType == MercuryProcedureType.SaphireTzero)
                 {
-                    var RF = results[0] as ResultsFileMercury;
-                    if (RF.TestObject.SamplePan.SampleMass.DoubleValue != 0 && ((IDscTest)RF.TestObject).ReferencePan.SampleMass.DoubleValue != 0)
+                    var mercuryFile = results[0] as ResultsFileMercury;
+                    if (mercuryFile.TestObject.SamplePan.SampleMass.DoubleValue != 0 && ((IDscTest)mercuryFile.TestObject).ReferencePan.SampleMass.DoubleValue != 0)
                     {
                         if (CanTransformLoggingEnabled)
                         {
@@ -193,15 +193,15 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
             baseFileIndex = 0;
 
-            AutoCalAction returnValue;
-            // If Parameter does not parse, returnValue becomes the default AutoCalAction value.
-            Enum.TryParse(Parameter, out returnValue);
+            AutoCalAction analysisMode;
+            // If Parameter does not parse, analysisMode becomes the default AutoCalAction value.
+            Enum.TryParse(Parameter, out analysisMode);
 
             var fileCollection = new List<ResultsFile>();
             try
             {
                 //Begin analysis
-                fileCollection.Add(BuildMercuryT1CalDoc(results[0] as ResultsFileMercuryDSC, returnValue));
+                fileCollection.Add(BuildMercuryT1CalDoc(results[0] as ResultsFileMercuryDSC, analysisMode));
             }
             catch (Exception ex)
             {
@@ -223,12 +223,12 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
         public override bool SetAnalysisSummarries(ResultsFileMercuryCalAnalysis file, TriosMercuryCommonInstrument instrument)
         {
             //Create cal analyis summaries to be cached and then persisted in Xmlitem serialized object
-            var calManual = instrument.CreateSpecificCalSummary(CalibrationTypes.T1, file);
+            var calSummary = instrument.CreateSpecificCalSummary(CalibrationTypes.T1, file);
 
             // Return this implementation type to the BasicInformationDSC add-in for inclusion in cache & trace file in addition to the XmlItem
-            if (calManual == null) return false;
+            if (calSummary == null) return false;
 
-            file.AnalysisSummaries = new List<ICalibrationSummaryBase>() {calManual};
+            file.AnalysisSummaries = new List<ICalibrationSummaryBase>() {calSummary};
             return true;
         }
 
@@ -326,7 +326,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
 
 
-        public static void GetT1IsoRampIsoSlope(ResultsFile rf, Guid xId, Guid yId, out double slope, out double xOffset, out double yIntercept, out double xoffset2)
+        public static void GetT1IsoRampIsoSlope(ResultsFile rf, Guid xId, Guid yId, out double slope, out double xOffset, out double yIntercept, out double xOffset2)
         {
             // The ramp is the second-to-last zone, the one CanTransform checks.
             var rm = rf[rf.Count - 2].Matrix;
@@ -344,30 +344,30 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             {
                 defSampRate = bucket[ThermalScalarIds.DefaultSamplingRate].GetFloat();
             }
-            // Trims SegInSeconds points off each end of the matrix to skip the short turn-in and
+            // Trims trimPoints points off each end of the matrix to skip the short turn-in and
             // turn-out of the ramp. The count is 150 samples at the stored DefaultSamplingRate: at
             // a rate of 0.1 that gives 150 * 10 = 1500, and at 1.0 it gives 150. Without the
             // scalar it falls back to 1500.
-            var SegInSeconds = float.IsNaN(defSampRate) ? 1500 : (int)(150f * (1f / defSampRate));
+            var trimPoints = float.IsNaN(defSampRate) ? 1500 : (int)(150f * (1f / defSampRate));
 
 
             var StLnModel = AnalysisManager.Instance.Create(AnalysisModels.StraightLine);
 
             // The trim is used as a point index at both ends. The fit only runs when PointCount is
-            // greater than twice SegInSeconds, so the limits cannot cross. Otherwise every output
+            // greater than twice trimPoints, so the limits cannot cross. Otherwise every output
             // is 0, and that zero slope gets stored as the calibration result.
-            if (StLnModel != null && 2 * SegInSeconds < rm.PointCount)
+            if (StLnModel != null && 2 * trimPoints < rm.PointCount)
             {
                 StLnModel.SetInputData(null, rm.Zone, null, null, av);
                 var stepStLn = StLnModel.Step as StraightLineStep;
                 if (stepStLn != null)
                 {
                     // The fit limits are x (sample temperature) values read at point indices, not
-                    // times. The start is point SegInSeconds and the end is point
-                    // PointCount-1-SegInSeconds. With 2000 points and a trim of 150, the fit runs
+                    // times. The start is point trimPoints and the end is point
+                    // PointCount-1-trimPoints. With 2000 points and a trim of 150, the fit runs
                     // from point 150 to point 1849.
-                    stepStLn.LimitParameters[0].Value = rm.GetDouble(xId, SegInSeconds); //Ramp start
-                    stepStLn.LimitParameters[1].Value = rm.GetDouble(xId, rm.PointCount - 1 - SegInSeconds); //Ramp end
+                    stepStLn.LimitParameters[0].Value = rm.GetDouble(xId, trimPoints); //Ramp start
+                    stepStLn.LimitParameters[1].Value = rm.GetDouble(xId, rm.PointCount - 1 - trimPoints); //Ramp end
                 }
                 StLnModel.Start(AnalysisModelThreading.BlockThread);
 
@@ -380,14 +380,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 // The intercept is not the fitted line's offset. It is the measured y value at the
                 // fit start point, also scaled to uV, and it pairs with xOffset as the point (x1,
                 // y1).
-                yIntercept = rm.GetDouble(yId, SegInSeconds) * 1e6; //Y1Value
+                yIntercept = rm.GetDouble(yId, trimPoints) * 1e6; //Y1Value
 
-                xoffset2 = StLnModel.LimitParameters[1].Value; //End of Model
-                MainAppNotify.NotifyNoDialogDebug("T1 Transformation X2 point = " + xoffset2 + " C");
+                xOffset2 = StLnModel.LimitParameters[1].Value; //End of Model
+                MainAppNotify.NotifyNoDialogDebug("T1 Transformation X2 point = " + xOffset2 + " C");
 
                 MainAppNotify.NotifyNoDialogDebug("T1 Transformation slope = " + slope + " uV/C");
                 MainAppNotify.NotifyNoDialogDebug("T1 Transformation y intercept = " + yIntercept + " uV");
-                MainAppNotify.NotifyNoDialogDebug("T1 Transformation y2 = " + rm.GetDouble(yId, rm.PointCount - 1 - SegInSeconds) * 1e6 + " uV");
+                MainAppNotify.NotifyNoDialogDebug("T1 Transformation y2 = " + rm.GetDouble(yId, rm.PointCount - 1 - trimPoints) * 1e6 + " uV");
                 MainAppNotify.NotifyNoDialogDebug("T1 Transformation Completed using TRIOS StraightLineStep analysis");
             }
             else
@@ -395,7 +395,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 slope = 0;
                 xOffset = 0;
                 yIntercept = 0;
-                xoffset2 = 0;
+                xOffset2 = 0;
             }
 
         }
