@@ -99,13 +99,13 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
         {
             base.SetAnalysisScalarsAndMeta(inputFiles, analysisFile);
 
-            string FortmatXmlPath = mDSCFlag ? ThermalResources.Properties.Resources.RevHeatCapFileNameTemplate : ThermalResources.Properties.Resources.HeatCapFileNameTemplate;
+            string fileNameTemplate = mDSCFlag ? ThermalResources.Properties.Resources.RevHeatCapFileNameTemplate : ThermalResources.Properties.Resources.HeatCapFileNameTemplate;
             DateTime t = DateTime.Now;
             // Builds a stamp of the form yyyyMMdd_HHmm from local time, so two runs in the same
             // minute get the same name.
             string date = t.Year + t.Month.ToString("D2") + t.Day.ToString("D2") + "_" + t.Hour.ToString("D2") + t.Minute.ToString("D2");
 
-            string name = String.Format(FortmatXmlPath, GetSerialNumber(analysisFile), date);
+            string name = String.Format(fileNameTemplate, GetSerialNumber(analysisFile), date);
             // The "[override]" prefix is kept in front of the generated name, so any consumer that
             // looks for it can still match.
             analysisFile.FullFileName = "[override]" + name;
@@ -156,9 +156,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
                 // The calibration data is taken from the second-to-last zone, which must hold a
                 // ramp with at least 200 points.
-                int lastZone = resultsFile.Count - 2;
+                int calZone = resultsFile.Count - 2;
 
-                if (!MercuryTransformationBase.HasCalData(resultsFile, lastZone, 200))
+                if (!MercuryTransformationBase.HasCalData(resultsFile, calZone, 200))
                 {
                     if (CanTransformLoggingEnabled)
                         MainAppNotify.NotifyNoDialogDebug("Calibration options disabled: Second to last zone is not a ramp, or does not have at least 200 points", null, false);
@@ -170,7 +170,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 StringBuilder missingVariables = new StringBuilder();
                 // Standard runs need the sample pan temperature and direct Cp signals. Modulated
                 // runs need the temperature and reversing Cp signals.
-                if (!MercuryTransformationBase.HasVariables(resultsFile, test.TestType != MercuryProcedureType.MS_HEATCAP_MODULATED_EDIT ? RequiredSignalsStd : RequiredSignalsMDSC, lastZone, out missingVariables))
+                if (!MercuryTransformationBase.HasVariables(resultsFile, test.TestType != MercuryProcedureType.MS_HEATCAP_MODULATED_EDIT ? RequiredSignalsStd : RequiredSignalsMDSC, calZone, out missingVariables))
                 {
                     MainAppNotify.NotifyNoDialog(NotificationLevel.Information, (UInt16)NotifyCodes.DirectCpFileMissingVariables, "Failed DirectCp Analysis condition: " + missingVariables?.ToString(), null);
                     LastResult = AutoCalResult.ErrorMissingRequiredSignalsCp;
@@ -196,28 +196,28 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             baseFileIndex = 0;
             ResultsFileMercuryDSC file = results[0] as ResultsFileMercuryDSC;
 
-            MercuryProcedurePreamble premable    = file.ProcedurePreamble;
-            MercuryHeatCpStandard test_standard = premable.Test_Standard as MercuryHeatCpStandard;
-            cpStd = new CpTempToCpStandard(test_standard.LowLimit, test_standard.HighLimit, test_standard.Temps, test_standard.CPs);
+            MercuryProcedurePreamble preamble    = file.ProcedurePreamble;
+            MercuryHeatCpStandard standard = preamble.Test_Standard as MercuryHeatCpStandard;
+            cpStd = new CpTempToCpStandard(standard.LowLimit, standard.HighLimit, standard.Temps, standard.CPs);
 
-            mDSCFlag = premable.Test_TestType == MercuryProcedureType.MS_HEATCAP_MODULATED_EDIT;
+            mDSCFlag = preamble.Test_TestType == MercuryProcedureType.MS_HEATCAP_MODULATED_EDIT;
             // Guid.Empty adds a third, empty column to the working matrix. It receives the
             // reference Cp values (column iCpCalc).
             List<Guid> requiredSignals = new List<Guid>(mDSCFlag ? RequiredSignalsMDSC : RequiredSignalsStd)
             {Guid.Empty};
 
-            IMercuryProcedure ProdDef = file.InstrumentLayerProcedure;
+            IMercuryProcedure procedure = file.InstrumentLayerProcedure;
             bool isExo = (((ResultsFile)file).Sample as SampleThermal).IsExothermDown;
 
-            IMercurySegment rampSeg = ProdDef.First(x => x.Id == MercurySegmentIds.RampSegment);
+            IMercurySegment rampSeg = procedure.First(x => x.Id == MercurySegmentIds.RampSegment);
             if (rampSeg == null)
                 throw new Exception("Ramp Segment Missing in Heat Cp Transform");
             double finalTemperature = (rampSeg as MercuryRampSegment).FinalTemperature;
 
-            IMercurySegment Equ = ProdDef.First(x => x.Id == MercurySegmentIds.EquilibrateSegment);
-            if (Equ == null)
+            IMercurySegment equilibrateSegment = procedure.First(x => x.Id == MercurySegmentIds.EquilibrateSegment);
+            if (equilibrateSegment == null)
                 throw new Exception("Equilibrate missing in Heat Cp Transform");
-            double initialTemperature = (Equ as MercuryEquilibrateSegment).EquilibrateTemperature;
+            double initialTemperature = (equilibrateSegment as MercuryEquilibrateSegment).EquilibrateTemperature;
             initialTemperature += TempOffset;
 
             string refFileName = "";
@@ -272,24 +272,24 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             // from the standard, so it is never smoothed.
             mat.FFTSmooth(1, smoothingWindow(mat.RowCount));
 
-            double lowerTempRange = double.NegativeInfinity;
-            double upperTempRange = double.PositiveInfinity;
+            double maxTemperature = double.NegativeInfinity;
+            double minTemperature = double.PositiveInfinity;
 
             //generate the compute fields for Cp Calibration curve
             for (int i = 0; i < mat.RowCount; i++)
             {
-                // After this loop, lowerTempRange holds the highest temperature and upperTempRange
+                // After this loop, maxTemperature holds the highest temperature and minTemperature
                 // holds the lowest.
                 double temperature = mat[i, 0];
 
                 mat[i, 2] = cpStd.Cp(temperature);
                 //while we are at it, gather the range of temperatures 
 
-                if (temperature > lowerTempRange)
-                    lowerTempRange = temperature;
+                if (temperature > maxTemperature)
+                    maxTemperature = temperature;
 
-                if (temperature < upperTempRange)
-                    upperTempRange = temperature;
+                if (temperature < minTemperature)
+                    minTemperature = temperature;
 
             }
 
@@ -297,7 +297,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
             // Both bounds stay infinite only when the limited matrix has no rows. In that case the
             // caller gets an empty list.
-            if (double.IsInfinity(lowerTempRange) || double.IsInfinity(upperTempRange))
+            if (double.IsInfinity(maxTemperature) || double.IsInfinity(minTemperature))
             {
                 MainAppNotify.NotifyDialog(NotificationLevel.Error, (UInt16)NotifyCodes.CalCalculationToolShellTransformationDataRangeFailed, ThermalResources.Properties.Resources.HeatCapCal_DataRangeFailed);
                 LastResult = AutoCalResult.ErrorDataRangeFailure;
@@ -326,19 +326,19 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             output.AddPoint(PtCount);
 
             // setup the output
-            double range = (lowerTempRange - upperTempRange) / PtCount;
+            double range = (maxTemperature - minTemperature) / PtCount;
             for (int i = 0; i < PtCount; i++)
             {
-                double temperature = (upperTempRange + i * range);
+                double temperature = (minTemperature + i * range);
                 double heatCapMeasured = mat.LinearInterpolate(0, 1, temperature, true);
                 double heatCapAccepted = mat.LinearInterpolate(0, 2, temperature, true);
 
                 // The factor is reference over measured. A measured Cp of zero gives an infinite
                 // or NaN factor.
-                double percentDeviation = heatCapAccepted / heatCapMeasured;
+                double calFactor = heatCapAccepted / heatCapMeasured;
 
                 output.SetValue(0, i, temperature);
-                output.SetValue(1, i, percentDeviation);
+                output.SetValue(1, i, calFactor);
                 output.SetValue(2, i, heatCapMeasured);
                 output.SetValue(3, i, heatCapAccepted);
             }
@@ -354,15 +354,15 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
             ScalarBucket dataScalars = results[0].ScalarPool.MainBucket;
             experimentId = "";
-            string tZeroSn = dataScalars[ThermalScalarIds.TZereoCalId].GetString();
+            string tZeroCalId = dataScalars[ThermalScalarIds.TZereoCalId].GetString();
             string calId = ((ResultsFile)outputFile).Id.ToString("D");
-            string tempCalSn = dataScalars[ThermalScalarIds.TempCalId].GetString();
-            string kCellSn = dataScalars[ThermalScalarIds.KCellCalId].GetString();
+            string tempCalId = dataScalars[ThermalScalarIds.TempCalId].GetString();
+            string kCellCalId = dataScalars[ThermalScalarIds.KCellCalId].GetString();
             // Empty linked calibration ids are stored as the empty GUID, so these scalars always
             // hold a GUID-formatted string.
-            if (tempCalSn == "") tempCalSn = Guid.Empty.ToString();
-            if (tZeroSn == "") tZeroSn = Guid.Empty.ToString();
-            if (kCellSn == "") kCellSn = Guid.Empty.ToString();
+            if (tempCalId == "") tempCalId = Guid.Empty.ToString();
+            if (tZeroCalId == "") tZeroCalId = Guid.Empty.ToString();
+            if (kCellCalId == "") kCellCalId = Guid.Empty.ToString();
 
             ScalarBucket sb = ((ResultsFile)outputFile).ScalarPool.MainBucket;
 
@@ -373,15 +373,15 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             sb[ThermalScalarIds.UpperTempLimit].SetNumericValue(finalTemperature);
             //set tZeroCalId
             string tZeroGuid = GetTzeroGuidFromFile((ResultsFileMercuryDSC)results[0]);
-            string tOnsetGuid = GetT1GuidFromFile((ResultsFileMercuryDSC)results[0]);
+            string t1Guid = GetT1GuidFromFile((ResultsFileMercuryDSC)results[0]);
             // T1 heat flow links the T1 calibration id. Every other heat flow type links the
             // Tzero id.
-            string tZeroSelection = GetHeatFlowFromFile((ResultsFileMercuryDSC)results[0]) == MercuryHeatFlowType.T1 ? tOnsetGuid : tZeroGuid;
+            string tZeroSelection = GetHeatFlowFromFile((ResultsFileMercuryDSC)results[0]) == MercuryHeatFlowType.T1 ? t1Guid : tZeroGuid;
             sb[ThermalScalarIds.TZereoCalId].SetValue(tZeroSelection);
             sb[ThermalScalarIds.ExperimentId].SetValue(experimentId);
             sb[ThermalScalarIds.CalibrationId].SetValue(calId);
-            sb[ThermalScalarIds.TempCalId].SetValue(tempCalSn);
-            sb[ThermalScalarIds.KCellCalId].SetValue(kCellSn);
+            sb[ThermalScalarIds.TempCalId].SetValue(tempCalId);
+            sb[ThermalScalarIds.KCellCalId].SetValue(kCellCalId);
             sb[ThermalScalarIds.HeatCapRefFile].SetValue(refFileName);
             sb[CommonComponents.General.ScalarIds.ThermalSampleSize].SetNumericValue(sampleSize);
             sb[CommonComponents.General.ScalarIds.Material].SetValue(sampleMaterial);
