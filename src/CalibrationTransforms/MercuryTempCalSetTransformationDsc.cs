@@ -71,7 +71,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
             Exception error;
             var heatFlowType = MercuryHeatFlowType.Unknown;
-            string t1CalGuid = null;
+            string calibrationGuid = null;
             //Are all selected files equillibriated ramps?
             foreach (ResultsFile file in results)
             {
@@ -152,19 +152,19 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                     // The same variable holds the T1 or the TZero calibration GUID, depending on
                     // the heat flow type. That is sound only because the heat flow type check
                     // above has already forced every file onto one branch.
-                    if (t1CalGuid == null)
+                    if (calibrationGuid == null)
                     {
-                        t1CalGuid = t1CalResponse.GUID.ToString();
+                        calibrationGuid = t1CalResponse.GUID.ToString();
                     }
                     else
                     {
-                        if (t1CalGuid != t1CalResponse.GUID.ToString())
+                        if (calibrationGuid != t1CalResponse.GUID.ToString())
                         {
                             MainAppNotify.NotifyNoDialogDebug("Calibration options disabled: Selected Files not run on same T1 calibration");
                             LastResult = AutoCalResult.FileT1GuidMismatch;
                             return false;
                         }
-                        t1CalGuid = t1CalResponse.GUID.ToString();
+                        calibrationGuid = t1CalResponse.GUID.ToString();
                     }
                 }
                 else
@@ -183,25 +183,25 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                         return false;
                     }
 
-                    if (t1CalGuid == null)
+                    if (calibrationGuid == null)
                     {
-                        t1CalGuid = tZeroCalResponse.GUID.ToString();
+                        calibrationGuid = tZeroCalResponse.GUID.ToString();
                     }
                     else
                     {
-                        if (t1CalGuid != tZeroCalResponse.GUID.ToString())
+                        if (calibrationGuid != tZeroCalResponse.GUID.ToString())
                         {
                             MainAppNotify.NotifyNoDialogDebug("Calibration options disabled: Selected Files not run on same TZero calibration");
                             LastResult = AutoCalResult.FileTZGuidMismatch;
                             return false;
                         }
-                        t1CalGuid = tZeroCalResponse.GUID.ToString();
+                        calibrationGuid = tZeroCalResponse.GUID.ToString();
                     }
                 }
 
                 //Do all of the files contain data for their type of analysis?
-                int count = (int) (castFile.Count - 1);
-                if (!HasCalData(castFile, count))
+                int lastZone = (int) (castFile.Count - 1);
+                if (!HasCalData(castFile, lastZone))
                 {
                     MainAppNotify.NotifyNoDialogDebug("Calibration options disabled: Selected Files missing data in the ramp or ramp has less than 200 points");
                     LastResult = AutoCalResult.NonCalFileMissingDataOrAnalysis;
@@ -211,7 +211,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 // The signals checked here are the same ones Transform later copies into the
                 // combined zone. Any signal added to the copy list must also be added to
                 // RequiredSignals, or a file without it would pass this check.
-                if (!HasVariables(castFile, RequiredSignals, count, out requiredVariablesFailedMessages))
+                if (!HasVariables(castFile, RequiredSignals, lastZone, out requiredVariablesFailedMessages))
                 {
                     MainAppNotify.NotifyNoDialog(NotificationLevel.DebugOnly, 10000, ("Failed TempCal Analysis condition: " + requiredVariablesFailedMessages));
                     LastResult = AutoCalResult.MissingRequiredFileVariable;
@@ -270,21 +270,21 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
         /// </summary>
         public override bool SetAnalysisSummarries(ResultsFileMercuryCalAnalysis file, TriosMercuryCommonInstrument instrument)
         {
-            ICalibrationSummaryBase t1;
-            t1= instrument.CreateSpecificCalSummary(CalibrationTypes.KCell, (ResultsFile)file);
-            if (t1 == null)
+            ICalibrationSummaryBase kCellSummary;
+            kCellSummary= instrument.CreateSpecificCalSummary(CalibrationTypes.KCell, (ResultsFile)file);
+            if (kCellSummary == null)
             {
                 return false;
             }
 
-            ICalibrationSummaryBase t4;
-            t4= instrument.CreateSpecificCalSummary(CalibrationTypes.TempTransform, (ResultsFile)file);
-            if (t4 == null)
+            ICalibrationSummaryBase tempCalSummary;
+            tempCalSummary= instrument.CreateSpecificCalSummary(CalibrationTypes.TempTransform, (ResultsFile)file);
+            if (tempCalSummary == null)
             {
                 return false;
             }
 
-            file.AnalysisSummaries = new List<ICalibrationSummaryBase> { t1, t4 };
+            file.AnalysisSummaries = new List<ICalibrationSummaryBase> { kCellSummary, tempCalSummary };
             return true;
         }
 
