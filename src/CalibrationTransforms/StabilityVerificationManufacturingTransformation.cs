@@ -215,8 +215,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                     // follow each other in time.
                     Array.Sort(runDateTimes, sortedResults);
 
-                    var deltaTData = new TAVector[3];
-                    var columns = new int[3];
+                    var xGrids = new TAVector[3];
+                    var xColumns = new int[3];
 
                     // The earliest run sets the grid for all pairs. The first 120 s of each zone
                     // are dropped. The ramp zone (c == 1) uses temperature as x, and the iso zones
@@ -226,21 +226,21 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                         var tamatrix = new TAMatrix(sortedResults[0][c].Matrix, _requiredSignals, false);
                         var time0 = (tamatrix.RowCount > 0) ? tamatrix[0, 0] : 0.0;
                         tamatrix.RemoveLessThan(0, time0 + 120);
-                        columns[c] = c == 1 ? TemperatureColumn : TimeColumn;
-                        deltaTData[c] = tamatrix.GetColumn(columns[c]);
+                        xColumns[c] = c == 1 ? TemperatureColumn : TimeColumn;
+                        xGrids[c] = tamatrix.GetColumn(xColumns[c]);
                     }
 
                     // With N runs there are N-1 pairs. For example, 5 runs give pairs 1-2, 2-3,
                     // 3-4 and 4-5.
                     for (var fc = 0; fc < runCount - 1; fc++)
                     {
-                        var firstCycle = _deltaTRampOnly ? 1 : 0;
-                        var lastCycle = _deltaTRampOnly ? 1 : 2;
-                        for (var i = firstCycle; i <= lastCycle; i++)
+                        var firstZone = _deltaTRampOnly ? 1 : 0;
+                        var lastZone = _deltaTRampOnly ? 1 : 2;
+                        for (var i = firstZone; i <= lastZone; i++)
                         {
-                            var td = deltaTData[i];
-                            var deltaTColumnNumber = columns[i];
-                            var numRows = td.Count;
+                            var xGrid = xGrids[i];
+                            var xColumn = xColumns[i];
+                            var numRows = xGrid.Count;
                             var tam1 = new TAMatrix(sortedResults[fc][i].Matrix, _requiredSignals, false);
                             var tam2 = new TAMatrix(sortedResults[fc + 1][i].Matrix, _requiredSignals, false);
 
@@ -259,7 +259,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                                             false);
                                     {
                                         newZone.RampType = 15;
-                                        newZone.Matrix.AddVariable(_requiredSignals[deltaTColumnNumber]);
+                                        newZone.Matrix.AddVariable(_requiredSignals[xColumn]);
                                         newZone.Matrix.AddVariable(residualVariableId);
                                         // Below the minimum run count, residuals are still plotted
                                         // but not judged.
@@ -267,14 +267,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                                         if (numRows > 0)
                                         {
                                             newZone.Matrix.AddPoint(numRows);
-                                            newZone.Matrix.SetValues(0, 0, numRows, td.ToArray());
+                                            newZone.Matrix.SetValues(0, 0, numRows, xGrid.ToArray());
                                             var zoneData = new double[numRows];
                                             for (var k = 0; k < numRows; k++)
                                             {
                                                 // Both runs are interpolated onto the shared x grid
                                                 // so points can be subtracted one for one.
-                                                var deltaT1 = tam1.LinearInterpolate(deltaTColumnNumber, j, td[k]);
-                                                var deltaT2 = tam2.LinearInterpolate(deltaTColumnNumber, j, td[k]);
+                                                var deltaT1 = tam1.LinearInterpolate(xColumn, j, xGrid[k]);
+                                                var deltaT2 = tam2.LinearInterpolate(xColumn, j, xGrid[k]);
                                                 zoneData[k] = deltaT1 - deltaT2;
                                                 if ((results.Count >= _minRunCount) &&
                                                     (Math.Abs(zoneData[k]) > criteria))
@@ -352,9 +352,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                     if (appDoc is IResultsDoc)
                     {
                         if ((((appDoc as IResultsDoc).Results) as ResultsFileMercuryDscCalAnalysis) is
-                            ResultsFileMercuryDscCalAnalysis tder)
+                            ResultsFileMercuryDscCalAnalysis calAnalysisFile)
                         {
-                            transformationResults = tder;
+                            transformationResults = calAnalysisFile;
                             createDoc = false;
                         }
                     }
