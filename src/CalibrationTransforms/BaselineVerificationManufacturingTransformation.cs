@@ -32,7 +32,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 		protected int _cycleCount;
 		protected TAMatrix _matrix;
 		protected TAMatrix _matrixT1;
-		protected Statistics _meanStastics;
+		protected Statistics _meanStatistics;
 		protected double _firstMeanTemp;
 		protected double _firstMeanTempT1;
 
@@ -389,15 +389,15 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 				}
 
 			_matrix = new TAMatrix(minLen, 6);
-			var x = new List<double[]>();
-			var x1 = new List<double[]>();
-			var x2 = new List<double[]>();
+			var heatFlows = new List<double[]>();
+			var temperatures = new List<double[]>();
+			var times = new List<double[]>();
 
 			for (int i = 0; i < _cycleCount; i++)
 				{
-				x.Add(input[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.HeatFlow, 0, minLen, true));
-				x1.Add(input[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.Temperature, 0, minLen, true));
-				x2.Add(input[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.ExperimentTimeSeconds, 0, minLen, true));
+				heatFlows.Add(input[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.HeatFlow, 0, minLen, true));
+				temperatures.Add(input[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.Temperature, 0, minLen, true));
+				times.Add(input[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.ExperimentTimeSeconds, 0, minLen, true));
 				}
 
 			for (int i = 0; i < minLen; i++)
@@ -405,7 +405,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 				double sum = 0.0;
 				for (int j = 0; j < _cycleCount; j++)
 					{
-					sum += x1[j][i];
+					sum += temperatures[j][i];
 					}
 
 				// Point-wise mean over cycles; each row is one sample index, not an aligned
@@ -416,7 +416,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 				sum = 0.0;
 				for (int j = 0; j < _cycleCount; j++)
 					{
-					sum += x2[j][i];
+					sum += times[j][i];
 					}
 
 				mean = sum / _cycleCount;
@@ -425,7 +425,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 				sum = 0.0;
 				for (int j = 0; j < _cycleCount; j++)
 					{
-					sum += x[j][i];
+					sum += heatFlows[j][i];
 					}
 
 				mean = sum / _cycleCount;
@@ -434,7 +434,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 				double sum2 = 0.0;
 				for (int j = 0; j < _cycleCount; j++)
 					{
-					double hf = x[j][i];
+					double hf = heatFlows[j][i];
 					double d = mean - hf;
 					sum2 = sum2 + (d * d);
 					}
@@ -455,7 +455,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 			int cutOffIndex = _matrix.FindNearestIndex(TimeMeanColumn, cutoffValue);
 			// The fit uses rows from the nearest index to the cutoff through the end; that index
 			// may fall just before the cutoff.
-			_meanStastics = new Statistics(_matrix, TemperatureMeanColumn, HeatFlowMeanColumn, minLen - cutOffIndex, cutOffIndex);
+			_meanStatistics = new Statistics(_matrix, TemperatureMeanColumn, HeatFlowMeanColumn, minLen - cutOffIndex, cutOffIndex);
 			for (int i = 0; i < minLen; i++)
 				{
 				// Rows before the cutoff get NaN fit and difference so they stay out of later
@@ -465,7 +465,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 				double temp = _matrix[i, TemperatureMeanColumn];
 				var heatFlow = _matrix[i, HeatFlowMeanColumn];
 
-				var predictedHeatFlow = _meanStastics.GetYAt(temp);
+				var predictedHeatFlow = _meanStatistics.GetYAt(temp);
 				var diff = heatFlow - predictedHeatFlow;
 
 				_matrix[i, HeatFlowBestFitColumn] = initialiseOnly ? double.NaN : predictedHeatFlow;
@@ -476,7 +476,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
 		/// <summary>
 		/// Same averaging and fit as PrepareMatrix but on the T1 heat flow and sample temperature,
-		/// run only when _performT1 is set. It overwrites _meanStastics, so the main fit must be
+		/// run only when _performT1 is set. It overwrites _meanStatistics, so the main fit must be
 		/// used before this is called.
 		/// </summary>
 		protected void PrepareT1Matrix(ResultsFile file)
@@ -494,15 +494,15 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 					}
 
 				_matrixT1 = new TAMatrix(minLen, 6);
-				var x = new List<double[]>();
-				var x1 = new List<double[]>();
-				var x2 = new List<double[]>();
+				var heatFlows = new List<double[]>();
+				var temperatures = new List<double[]>();
+				var times = new List<double[]>();
 
 				for (int i = 0; i < _cycleCount; i++)
 					{
-					x.Add(file[FirstRampStepIndex + i * 3].Matrix.GetDoubles(ThermalVariableConstants.HeatFlowT1, 0, minLen, true));
-					x1.Add(file[FirstRampStepIndex + i * 3].Matrix.GetDoubles(ThermalVariableConstants.SampleTC, 0, minLen, true));
-					x2.Add(file[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.ExperimentTimeSeconds, 0, minLen, true));
+					heatFlows.Add(file[FirstRampStepIndex + i * 3].Matrix.GetDoubles(ThermalVariableConstants.HeatFlowT1, 0, minLen, true));
+					temperatures.Add(file[FirstRampStepIndex + i * 3].Matrix.GetDoubles(ThermalVariableConstants.SampleTC, 0, minLen, true));
+					times.Add(file[FirstRampStepIndex + i * 3].Matrix.GetDoubles(VariableConstants.ExperimentTimeSeconds, 0, minLen, true));
 					}
 
 				for (int i = 0; i < minLen; i++)
@@ -510,7 +510,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 					double sum = 0.0;
 					for (int j = 0; j < _cycleCount; j++)
 						{
-						sum += x1[j][i];
+						sum += temperatures[j][i];
 						}
 
 					double mean = sum / _cycleCount;
@@ -519,7 +519,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 					sum = 0.0;
 					for (int j = 0; j < _cycleCount; j++)
 						{
-						sum += x2[j][i];
+						sum += times[j][i];
 						}
 
 					mean = sum / _cycleCount;
@@ -528,7 +528,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 					sum = 0.0;
 					for (int j = 0; j < _cycleCount; j++)
 						{
-						sum += x[j][i];
+						sum += heatFlows[j][i];
 						}
 
 					mean = sum / _cycleCount;
@@ -537,7 +537,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 					double sum2 = 0.0;
 					for (int j = 0; j < _cycleCount; j++)
 						{
-						double hf = x[j][i];
+						double hf = heatFlows[j][i];
 						double d = mean - hf;
 						sum2 = sum2 + (d * d);
 						}
@@ -552,7 +552,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
 				// Calculate best fit.
 				int cutOffIndex = _matrixT1.FindNearestIndex(TimeMeanColumn, cutoffValue);
-				_meanStastics = new Statistics(_matrixT1, TemperatureMeanColumn, HeatFlowMeanColumn, minLen - cutOffIndex, cutOffIndex);
+				_meanStatistics = new Statistics(_matrixT1, TemperatureMeanColumn, HeatFlowMeanColumn, minLen - cutOffIndex, cutOffIndex);
 				for (int i = 0; i < minLen; i++)
 					{
 					bool initialiseOnly = _matrixT1[i, TimeMeanColumn] < cutoffValue;
@@ -560,7 +560,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 					double temp = _matrixT1[i, TemperatureMeanColumn];
 					var heatFlow = _matrixT1[i, HeatFlowMeanColumn];
 
-					var predictedHeatFlow = _meanStastics.GetYAt(temp);
+					var predictedHeatFlow = _meanStatistics.GetYAt(temp);
 					var diff = heatFlow - predictedHeatFlow;
 
 					_matrixT1[i, HeatFlowBestFitColumn] = initialiseOnly ? double.NaN : predictedHeatFlow;
