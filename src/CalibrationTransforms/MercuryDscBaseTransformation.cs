@@ -108,21 +108,21 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
         {
             base.SetAnalysisScalarsAndMeta(inputFiles, analysisFile);
 
-            ScalarBucket inputScalars = analysisFile.ScalarPool.MainBucket;
+            ScalarBucket analysisScalars = analysisFile.ScalarPool.MainBucket;
             // Instrument settings are copied from the first input file only; CanTransform has
             // already required cooler and pan type to agree across files, but the other copied
             // values are not compared. An empty input list throws here.
             ScalarBucket fileScalars = inputFiles[0].ScalarPool.MainBucket;
 
-            inputScalars[ThermalScalarIds.CellSerialNumber].SetValue(fileScalars[ThermalScalarIds.CellSerialNumber].GetString());
-            inputScalars[ThermalScalarIds.CoolerTypeId].SetValue(fileScalars[ThermalScalarIds.CoolerTypeId].GetString());
-            inputScalars[ThermalScalarIds.SelectHeatFlow].SetValue(fileScalars[ThermalScalarIds.SelectHeatFlow].GetString());
+            analysisScalars[ThermalScalarIds.CellSerialNumber].SetValue(fileScalars[ThermalScalarIds.CellSerialNumber].GetString());
+            analysisScalars[ThermalScalarIds.CoolerTypeId].SetValue(fileScalars[ThermalScalarIds.CoolerTypeId].GetString());
+            analysisScalars[ThermalScalarIds.SelectHeatFlow].SetValue(fileScalars[ThermalScalarIds.SelectHeatFlow].GetString());
 
-            inputScalars[ThermalScalarIds.LidType].SetValue(fileScalars[ThermalScalarIds.LidType].GetString());
+            analysisScalars[ThermalScalarIds.LidType].SetValue(fileScalars[ThermalScalarIds.LidType].GetString());
             // Gas source and second gas type are copied as integers, the rest as strings, matching
             // how they are read from the input.
-            inputScalars[ThermalScalarIds.GasSourceSelection].SetValue(fileScalars[ThermalScalarIds.GasSourceSelection].GetInt());
-            inputScalars[ThermalScalarIds.GasType2Id].SetValue(fileScalars[ThermalScalarIds.GasType2Id].GetInt());
+            analysisScalars[ThermalScalarIds.GasSourceSelection].SetValue(fileScalars[ThermalScalarIds.GasSourceSelection].GetInt());
+            analysisScalars[ThermalScalarIds.GasType2Id].SetValue(fileScalars[ThermalScalarIds.GasType2Id].GetInt());
         }
 
         protected virtual string GetTzeroGuidFromFile(ResultsFileMercuryDSC file)
