@@ -135,8 +135,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
                 return false;
             }
 
-            var d = ((IHasInstrument)results[0].Doc).Instrument as TriosMercuryDSCInstrument;
-            if (d == null)
+            var instrument = ((IHasInstrument)results[0].Doc).Instrument as TriosMercuryDSCInstrument;
+            if (instrument == null)
             {
                 if (this.CanTransformLoggingEnabled)
                 {
@@ -151,7 +151,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
 
             // Multi-sample instruments are rejected without setting LastResult, so it keeps the
             // Noerror value set at the top.
-            if (((DSCInstrument)d.TheMercuryInstrument).IsMultiSample)
+            if (((DSCInstrument)instrument.TheMercuryInstrument).IsMultiSample)
             {
                 return false;
             }
@@ -342,7 +342,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             var doc = new ResultsFileMercuryDscCalAnalysis();
             const bool IsMultipan = false;
 
-            var type = ResultsType2(results[0]);
+            var type = ResultsTypeFromSample(results[0]);
 
             ResultsFile baselineRF, sapphireRF;
             if (IsMultipan)
@@ -362,110 +362,110 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             var s0Sample = baselineRF.Sample; // has no sample size
 
             // We need _sample size at this point to build the zone matrix.
-            var ss1 = sample.SampleSize > 1.0 ? (sample.SampleSize / 1E6) : sample.SampleSize;
-            var rs1 = sample.ReferenceSize > 1.0 ? (sample.ReferenceSize / 1E6) : sample.ReferenceSize;
+            var sapphireSampleMass = sample.SampleSize > 1.0 ? (sample.SampleSize / 1E6) : sample.SampleSize;
+            var sapphireReferenceMass = sample.ReferenceSize > 1.0 ? (sample.ReferenceSize / 1E6) : sample.ReferenceSize;
 
             var meta = sapphireRF.ScalarPool.MainBucket;
 
-            double snout, rampSlope, yOffset0;
+            double dtOffset, dtSlope, xOffset;
 
             // Find the _dtId and _deltaT0Id vs temperature line for the baseline.
-            GetIsoRampIsoSlope(baselineRF, 20, this._t0Guid, this._deltaT, out rampSlope, out yOffset0, out snout);
+            GetIsoRampIsoSlope(baselineRF, 20, this._t0Guid, this._deltaT, out dtSlope, out xOffset, out dtOffset);
             double dtOffset0, dtSlope0, xOffset0;
             GetIsoRampIsoSlope(baselineRF, 20, this._t0Guid, this._deltaT0, out dtSlope0, out xOffset0, out dtOffset0);
 
-            var matrix0 = TZCalMatrix.BuildMatrix(baselineRF, Width, CalResultsType.BaselineBare);
+            var baselineMatrix = TZCalMatrix.BuildMatrix(baselineRF, Width, CalResultsType.BaselineBare);
 
             // the baseline was acquired at varying bath temperatures, and this
             // correction corrects dt (my version) and dtz (edit version) for
             // that. In the c version, this is done for all the files, so we need
             // it here to.
-            for (var i = 0; i < matrix0.RowCount; i++)
+            for (var i = 0; i < baselineMatrix.RowCount; i++)
             {
-                var t = matrix0[i, 1]; // _temp;
+                var t = baselineMatrix[i, 1]; // _temp;
                 // Subtracts the fitted line from deltaT (column 2) and deltaT0 (column 3). For
-                // example, slope 0.01, offset 50 and snout 0.2 at t = 150 remove 1.2.
-                matrix0[i, 2] -= (rampSlope * (t - yOffset0)) + snout;
-                matrix0[i, 3] -= (dtSlope0 * (t - xOffset0)) + dtOffset0;
+                // example, dtSlope 0.01, xOffset 50 and dtOffset 0.2 at t = 150 remove 1.2.
+                baselineMatrix[i, 2] -= (dtSlope * (t - xOffset)) + dtOffset;
+                baselineMatrix[i, 3] -= (dtSlope0 * (t - xOffset0)) + dtOffset0;
             }
 
             // The raw temperature, reference and deltaT columns are smoothed before CalcSignals,
             // and the derivative columns it produces are smoothed afterwards.
             if (BaselineSmooth > 0.0)
             {
-                matrix0.FFTSmooth(1, BaselineSmooth);
-                matrix0.FFTSmooth(9, BaselineSmooth);
-                matrix0.FFTSmooth(2, BaselineSmooth);
-                matrix0.FFTSmooth(3, BaselineSmooth);
+                baselineMatrix.FFTSmooth(1, BaselineSmooth);
+                baselineMatrix.FFTSmooth(9, BaselineSmooth);
+                baselineMatrix.FFTSmooth(2, BaselineSmooth);
+                baselineMatrix.FFTSmooth(3, BaselineSmooth);
             }
 
-            matrix0.CalcSignals();
+            baselineMatrix.CalcSignals();
 
             if (BaselineSmooth > 0.0)
             {
-                matrix0.FFTSmooth(7, BaselineSmooth);
-                matrix0.FFTSmooth(8, BaselineSmooth);
-                matrix0.FFTSmooth(10, BaselineSmooth);
+                baselineMatrix.FFTSmooth(7, BaselineSmooth);
+                baselineMatrix.FFTSmooth(8, BaselineSmooth);
+                baselineMatrix.FFTSmooth(10, BaselineSmooth);
             }
 
-            var matrix1 = TZCalMatrix.BuildMatrix(sapphireRF, Width, CalResultsType.SapphireBare);
+            var sapphireMatrix = TZCalMatrix.BuildMatrix(sapphireRF, Width, CalResultsType.SapphireBare);
 
             // the baseline was acquired at varying bath temperatures, and this
             // correction corrects dt (my version) and dtz (edit version) for
             // that. In the c version, this is done for all the files, so we need
             // it here to.
-            for (var i = 0; i < matrix1.RowCount; i++)
+            for (var i = 0; i < sapphireMatrix.RowCount; i++)
             {
-                var t = matrix1[i, 1]; // tempVal;
+                var t = sapphireMatrix[i, 1]; // tempVal;
                 // The sapphire run is corrected with the baseline's fit, not its own, so both runs
                 // share the same bath-temperature correction.
-                matrix1[i, 2] -= (rampSlope * (t - yOffset0)) + snout;
-                matrix1[i, 3] -= (dtSlope0 * (t - xOffset0)) + dtOffset0;
+                sapphireMatrix[i, 2] -= (dtSlope * (t - xOffset)) + dtOffset;
+                sapphireMatrix[i, 3] -= (dtSlope0 * (t - xOffset0)) + dtOffset0;
             }
 
             if (SapphireSmooth > 1.0E-6)
             {
-                matrix1.FFTSmooth(1, SapphireSmooth);
-                matrix1.FFTSmooth(2, SapphireSmooth);
-                matrix1.FFTSmooth(3, SapphireSmooth);
-                matrix1.FFTSmooth(9, SapphireSmooth);
+                sapphireMatrix.FFTSmooth(1, SapphireSmooth);
+                sapphireMatrix.FFTSmooth(2, SapphireSmooth);
+                sapphireMatrix.FFTSmooth(3, SapphireSmooth);
+                sapphireMatrix.FFTSmooth(9, SapphireSmooth);
             }
 
-            matrix1.CalcSignals();
+            sapphireMatrix.CalcSignals();
 
             // Do not call CalcSignals twice here. It performs an excessive smoothing.
             if (SapphireSmooth > 0.0)
             {
-                matrix1.FFTSmooth(7, SapphireSmooth);
-                matrix1.FFTSmooth(8, SapphireSmooth);
+                sapphireMatrix.FFTSmooth(7, SapphireSmooth);
+                sapphireMatrix.FFTSmooth(8, SapphireSmooth);
             }
 
-            TZCalResults results1;
+            TZCalResults calResults;
             if (IsMultipan)
             {
-                var sapfire = (sapphireRF.Sample as SampleThermal).SamplePanMass;
-                var alpha = (sapphireRF.Sample as SampleThermal).ReferencePanMass;
+                var samplePanMass = (sapphireRF.Sample as SampleThermal).SamplePanMass;
+                var referencePanMass = (sapphireRF.Sample as SampleThermal).ReferencePanMass;
 
-                results1 = new TZCalResults(Swidth, ss1, rs1, sapfire, alpha, sapfire, alpha, matrix0, matrix1);
+                calResults = new TZCalResults(Swidth, sapphireSampleMass, sapphireReferenceMass, samplePanMass, referencePanMass, samplePanMass, referencePanMass, baselineMatrix, sapphireMatrix);
             }
             else
             {
-                results1 = new TZCalResults(Swidth, ss1, rs1, matrix0, matrix1);
+                calResults = new TZCalResults(Swidth, sapphireSampleMass, sapphireReferenceMass, baselineMatrix, sapphireMatrix);
             }
 
             // Hooks are removed from columns 3, 4, 1 and 2 before the final smoothing, so the
             // smoothing works on the extrapolated values.
-            results1.ExtrapolateAwayHook(R1, R2, 3);
-            results1.ExtrapolateAwayHook(R1, R2, 4);
-            results1.ExtrapolateAwayHook(R1, R2, 1);
-            results1.ExtrapolateAwayHook(R1, R2, 2);
+            calResults.ExtrapolateAwayHook(R1, R2, 3);
+            calResults.ExtrapolateAwayHook(R1, R2, 4);
+            calResults.ExtrapolateAwayHook(R1, R2, 1);
+            calResults.ExtrapolateAwayHook(R1, R2, 2);
 
             if (BaselineSmooth > 0.0)
             {
-                results1.FFTSmooth(4, BaselineSmooth);
-                results1.FFTSmooth(3, BaselineSmooth);
-                results1.FFTSmooth(2, BaselineSmooth);
-                results1.FFTSmooth(1, BaselineSmooth);
+                calResults.FFTSmooth(4, BaselineSmooth);
+                calResults.FFTSmooth(3, BaselineSmooth);
+                calResults.FFTSmooth(2, BaselineSmooth);
+                calResults.FFTSmooth(1, BaselineSmooth);
             }
 
             var zone = doc.AddZone();
@@ -481,14 +481,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
                     matrix.AddVariable(variable);
                 }
 
-                // Writes Swidth rows. Column i of results1 is stored as variable i of resultsList,
+                // Writes Swidth rows. Column i of calResults is stored as variable i of resultsList,
                 // so the column order must match that list.
                 matrix.AddPoint(Swidth);
                 for (var j = 0; j < Swidth; j++)
                 {
-                    for (var i = 0; i < results1.ColumnCount; i++)
+                    for (var i = 0; i < calResults.ColumnCount; i++)
                     {
-                        matrix.SetValue(i, j, results1[j, i]);
+                        matrix.SetValue(i, j, calResults[j, i]);
                     }
                 }
             }
@@ -504,19 +504,19 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
 
             scalars[ThermalScalarIds.UpperTempLimit].SetNumericValue(matrix.GetDouble(0, matrix.PointCount - 1));
 
-            scalars[ThermalScalarIds.DeltaTCalSlope].SetNumericValue(rampSlope);
+            scalars[ThermalScalarIds.DeltaTCalSlope].SetNumericValue(dtSlope);
 
-            scalars[ThermalScalarIds.DeltaTCalOffset].SetNumericValue(snout);
+            scalars[ThermalScalarIds.DeltaTCalOffset].SetNumericValue(dtOffset);
 
-            scalars[ThermalScalarIds.DeltaTCalOffsetC].SetNumericValue(yOffset0);
+            scalars[ThermalScalarIds.DeltaTCalOffsetC].SetNumericValue(xOffset);
 
             scalars[ThermalScalarIds.DeltaTZeroCalSlope].SetNumericValue(dtSlope0);
 
             scalars[ThermalScalarIds.DeltaTZeroCalOffset].SetNumericValue(dtOffset0);
 
-            scalars[ScalarIds.HeatingRate].SetNumericValue(results1.RampRate);
+            scalars[ScalarIds.HeatingRate].SetNumericValue(calResults.RampRate);
 
-            scalars[ScalarIds.ThermalSampleSize].SetNumericValue(ss1);
+            scalars[ScalarIds.ThermalSampleSize].SetNumericValue(sapphireSampleMass);
 
             scalars[ThermalScalarIds.CalibrationType].SetValue(CalibrationTypes.TZero.ToString());
 
@@ -544,11 +544,11 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
                 {
                     var transform = new MercuryT1Transformation();
                     var i = 0;
-                    var t1_results =
+                    var t1Results =
                         transform.Transform(new List<ResultsFile> { baselineRF }, out i)[0];
-                    t1_results.ScalarPool.MainBucket[ThermalScalarIds.ExperimentId]
+                    t1Results.ScalarPool.MainBucket[ThermalScalarIds.ExperimentId]
                         .SetValue(scalars[ThermalScalarIds.ExperimentId].GetString());
-                    var summaryBase = instrument.CreateSpecificCalSummary(CalibrationTypes.T1, t1_results);
+                    var summaryBase = instrument.CreateSpecificCalSummary(CalibrationTypes.T1, t1Results);
                     doc.AnalysisSummaries = new List<ICalibrationSummaryBase> { summaryBase };
                 }
 
@@ -668,7 +668,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
         }
 
         /// <summary>
-        /// The results type 2.
+        /// The results type from the sample.
         /// </summary>
         /// <param name="rf">
         /// The rf.
@@ -676,7 +676,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
         /// <returns>
         /// The <see cref="CalResultsType"/>.
         /// </returns>
-        internal static CalResultsType ResultsType2(ResultsFile rf)
+        internal static CalResultsType ResultsTypeFromSample(ResultsFile rf)
         {
             CalResultsType res;
             var sample = rf.Sample as SampleThermal;

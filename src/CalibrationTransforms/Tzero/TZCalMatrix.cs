@@ -215,9 +215,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             {
                 // Divides both deltaT columns by the Seebeck coefficient at that row's
                 // temperature, giving columns 5 and 6.
-                var see = ThermalUtils.SeebeckCoeff(this[i, 1]);
-                this[i, 5] = this[i, 2] / see;
-                this[i, 6] = this[i, 3] / see;
+                var seebeck = ThermalUtils.SeebeckCoeff(this[i, 1]);
+                this[i, 5] = this[i, 2] / seebeck;
+                this[i, 6] = this[i, 3] / seebeck;
             }
 
             var spline = new CubicSpline(this, 0, 1);
@@ -281,16 +281,16 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             if (!double.IsNaN(t0) && !double.IsNaN(t1))
             {
                 time0 = this.LinearInterpolate(iTemp, iTime, t0, false);
-                var diffTemp = this.LinearInterpolate(iTemp, iTime, t1, false) - time0;
+                var diffTime = this.LinearInterpolate(iTemp, iTime, t1, false) - time0;
                 // A near-zero time span returns NaN rather than dividing by it.
-                if (!diffTemp.NotZeroish())
+                if (!diffTime.NotZeroish())
                 {
                     return double.NaN;
                 }
 
                 // The result is degrees per second of time, e.g. 100 to 200 over 600 s gives about
                 // 0.167.
-                return (t1 - t0) / diffTemp;
+                return (t1 - t0) / diffTime;
             }
 
             return double.NaN;

@@ -195,10 +195,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             // Tmin is raised to the column-1 value of the first row whose column-0 value exceeds
             // row 0's, when that is above the intersection minimum. If no row differs, Tmin keeps
             // the intersection value.
-            double rate = baseMat[0, 0];
+            double time0 = baseMat[0, 0];
             for (int ii = 1; ii < baseMat.RowCount; ii++)
             {
-                if (baseMat[ii, 0] - rate > 0)
+                if (baseMat[ii, 0] - time0 > 0)
                 {
                     if (baseMat[ii, 1] > Tmin)
                         Tmin = baseMat[ii, 1];
@@ -226,17 +226,17 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             double Tstart2Fit = base[0, 0] + RampRate * timeOff;
             double Tend2Fit = Tstart2Fit + RampRate * timeWidth;
             int ix0 = base.FindNearestIndex(0, Tstart2Fit);
-            // ix1 is a count of points from ix0, not an end index. If the nearest end index is not
+            // fitCount is a count of points from ix0, not an end index. If the nearest end index is not
             // past ix0, the count is zero or negative.
-            int ix1 = base.FindNearestIndex(0, Tend2Fit) - ix0;
-            Polynomial tzPoly10 = new Polynomial(this, 0, iCol, 2, ix0, ix1);
+            int fitCount = base.FindNearestIndex(0, Tend2Fit) - ix0;
+            Polynomial fit = new Polynomial(this, 0, iCol, 2, ix0, fitCount);
             // Coefficient 0 is used as the intercept and coefficient 1 as the slope.
-            double tzPin = tzPoly10.Coefficients[0];
-            double tzPout = tzPoly10.Coefficients[1];
+            double intercept = fit.Coefficients[0];
+            double slope = fit.Coefficients[1];
             // Only rows strictly before ix0 are replaced. The fitted window itself keeps its data.
             for (int i = 0; i < ix0; i++)
             {
-                base[i, iCol] = tzPout * base[i, iTemp] + tzPin;
+                base[i, iCol] = slope * base[i, iTemp] + intercept;
             }
         }
     }
