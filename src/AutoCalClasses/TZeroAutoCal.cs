@@ -194,7 +194,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
         }
 
         /// <summary>
-        /// Sorts validation files into baseline and sapphire groups and runs the matching
+        /// Sorts validation files into user and manufacturing baseline groups and runs the matching
         /// verification on each. Always returns true, so validation never blocks resuming.
         /// </summary>
         public override bool DoValidation()
@@ -212,7 +212,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
             // Validation outcome never lowers this flag, so CanResume after validation mirrors it.
             CalibrationSuccess = true;
             var baselineResults = new List<CalroVex.CommonComponents.ResultsHandler.ResultsFile>();
-            var sapphireResults = new List<CalroVex.CommonComponents.ResultsHandler.ResultsFile>();
+            var manufacturingBaselineResults = new List<CalroVex.CommonComponents.ResultsHandler.ResultsFile>();
             var user = new CalibrationTransforms.BaselineVerificationUserTransformation();
             var manufacturing = new CalibrationTransforms.BaselineVerificationManufacturingTransformation();
             
@@ -226,7 +226,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
                 }
                 else if (manufacturing.CanTransform(new List<CalroVex.CommonComponents.ResultsHandler.ResultsFile>() { resultFile }))
                 {
-                    sapphireResults.Add(resultFile);
+                    manufacturingBaselineResults.Add(resultFile);
                 }
             }
 
@@ -236,10 +236,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
                 user.Transform(baselineResults, out dummy);
             }
 
-            if (sapphireResults.Count > 0)
+            if (manufacturingBaselineResults.Count > 0)
             {
                 int dummy;
-                manufacturing.Transform(sapphireResults, out dummy);
+                manufacturing.Transform(manufacturingBaselineResults, out dummy);
             }
 
             return true;
