@@ -132,7 +132,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             // identifier.
             if (file == null) return System.Guid.Empty.ToString();
 
-            List<MercuryGetRecord> records = file.Records.OfType<MercuryGetRecord>().Select(item => (MercuryGetRecord)item).ToList();
+            List<MercuryGetRecord> records = file.Records.OfType<MercuryGetRecord>().ToList();
             DSCCmdGetTZeroCalibrationResponse response = new DSCCmdGetTZeroCalibrationResponse();
 
             // Only the first record with this substatus is used; later duplicates are ignored.
@@ -153,7 +153,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
         {
             if (file == null) return System.Guid.Empty.ToString();
 
-            List<MercuryGetRecord> records = file.Records.OfType<MercuryGetRecord>().Select(item => (MercuryGetRecord)item).ToList();
+            List<MercuryGetRecord> records = file.Records.OfType<MercuryGetRecord>().ToList();
             DSCCmdGetT1CalibrationResponse response = new DSCCmdGetT1CalibrationResponse();
 
             MercuryGetRecord t1Record = records.FirstOrDefault(x => x.Substatus == 0x100000D);
@@ -170,7 +170,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
         {
             if (file == null) return MercuryHeatFlowType.Unknown;
 
-            List<MercuryGetRecord> records = file.Records.OfType<MercuryGetRecord>().Select(item => (MercuryGetRecord)item).ToList();
+            List<MercuryGetRecord> records = file.Records.OfType<MercuryGetRecord>().ToList();
             DSCCmdGetHeatFlowTypeResponse response = new DSCCmdGetHeatFlowTypeResponse();
 
             MercuryGetRecord hfRecord = records.FirstOrDefault(x => x.Substatus == 0x100000A);

@@ -82,7 +82,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                     // through LastResult like the other failures.
                     throw new Exception("DSC Temperarure Cal input file not a correct Results File type");
                 }
-                var records = castFile.Records.OfType<MercuryGetRecord>().Select(item => item).ToList();
+                var records = castFile.Records.OfType<MercuryGetRecord>().ToList();
                 if ((castFile.TestObject.TestType != MercuryProcedureType.KCell &&
                      castFile.TestObject.TestType != MercuryProcedureType.DscTemperatureCalibration))
                 {
@@ -200,7 +200,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 }
 
                 //Do all of the files contain data for their type of analysis?
-                int lastZone = (int) (castFile.Count - 1);
+                int lastZone = castFile.Count - 1;
                 if (!HasCalData(castFile, lastZone))
                 {
                     MainAppNotify.NotifyNoDialogDebug("Calibration options disabled: Selected Files missing data in the ramp or ramp has less than 200 points");
@@ -271,14 +271,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
         public override bool SetAnalysisSummarries(ResultsFileMercuryCalAnalysis file, TriosMercuryCommonInstrument instrument)
         {
             ICalibrationSummaryBase kCellSummary;
-            kCellSummary= instrument.CreateSpecificCalSummary(CalibrationTypes.KCell, (ResultsFile)file);
+            kCellSummary= instrument.CreateSpecificCalSummary(CalibrationTypes.KCell, file);
             if (kCellSummary == null)
             {
                 return false;
             }
 
             ICalibrationSummaryBase tempCalSummary;
-            tempCalSummary= instrument.CreateSpecificCalSummary(CalibrationTypes.TempTransform, (ResultsFile)file);
+            tempCalSummary= instrument.CreateSpecificCalSummary(CalibrationTypes.TempTransform, file);
             if (tempCalSummary == null)
             {
                 return false;
@@ -293,7 +293,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             LogInputFiles(results);
             baseFileIndex = 0;
             var analysisFile = new ResultsFileMercuryDscCalAnalysis();
-            List<ResultsFileMercuryDSC> files = results.OfType<ResultsFileMercuryDSC>().Select(file => file).ToList();
+            List<ResultsFileMercuryDSC> files = results.OfType<ResultsFileMercuryDSC>().ToList();
             //sort by target temp
             files.Sort((x, y) => (((MercuryTemperatureKCellStandard)x.TestObject.Standard).UserTemperature.CompareTo(((MercuryTemperatureKCellStandard)y.TestObject.Standard).UserTemperature)));
             Dictionary<DefaultStandardsEnum, List<TempCalKCellAnalysis>> tableRows = new Dictionary<DefaultStandardsEnum, List<TempCalKCellAnalysis>>();
