@@ -131,7 +131,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
             foreach (ResultsFileMercuryDSC resultsFile in results)
             {
-                if (((ResultsFile)resultsFile).InstrumentType == InstrumentGeneral.InstrumentType.MercuryDsc)
+                if (resultsFile.InstrumentType == InstrumentGeneral.InstrumentType.MercuryDsc)
                 {
                     LastResult = AutoCalResult.ErrorSelectDscCalFilesOnly;
                     return false;
@@ -207,7 +207,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             {Guid.Empty};
 
             IMercuryProcedure procedure = file.InstrumentLayerProcedure;
-            bool isExo = (((ResultsFile)file).Sample as SampleThermal).IsExothermDown;
+            bool isExo = (file.Sample as SampleThermal).IsExothermDown;
 
             IMercurySegment rampSeg = procedure.First(x => x.Id == MercurySegmentIds.RampSegment);
             if (rampSeg == null)
@@ -241,7 +241,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 mat = new TAMatrix(rz.Matrix, requiredSignals, false);
                 refFileName = file.Sample.FileName.Length == 0 ? file.Name : file.Sample.FileName;
                 sampleSize = (file.Sample as SampleThermal).SampleSize;
-                sampleMaterial = ((InstrumentGeneral.Sample)(file.Sample as SampleThermal)).Name;
+                sampleMaterial = file.Sample.Name;
             }
 
             //find the right temperature range
@@ -310,7 +310,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             outputFiles.Add(outputFile);
 
 
-            ResultsZone outZone = ((ResultsFile)outputFile).AddZone(InstrumentGeneral.ProcedureType.Calibration, false, false);
+            ResultsZone outZone = outputFile.AddZone(InstrumentGeneral.ProcedureType.Calibration, false, false);
             outZone.RampType = mDSCFlag ? RampType.Modulated : RampType.Dynamic;
             outZone.Name = ThermalResources.Properties.Resources.HeatCapCalTransformation_Transform_Calibration; 
 
@@ -355,7 +355,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             ScalarBucket dataScalars = results[0].ScalarPool.MainBucket;
             experimentId = "";
             string tZeroCalId = dataScalars[ThermalScalarIds.TZereoCalId].GetString();
-            string calId = ((ResultsFile)outputFile).Id.ToString("D");
+            string calId = outputFile.Id.ToString("D");
             string tempCalId = dataScalars[ThermalScalarIds.TempCalId].GetString();
             string kCellCalId = dataScalars[ThermalScalarIds.KCellCalId].GetString();
             // Empty linked calibration ids are stored as the empty GUID, so these scalars always
@@ -364,7 +364,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             if (tZeroCalId == "") tZeroCalId = Guid.Empty.ToString();
             if (kCellCalId == "") kCellCalId = Guid.Empty.ToString();
 
-            ScalarBucket sb = ((ResultsFile)outputFile).ScalarPool.MainBucket;
+            ScalarBucket sb = outputFile.ScalarPool.MainBucket;
 
             #region Signals lower/upper limit, TZero, tempcal and kcell serial numbers from results files
             // The stored limits are the trimmed temperatures from the scans above, not the raw
@@ -388,7 +388,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             // Runs after the scalars above are set and overwrites the file name with the dated
             // template.
             SetAnalysisScalarsAndMeta(results, outputFile);
-            TriosMercuryCommonInstrument ins = ((InstrumentGeneral.IHasInstrument)results[0].Doc).Instrument as TriosMercuryCommonInstrument;
+            TriosMercuryCommonInstrument ins = results[0].Doc.Instrument as TriosMercuryCommonInstrument;
             // A summary is attached only when the document's instrument is a Mercury instrument.
             if (ins != null)
                 SetAnalysisSummarries(outputFile, ins);

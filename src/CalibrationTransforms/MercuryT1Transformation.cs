@@ -134,7 +134,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 }
             }
 
-            var mercury = ((IHasInstrument)results[0].Doc).Instrument as TriosMercuryDSCInstrument;
+            var mercury = results[0].Doc.Instrument as TriosMercuryDSCInstrument;
             if (mercury == null)
             {
                 if (CanTransformLoggingEnabled)
@@ -271,7 +271,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             // Source points come from the second-to-last zone, the same zone the slope fit reads.
             // Each point is copied to the same index in the new single-zone matrix, so the indices
             // line up.
-            var sourceMatrix = ((ResultsFile)result)[((ResultsFile)result).Count - 2].Matrix;
+            var sourceMatrix = result[result.Count - 2].Matrix;
             for (var i = 0; i < sourceMatrix.PointCount; i++)
             {
                 var idx = zone.Matrix.AddPoint();
@@ -286,13 +286,13 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
             // This throws if the metadata has no "procedureGUID" or the value is not a valid Guid.
             // Transform catches the exception and reports SecondaryFileCreationError.
-            zone.ProcedureStepId = Guid.Parse(((ResultsFile)result).Metadata["procedureGUID"]);
+            zone.ProcedureStepId = Guid.Parse(result.Metadata["procedureGUID"]);
             // The limits are stored both as a zone comment in the form "Limits,x1,x2" and as the
             // scalars below.
             zone.AddComment($"{"Limits"},{x1},{x2}");
             // This overwrites the resource name set when the zone was created, so the zone ends up
             // with the source file's name.
-            zone.Name = ((ResultsFile)result).Name;
+            zone.Name = result.Name;
 
             var bucket = dest.ScalarPool.MainBucket;
             bucket[ThermalScalarIds.LowerTempLimit].SetNumericValue(x1);
@@ -308,17 +308,17 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             bucket[ThermalScalarIds.T1QuadraticC].SetNumericValue(C);
 
             // An empty sample file name falls back to the results file name.
-            bucket[ThermalScalarIds.TZeroBaselineRefFile].SetValue(((ResultsFile)result).Sample.FileName.Length == 0 ?
-                                                                       ((ResultsFile)result).Name : ((ResultsFile)result).Sample.FileName);
+            bucket[ThermalScalarIds.TZeroBaselineRefFile].SetValue(result.Sample.FileName.Length == 0 ?
+                                                                       result.Name : result.Sample.FileName);
 
             // The scalars must be set before this call, because it names the file using the
             // instrument serial number.
-            SetAnalysisScalarsAndMeta(new List<ResultsFile> { result }, (ResultsFileMercuryCalAnalysis)dest);
+            SetAnalysisScalarsAndMeta(new List<ResultsFile> { result }, dest);
 
-            var inst = ((IHasInstrument)(((ResultsFile)result).Doc)).Instrument as TriosMercuryCommonInstrument;
+            var inst = result.Doc.Instrument as TriosMercuryCommonInstrument;
             if (inst != null)
             {
-                SetAnalysisSummarries((ResultsFileMercuryCalAnalysis)dest, inst);
+                SetAnalysisSummarries(dest, inst);
             }
 
             return dest;
