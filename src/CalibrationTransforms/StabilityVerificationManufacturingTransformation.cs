@@ -206,8 +206,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
                     for (var i = 0; i < runCount; i++)
                     {
-                        var result = results[i];
-                        runDateTimes[i] = ((SuperValue) result.ScalarPool[ScalarIds.RunDateTime]).GetDateTime();
+                        runDateTimes[i] = results[i].ScalarPool[ScalarIds.RunDateTime].GetDateTime();
                     }
 
                     var sortedResults = results.ToArray();
@@ -351,7 +350,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 {
                     if (appDoc is IResultsDoc)
                     {
-                        if ((((appDoc as IResultsDoc).Results) as ResultsFileMercuryDscCalAnalysis) is
+                        if (((appDoc as IResultsDoc).Results) is
                             ResultsFileMercuryDscCalAnalysis calAnalysisFile)
                         {
                             transformationResults = calAnalysisFile;
