@@ -135,7 +135,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
                 return false;
             }
 
-            var instrument = ((IHasInstrument)results[0].Doc).Instrument as TriosMercuryDSCInstrument;
+            var instrument = results[0].Doc.Instrument as TriosMercuryDSCInstrument;
             if (instrument == null)
             {
                 if (this.CanTransformLoggingEnabled)
@@ -279,11 +279,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
         {
             get
             {
-                var d = new ResultsDocDefaultViews(false, ResultsDocDefaultViewType.CalibrationDependent)
+                return new ResultsDocDefaultViews(false, ResultsDocDefaultViewType.CalibrationDependent)
                             {
                                 AdditionalViews = { AppViewType.RawData }
                             };
-                return d;
             }
         }
 
@@ -535,7 +534,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
 
             this.SetAnalysisScalarsAndMeta(results, doc);
 
-            var instrument = ((IHasInstrument)results[0].Doc).Instrument as TriosMercuryCommonInstrument;
+            var instrument = results[0].Doc.Instrument as TriosMercuryCommonInstrument;
             if (instrument != null)
             {
                 // At Service level or lower, a T1 summary from the baseline is added first; this

@@ -164,8 +164,6 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
                 mat = zone.Matrix;
             }
 
-            var results = mat;
-            var type = calResultsType;
             var reqdSignals = new List<Guid>(RequiredSignals);
             // Adds six empty signals so the matrix has 11 columns: the 5 read from the file plus
             // the 6 derived ones filled by CalcSignals.
@@ -174,7 +172,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
                 reqdSignals.Add(Guid.Empty);
             }
 
-            return new TZCalMatrix(results, reqdSignals, pts, type);
+            return new TZCalMatrix(mat, reqdSignals, pts, calResultsType);
         }
 
         /// <summary>
