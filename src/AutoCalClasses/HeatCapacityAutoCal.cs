@@ -78,7 +78,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
             //load up list first b/c we can't transform results on top of results
             foreach (CommonComponents.ResultsHandler.ResultsFile resultsFile in ResultsFiles)
             {
-                docs.Add((IAppDoc)resultsFile.Doc);
+                docs.Add(resultsFile.Doc);
             }
 
             AutoCalResult result = default(AutoCalResult);
@@ -114,7 +114,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
                         {
                             if ((d as IResultsDoc).Results is ResultsFileMercuryCalAnalysis)
                             {
-                                ResultsFileMercuryCalAnalysis res = (d as IResultsDoc).Results as ResultsFileMercuryCalAnalysis; ;
+                                ResultsFileMercuryCalAnalysis res = (d as IResultsDoc).Results as ResultsFileMercuryCalAnalysis;
 
                                 if (!res.CalIsApplied)
                                 {

@@ -62,7 +62,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
 
                 List<IAppDoc> docs = new List<IAppDoc>();
                 foreach (CommonComponents.ResultsHandler.ResultsFile resultsFile in ResultsFiles) {
-                    docs.Add((IAppDoc)resultsFile.Doc);
+                    docs.Add(resultsFile.Doc);
                 }
 
                 Utils.MainAppNotify.NotifyNoDialog(NotificationLevel.Notify, (ushort)Msg.OK, String.Format(

@@ -80,7 +80,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
             //load up list first b/c we can't transform results on top of results
             foreach (CommonComponents.ResultsHandler.ResultsFile resultsFile in ResultsFiles)
             {
-                docs.Add((IAppDoc)resultsFile.Doc);
+                docs.Add(resultsFile.Doc);
             }
 
             AutoCalResult result = default(AutoCalResult);

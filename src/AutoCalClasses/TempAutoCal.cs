@@ -95,7 +95,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
             //load up list first b/c we can't transform results on top of results
             foreach (CommonComponents.ResultsHandler.ResultsFile resultsFile in ResultsFiles)
             {
-                docs.Add((IAppDoc)resultsFile.Doc);
+                docs.Add(resultsFile.Doc);
             }
 
             AutoCalResult result = default(AutoCalResult);
@@ -123,7 +123,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
                         {
                             if ((d as IResultsDoc).Results is ResultsFileMercuryCalAnalysis)
                             {
-                                ResultsFileMercuryCalAnalysis res = (d as IResultsDoc).Results as ResultsFileMercuryCalAnalysis; ;
+                                ResultsFileMercuryCalAnalysis res = (d as IResultsDoc).Results as ResultsFileMercuryCalAnalysis;
 
                                 if (!res.CalIsApplied)
                                 {
@@ -172,7 +172,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.AutoCalClasses
                 MercuryCalValidator validator = new MercuryCalValidator();
 
                 // The stored result is read again by CanResume during validation.
-                lastVerificationResult = ((CalValidator)validator).VerifyTempEnthalpyCalibration(ValidationFiles);
+                lastVerificationResult = validator.VerifyTempEnthalpyCalibration(ValidationFiles);
 
                 if (lastVerificationResult != AutoCalResult.Success)
                 {
