@@ -10,6 +10,7 @@ using CalroVex.ThermalCommon;
 using CalroVex.CommonComponents.General;
 using CalroVex.MercuryCommonTestService;
 using CalroVex.MercuryCommonTestService.Enums;
+using CalroVex.InstrumentMercuryTypesDsc;
 using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.CORTEX;
 using CalroVex.InstrumentSupport;
 
@@ -136,7 +137,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             DSCCmdGetTZeroCalibrationResponse response = new DSCCmdGetTZeroCalibrationResponse();
 
             // Only the first record with this substatus is used; later duplicates are ignored.
-            MercuryGetRecord tZeroRecord = records.FirstOrDefault(x => x.Substatus == 0x1000002);
+            MercuryGetRecord tZeroRecord = records.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_TZERO_CALIBRATION);
             if (tZeroRecord == null) return System.Guid.Empty.ToString();
 
             // The first four bytes of the record data are skipped before decoding, so the response
@@ -156,7 +157,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             List<MercuryGetRecord> records = file.Records.OfType<MercuryGetRecord>().ToList();
             DSCCmdGetT1CalibrationResponse response = new DSCCmdGetT1CalibrationResponse();
 
-            MercuryGetRecord t1Record = records.FirstOrDefault(x => x.Substatus == 0x100000D);
+            MercuryGetRecord t1Record = records.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_T1_CALIBRATION);
             if (t1Record == null) return System.Guid.Empty.ToString();
 
             response.FromBinary(t1Record.Data.GetRange(4, t1Record.Data.Count() - 4), file.InstrumentProtocolVersion, out Exception exception);
@@ -173,7 +174,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             List<MercuryGetRecord> records = file.Records.OfType<MercuryGetRecord>().ToList();
             DSCCmdGetHeatFlowTypeResponse response = new DSCCmdGetHeatFlowTypeResponse();
 
-            MercuryGetRecord hfRecord = records.FirstOrDefault(x => x.Substatus == 0x100000A);
+            MercuryGetRecord hfRecord = records.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_HEATFLOW);
             if (hfRecord == null) return MercuryHeatFlowType.Unknown;
 
             // As in the GUID readers, a decode exception gives the failure value.

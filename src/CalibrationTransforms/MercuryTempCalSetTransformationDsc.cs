@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using CalroVex.InstrumentMercuryDSC;
+using CalroVex.InstrumentMercuryTypesDsc;
 using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.CORTEX;
 using CalroVex.InstrumentSupport;
 using CalroVex.MercuryCommonCalibrationService;
@@ -105,9 +106,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 DSCCmdGetHeatFlowTypeResponse heatFlowResponse = new DSCCmdGetHeatFlowTypeResponse();
                 // Each file must carry the instrument's heat flow selection record. Without it the
                 // file is rejected rather than assumed to match the others.
-                var heatFlowRecord = records.FirstOrDefault(x => x.Substatus == 16777226);
+                var heatFlowRecord = records.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_HEATFLOW);
 
-                if (heatFlowRecord != null) //16777226 == get HF response
+                if (heatFlowRecord != null)
                     heatFlowResponse.FromBinary(heatFlowRecord.Data.GetRange(4, heatFlowRecord.Data.Count() - 4), castFile.InstrumentProtocolVersion, out error);
                 else
                 {
@@ -138,9 +139,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 if (heatFlowResponse.HeatFlowType == MercuryHeatFlowType.T1)
                 {
                     DSCCmdGetT1CalibrationResponse t1CalResponse = new DSCCmdGetT1CalibrationResponse();
-                    var t1CalRecord = records.FirstOrDefault(x => x.Substatus == 16777229);
+                    var t1CalRecord = records.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_T1_CALIBRATION);
 
-                    if (t1CalRecord != null) //16777229 == get T1/KC response
+                    if (t1CalRecord != null)
                         t1CalResponse.FromBinary(t1CalRecord.Data.GetRange(4, t1CalRecord.Data.Count() - 4), castFile.InstrumentProtocolVersion, out error);
                     else
                     {
@@ -170,9 +171,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                 else
                 {
                     DSCCmdGetTZeroCalibrationResponse tZeroCalResponse = new DSCCmdGetTZeroCalibrationResponse();
-                    var tZeroCalRecord = records.FirstOrDefault(x => x.Substatus == 16777218);
+                    var tZeroCalRecord = records.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_TZERO_CALIBRATION);
 
-                    if (tZeroCalRecord != null) //16777218 == get TZero response
+                    if (tZeroCalRecord != null)
                         tZeroCalResponse.FromBinary(tZeroCalRecord.Data.GetRange(4, tZeroCalRecord.Data.Count() - 4), castFile.InstrumentProtocolVersion, out error);
                     else
                     {
