@@ -247,18 +247,18 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             //find the right temperature range
             for (int i = 0; i < mat.RowCount; i++)
             {
-                if (mat[i, 0] > initialTemperature && mat[i, 1] > 0.0)
+                if (mat[i, iTemp] > initialTemperature && mat[i, iCpMeas] > 0.0)
                 {
-                    initialTemperature = mat[i, 0];
+                    initialTemperature = mat[i, iTemp];
                     break;
                 }
             }
             //but going in reverse order to support isExoThermDown
             for (int i = mat.RowCount - 1; i > 0; i--)
             {
-                if (mat[i, 0] < finalTemperature && mat[i, 1] > 0.0)
+                if (mat[i, iTemp] < finalTemperature && mat[i, iCpMeas] > 0.0)
                 {
-                    finalTemperature = mat[i, 0];
+                    finalTemperature = mat[i, iTemp];
                     break;
                 }
             }
@@ -266,11 +266,11 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
 
             // Rows outside the chosen limits are cut from the matrix before smoothing, so the
             // window is sized on the trimmed row count.
-            mat.ApplyLimits(0, initialTemperature, finalTemperature);
+            mat.ApplyLimits(iTemp, initialTemperature, finalTemperature);
 
             // Only measured Cp (column 1) is smoothed. The reference column is filled afterwards
             // from the standard, so it is never smoothed.
-            mat.FFTSmooth(1, smoothingWindow(mat.RowCount));
+            mat.FFTSmooth(iCpMeas, smoothingWindow(mat.RowCount));
 
             double maxTemperature = double.NegativeInfinity;
             double minTemperature = double.PositiveInfinity;
@@ -280,9 +280,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             {
                 // After this loop, maxTemperature holds the highest temperature and minTemperature
                 // holds the lowest.
-                double temperature = mat[i, 0];
+                double temperature = mat[i, iTemp];
 
-                mat[i, 2] = cpStd.Cp(temperature);
+                mat[i, iCpCalc] = cpStd.Cp(temperature);
                 //while we are at it, gather the range of temperatures 
 
                 if (temperature > maxTemperature)
@@ -330,8 +330,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             for (int i = 0; i < PtCount; i++)
             {
                 double temperature = (minTemperature + i * range);
-                double heatCapMeasured = mat.LinearInterpolate(0, 1, temperature, true);
-                double heatCapAccepted = mat.LinearInterpolate(0, 2, temperature, true);
+                double heatCapMeasured = mat.LinearInterpolate(iTemp, iCpMeas, temperature, true);
+                double heatCapAccepted = mat.LinearInterpolate(iTemp, iCpCalc, temperature, true);
 
                 // The factor is reference over measured. A measured Cp of zero gives an infinite
                 // or NaN factor.
