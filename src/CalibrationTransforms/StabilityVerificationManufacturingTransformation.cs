@@ -223,8 +223,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                     for (var c = 0; c < 3; c++)
                     {
                         var tamatrix = new TAMatrix(sortedResults[0][c].Matrix, _requiredSignals, false);
-                        var time0 = (tamatrix.RowCount > 0) ? tamatrix[0, 0] : 0.0;
-                        tamatrix.RemoveLessThan(0, time0 + 120);
+                        var time0 = (tamatrix.RowCount > 0) ? tamatrix[0, TimeColumn] : 0.0;
+                        tamatrix.RemoveLessThan(TimeColumn, time0 + 120);
                         xColumns[c] = c == 1 ? TemperatureColumn : TimeColumn;
                         xGrids[c] = tamatrix.GetColumn(xColumns[c]);
                     }
@@ -246,10 +246,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                             {
                                 // j is the data column: 2 is DeltaT and 3 is DeltaT0. Ramp-only
                                 // mode tests DeltaT alone.
-                                for (var j = 2; j <= ((_deltaTRampOnly) ? 2 : 3); j++)
+                                for (var j = DeltaTColumn; j <= ((_deltaTRampOnly) ? DeltaTColumn : DeltaT0Column); j++)
                                 {
-                                    var criteria = _passCriteria[((j - 2) * 3) + i];
-                                    var residualVariableId = j == 2
+                                    var criteria = _passCriteria[((j - DeltaTColumn) * 3) + i];
+                                    var residualVariableId = j == DeltaTColumn
                                         ? ThermalVariableConstants.DeltaTResidual
                                         : ThermalVariableConstants.DeltaT0Residual;
                                     var newZone =
@@ -294,7 +294,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
                                             status = "Fail";
                                         }
 
-                                        newZone.Name = $"{_zoneNames[(j - 2)*3 + i]} {fc + 1}-{fc + 2} {status}";
+                                        newZone.Name = $"{_zoneNames[(j - DeltaTColumn)*3 + i]} {fc + 1}-{fc + 2} {status}";
                                     }
                                 }
                             }
