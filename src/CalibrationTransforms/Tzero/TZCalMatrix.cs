@@ -11,6 +11,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
     using CalroVex.CommonComponents.General;
     using CalroVex.CommonComponents.ResultsHandler;
     using CalroVex.CommonComponents.Variables;
+    using CalroVex.InstrumentMercuryTypes.Segments;
     using CalroVex.InstrumentMercuryTypesDsc;
     using CalroVex.InstrumentSupport;
     using CalroVex.MercuryDeviceSupport;
@@ -156,7 +157,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
 
                 // Only this segment ID is used; if several match, the last one wins, and if none
                 // match, mat stays null.
-                if (ms.Id != 0x30006)
+                if (ms.Id != MercurySegmentIds.RampSegment)
                 {
                     continue;
                 }
@@ -188,7 +189,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
         {
             for (var i = 0; i < this.RowCount; i++)
             {
-                var tempVal = this[i, 1];
+                var tempVal = this[i, iTemp];
                 // Writes only rows strictly between T1 and T2, and only columns 0 to 8.
                 if (!(tempVal > T1 && tempVal < T2))
                 {
@@ -213,26 +214,26 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             {
                 // Divides both deltaT columns by the Seebeck coefficient at that row's
                 // temperature, giving columns 5 and 6.
-                var seebeck = ThermalUtils.SeebeckCoeff(this[i, 1]);
-                this[i, 5] = this[i, 2] / seebeck;
-                this[i, 6] = this[i, 3] / seebeck;
+                var seebeck = ThermalUtils.SeebeckCoeff(this[i, iTemp]);
+                this[i, iDeltaTDeg] = this[i, iDeltaT] / seebeck;
+                this[i, iDeltaTZDeg] = this[i, iDeltaTZ] / seebeck;
             }
 
-            var spline = new CubicSpline(this, 0, 1);
+            var spline = new CubicSpline(this, iTime, iTemp);
             this.CopyColumnFrom(iDTdt, spline.Derivatives);
 
-            // iTemp + 4 is column 5, the deltaT in degrees, so column 8 holds its time derivative.
-            spline = new CubicSpline(this, 0, iTemp + 4);
+            // iDeltaTDeg is column 5, the deltaT in degrees, so column 8 holds its time derivative.
+            spline = new CubicSpline(this, iTime, iDeltaTDeg);
             this.CopyColumnFrom(iDDtdt, spline.Derivatives);
 
             for (var i = 0; i < this.RowCount; i++)
             {
                 // Column 9 is the reference temperature: sample temperature minus deltaT in
                 // degrees. It must come after column 5 is filled.
-                this[i, 9] = this[i, 1] - this[i, 5];
+                this[i, iTref] = this[i, iTemp] - this[i, iDeltaTDeg];
             }
 
-            spline = new CubicSpline(this, 0, 9);
+            spline = new CubicSpline(this, iTime, iTref);
             this.CopyColumnFrom(iDTrefdt, spline.Derivatives);
         }
         /// <summary>
