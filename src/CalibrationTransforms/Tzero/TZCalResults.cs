@@ -28,10 +28,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
 
                 //get the required data
                 //baseline
-                double baseHeatFlow = interpolate(baseMat, 1, 6, curTemp);
-                double baseTa = interpolate(baseMat, 1, 5, curTemp);
-                double baseTs = interpolate(baseMat, 1, 7, curTemp);
-                double baseTr = interpolate(baseMat, 1, 8, curTemp);
+                double baseHeatFlow = interpolate(baseMat, TZCalMatrix.iTemp, TZCalMatrix.iDeltaTZDeg, curTemp);
+                double baseTa = interpolate(baseMat, TZCalMatrix.iTemp, TZCalMatrix.iDeltaTDeg, curTemp);
+                double baseTs = interpolate(baseMat, TZCalMatrix.iTemp, TZCalMatrix.iDTdt, curTemp);
+                double baseTr = interpolate(baseMat, TZCalMatrix.iTemp, TZCalMatrix.iDDtdt, curTemp);
 
                 // If the interpolated baseline Ts is zero, this gives infinity or NaN and nothing
                 // downstream checks for it.
@@ -41,10 +41,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
                 double sapphireCp = ThermalUtils.SapphireCp(curTemp);
 
                 //sapphire
-                double sapphireRefHf = interpolate(saphMat, 1, 6, curTemp);
-                double sapphireRefTa = interpolate(saphMat, 1, 5, curTemp);
-                double sapphireRefTs = interpolate(saphMat, 1, 7, curTemp);
-                double sapphireRefTr = interpolate(saphMat, 1, 8, curTemp);
+                double sapphireRefHf = interpolate(saphMat, TZCalMatrix.iTemp, TZCalMatrix.iDeltaTZDeg, curTemp);
+                double sapphireRefTa = interpolate(saphMat, TZCalMatrix.iTemp, TZCalMatrix.iDeltaTDeg, curTemp);
+                double sapphireRefTs = interpolate(saphMat, TZCalMatrix.iTemp, TZCalMatrix.iDTdt, curTemp);
+                double sapphireRefTr = interpolate(saphMat, TZCalMatrix.iTemp, TZCalMatrix.iDDtdt, curTemp);
 
                 //solve the equations
                 double sampHf = sapphireSampMass * sapphireCp / (sapphireRefHf / (sapphireRefTs * baseHk) - 1);
@@ -57,15 +57,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
                 double Kr_m = baseC / refMass;
 
                 //write the results into the base matrix
-                base[jr, 0] = curTemp;
+                base[jr, iTemp] = curTemp;
 
-                // Columns are written by raw index, not by the iTemp..iCs constants. Here column 4
-                // (iCs) gets sampHf, 2 (iRs) gets Ks_m, 3 (iCr) gets refMass and 1 (iRr) gets
-                // Kr_m.
-                base[jr, 4] = sampHf;
-                base[jr, 2] = Ks_m;
-                base[jr, 3] = refMass;
-                base[jr, 1] = Kr_m;
+                // Column 4 (iCs) gets sampHf, 2 (iRs) gets Ks_m, 3 (iCr) gets refMass and 1 (iRr)
+                // gets Kr_m.
+                base[jr, iCs] = sampHf;
+                base[jr, iRs] = Ks_m;
+                base[jr, iCr] = refMass;
+                base[jr, iRr] = Kr_m;
             }
             // Ramp rate is taken over the same Tmin..Tmax window used for the rows. A NaN from
             // either run makes RampRate NaN.
@@ -96,21 +95,21 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
 
                 //get the required data
                 //baseline
-                double baseHeatFlow = interpolate(baseMat, 1, 6, curTemp);
-                double baseTa = interpolate(baseMat, 1, 5, curTemp);
-                double baseTs = interpolate(baseMat, 1, 7, curTemp);
+                double baseHeatFlow = interpolate(baseMat, TZCalMatrix.iTemp, TZCalMatrix.iDeltaTZDeg, curTemp);
+                double baseTa = interpolate(baseMat, TZCalMatrix.iTemp, TZCalMatrix.iDeltaTDeg, curTemp);
+                double baseTs = interpolate(baseMat, TZCalMatrix.iTemp, TZCalMatrix.iDTdt, curTemp);
                 // Column 10 replaces column 8 here and is used as the reference-side multiplier in
                 // the holder heat terms.
-                double baseMc = interpolate(baseMat, 1, 10, curTemp);
+                double baseMc = interpolate(baseMat, TZCalMatrix.iTemp, TZCalMatrix.iDTrefdt, curTemp);
 
                 //sapphire Cp at the current temperature
                 double sapphireCp = ThermalUtils.SapphireCp(curTemp);
 
                 //sapphire
-                double sapphRefHeatFlow = interpolate(saphMat, 1, 6, curTemp);
-                double sapphRefTa = interpolate(saphMat, 1, 5, curTemp);
-                double sapphRefTs = interpolate(saphMat, 1, 7, curTemp);
-                double sapphRefMc = interpolate(saphMat, 1, 10, curTemp);
+                double sapphRefHeatFlow = interpolate(saphMat, TZCalMatrix.iTemp, TZCalMatrix.iDeltaTZDeg, curTemp);
+                double sapphRefTa = interpolate(saphMat, TZCalMatrix.iTemp, TZCalMatrix.iDeltaTDeg, curTemp);
+                double sapphRefTs = interpolate(saphMat, TZCalMatrix.iTemp, TZCalMatrix.iDTdt, curTemp);
+                double sapphRefMc = interpolate(saphMat, TZCalMatrix.iTemp, TZCalMatrix.iDTrefdt, curTemp);
 
                 //calc the aluminmum specific heat from data
                 double alumC = ThermalUtils.AluminumSpecificHeat(curTemp);
@@ -138,14 +137,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
                 double refHf = ((baseHeatFlow + baseTa) * mrph2Xap2 - (sapphRefHeatFlow + sapphRefTa) * mrp1Xap1)
                                               / ((sapphRefHeatFlow + sapphRefTa) * baseMc - (baseHeatFlow + baseTa) * sapphRefMc);
 
-                base[jr, 0] = curTemp;
+                base[jr, iTemp] = curTemp;
 
                 // Same column layout as the first constructor, but the stored values are rs, rr
                 // and refHf rather than the K terms.
-                base[jr, 4] = sampHf;
-                base[jr, 2] = rs;
-                base[jr, 3] = refHf;
-                base[jr, 1] = rr;
+                base[jr, iCs] = sampHf;
+                base[jr, iRs] = rs;
+                base[jr, iCr] = refHf;
+                base[jr, iRr] = rr;
             }
             double srateSap = saphMat.GetRampRate(Tmin, Tmax);
             double srateBase = baseMat.GetRampRate(Tmin, Tmax);
@@ -183,8 +182,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             double saphMin;
             double saphMax;
 
-            baseMat.GetRange(1, out Tmin, out Tmax);
-            sapphMat.GetRange(1, out saphMin, out saphMax);
+            baseMat.GetRange(TZCalMatrix.iTemp, out Tmin, out Tmax);
+            sapphMat.GetRange(TZCalMatrix.iTemp, out saphMin, out saphMax);
 
             // Narrow to the intersection of the two runs so interpolation stays within both data
             // sets.
@@ -195,13 +194,13 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             // Tmin is raised to the column-1 value of the first row whose column-0 value exceeds
             // row 0's, when that is above the intersection minimum. If no row differs, Tmin keeps
             // the intersection value.
-            double time0 = baseMat[0, 0];
+            double time0 = baseMat[0, TZCalMatrix.iTime];
             for (int ii = 1; ii < baseMat.RowCount; ii++)
             {
-                if (baseMat[ii, 0] - time0 > 0)
+                if (baseMat[ii, TZCalMatrix.iTime] - time0 > 0)
                 {
-                    if (baseMat[ii, 1] > Tmin)
-                        Tmin = baseMat[ii, 1];
+                    if (baseMat[ii, TZCalMatrix.iTemp] > Tmin)
+                        Tmin = baseMat[ii, TZCalMatrix.iTemp];
                     break;
                 }
             }
@@ -223,13 +222,13 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
         {
             // Non-positive offset or width leaves the table untouched.
             if (timeOff <= 0 || timeWidth <= 0) return;
-            double Tstart2Fit = base[0, 0] + RampRate * timeOff;
+            double Tstart2Fit = base[0, iTemp] + RampRate * timeOff;
             double Tend2Fit = Tstart2Fit + RampRate * timeWidth;
-            int ix0 = base.FindNearestIndex(0, Tstart2Fit);
+            int ix0 = base.FindNearestIndex(iTemp, Tstart2Fit);
             // fitCount is a count of points from ix0, not an end index. If the nearest end index is not
             // past ix0, the count is zero or negative.
-            int fitCount = base.FindNearestIndex(0, Tend2Fit) - ix0;
-            Polynomial fit = new Polynomial(this, 0, iCol, 2, ix0, fitCount);
+            int fitCount = base.FindNearestIndex(iTemp, Tend2Fit) - ix0;
+            Polynomial fit = new Polynomial(this, iTemp, iCol, 2, ix0, fitCount);
             // Coefficient 0 is used as the intercept and coefficient 1 as the slope.
             double intercept = fit.Coefficients[0];
             double slope = fit.Coefficients[1];
