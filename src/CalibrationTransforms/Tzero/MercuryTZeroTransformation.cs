@@ -14,6 +14,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
     using CalroVex.CommonComponents.ResultsHandler.InstrumentGeneral;
     using CalroVex.CommonComponents.Variables;
     using CalroVex.InstrumentMercuryDSC;
+    using CalroVex.InstrumentMercuryTypes.Segments;
     using CalroVex.InstrumentMercuryTypesDsc;
     using CalroVex.InstrumentSupport;
     using CalroVex.MercuryCommonCalibrationService;
@@ -381,30 +382,30 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             // it here to.
             for (var i = 0; i < baselineMatrix.RowCount; i++)
             {
-                var t = baselineMatrix[i, 1]; // _temp;
+                var t = baselineMatrix[i, TZCalMatrix.iTemp]; // _temp;
                 // Subtracts the fitted line from deltaT (column 2) and deltaT0 (column 3). For
                 // example, dtSlope 0.01, xOffset 50 and dtOffset 0.2 at t = 150 remove 1.2.
-                baselineMatrix[i, 2] -= (dtSlope * (t - xOffset)) + dtOffset;
-                baselineMatrix[i, 3] -= (dtSlope0 * (t - xOffset0)) + dtOffset0;
+                baselineMatrix[i, TZCalMatrix.iDeltaT] -= (dtSlope * (t - xOffset)) + dtOffset;
+                baselineMatrix[i, TZCalMatrix.iDeltaTZ] -= (dtSlope0 * (t - xOffset0)) + dtOffset0;
             }
 
             // The raw temperature, reference and deltaT columns are smoothed before CalcSignals,
             // and the derivative columns it produces are smoothed afterwards.
             if (BaselineSmooth > 0.0)
             {
-                baselineMatrix.FFTSmooth(1, BaselineSmooth);
-                baselineMatrix.FFTSmooth(9, BaselineSmooth);
-                baselineMatrix.FFTSmooth(2, BaselineSmooth);
-                baselineMatrix.FFTSmooth(3, BaselineSmooth);
+                baselineMatrix.FFTSmooth(TZCalMatrix.iTemp, BaselineSmooth);
+                baselineMatrix.FFTSmooth(TZCalMatrix.iTref, BaselineSmooth);
+                baselineMatrix.FFTSmooth(TZCalMatrix.iDeltaT, BaselineSmooth);
+                baselineMatrix.FFTSmooth(TZCalMatrix.iDeltaTZ, BaselineSmooth);
             }
 
             baselineMatrix.CalcSignals();
 
             if (BaselineSmooth > 0.0)
             {
-                baselineMatrix.FFTSmooth(7, BaselineSmooth);
-                baselineMatrix.FFTSmooth(8, BaselineSmooth);
-                baselineMatrix.FFTSmooth(10, BaselineSmooth);
+                baselineMatrix.FFTSmooth(TZCalMatrix.iDTdt, BaselineSmooth);
+                baselineMatrix.FFTSmooth(TZCalMatrix.iDDtdt, BaselineSmooth);
+                baselineMatrix.FFTSmooth(TZCalMatrix.iDTrefdt, BaselineSmooth);
             }
 
             var sapphireMatrix = TZCalMatrix.BuildMatrix(sapphireRF, Width, CalResultsType.SapphireBare);
@@ -415,19 +416,19 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             // it here to.
             for (var i = 0; i < sapphireMatrix.RowCount; i++)
             {
-                var t = sapphireMatrix[i, 1]; // tempVal;
+                var t = sapphireMatrix[i, TZCalMatrix.iTemp]; // tempVal;
                 // The sapphire run is corrected with the baseline's fit, not its own, so both runs
                 // share the same bath-temperature correction.
-                sapphireMatrix[i, 2] -= (dtSlope * (t - xOffset)) + dtOffset;
-                sapphireMatrix[i, 3] -= (dtSlope0 * (t - xOffset0)) + dtOffset0;
+                sapphireMatrix[i, TZCalMatrix.iDeltaT] -= (dtSlope * (t - xOffset)) + dtOffset;
+                sapphireMatrix[i, TZCalMatrix.iDeltaTZ] -= (dtSlope0 * (t - xOffset0)) + dtOffset0;
             }
 
             if (SapphireSmooth > 1.0E-6)
             {
-                sapphireMatrix.FFTSmooth(1, SapphireSmooth);
-                sapphireMatrix.FFTSmooth(2, SapphireSmooth);
-                sapphireMatrix.FFTSmooth(3, SapphireSmooth);
-                sapphireMatrix.FFTSmooth(9, SapphireSmooth);
+                sapphireMatrix.FFTSmooth(TZCalMatrix.iTemp, SapphireSmooth);
+                sapphireMatrix.FFTSmooth(TZCalMatrix.iDeltaT, SapphireSmooth);
+                sapphireMatrix.FFTSmooth(TZCalMatrix.iDeltaTZ, SapphireSmooth);
+                sapphireMatrix.FFTSmooth(TZCalMatrix.iTref, SapphireSmooth);
             }
 
             sapphireMatrix.CalcSignals();
@@ -435,8 +436,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             // Do not call CalcSignals twice here. It performs an excessive smoothing.
             if (SapphireSmooth > 0.0)
             {
-                sapphireMatrix.FFTSmooth(7, SapphireSmooth);
-                sapphireMatrix.FFTSmooth(8, SapphireSmooth);
+                sapphireMatrix.FFTSmooth(TZCalMatrix.iDTdt, SapphireSmooth);
+                sapphireMatrix.FFTSmooth(TZCalMatrix.iDDtdt, SapphireSmooth);
             }
 
             TZCalResults calResults;
@@ -454,17 +455,17 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
 
             // Hooks are removed from columns 3, 4, 1 and 2 before the final smoothing, so the
             // smoothing works on the extrapolated values.
-            calResults.ExtrapolateAwayHook(R1, R2, 3);
-            calResults.ExtrapolateAwayHook(R1, R2, 4);
-            calResults.ExtrapolateAwayHook(R1, R2, 1);
-            calResults.ExtrapolateAwayHook(R1, R2, 2);
+            calResults.ExtrapolateAwayHook(R1, R2, TZCalResults.iCr);
+            calResults.ExtrapolateAwayHook(R1, R2, TZCalResults.iCs);
+            calResults.ExtrapolateAwayHook(R1, R2, TZCalResults.iRr);
+            calResults.ExtrapolateAwayHook(R1, R2, TZCalResults.iRs);
 
             if (BaselineSmooth > 0.0)
             {
-                calResults.FFTSmooth(4, BaselineSmooth);
-                calResults.FFTSmooth(3, BaselineSmooth);
-                calResults.FFTSmooth(2, BaselineSmooth);
-                calResults.FFTSmooth(1, BaselineSmooth);
+                calResults.FFTSmooth(TZCalResults.iCs, BaselineSmooth);
+                calResults.FFTSmooth(TZCalResults.iCr, BaselineSmooth);
+                calResults.FFTSmooth(TZCalResults.iRs, BaselineSmooth);
+                calResults.FFTSmooth(TZCalResults.iRr, BaselineSmooth);
             }
 
             var zone = doc.AddZone();
@@ -638,7 +639,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
 
                 // Only segments with this ID are used. The first one found is the lower point and
                 // the last one found is the upper point.
-                if (ms.Id != 0x30004)
+                if (ms.Id != MercurySegmentIds.IsothermalSegment)
                 {
                     continue;
                 }
