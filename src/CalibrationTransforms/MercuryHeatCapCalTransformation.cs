@@ -231,7 +231,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             // zone.
             foreach (ResultsZone zone in file)
             {
-                if (zone.ScalarPool.MainBucket.Contains(ThermalScalarIds.SegmentId) && zone.ScalarPool.MainBucket[ThermalScalarIds.SegmentId].GetUInt() == MercuryCommonContainer.Transformations.MercuryDataConstants.RampSegmentId)
+                if (zone.ScalarPool.MainBucket.Contains(ThermalScalarIds.SegmentId) && zone.ScalarPool.MainBucket[ThermalScalarIds.SegmentId].GetUInt() == MercurySegmentIds.RampSegment)
                 {
                     rz = zone;
                 }
