@@ -61,8 +61,3 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
         }
     }
 }
-
-// MercuryT1Transformation.cs imports this namespace of the plug-in; it holds no type that the plug-in uses.
-namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationService
-{
-}

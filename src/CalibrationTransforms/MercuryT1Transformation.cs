@@ -13,7 +13,6 @@ using CalroVex.CommonComponents.Variables;
 using CalroVex.InstrumentMercuryDSC;
 using CalroVex.InstrumentSupport;
 using CalroVex.InstrumentTriosMercuryDSC;
-using CalroVex.InstrumentTriosMercuryDSC.CalibrationService;
 using CalroVex.Mercury.General;
 using CalroVex.Mercury.General.Transformations;
 using CalroVex.MercuryCommonCalibrationService;
@@ -289,7 +288,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms
             zone.ProcedureStepId = Guid.Parse(result.Metadata["procedureGUID"]);
             // The limits are stored both as a zone comment in the form "Limits,x1,x2" and as the
             // scalars below.
-            zone.AddComment($"{"Limits"},{x1},{x2}");
+            zone.AddComment($"Limits,{x1},{x2}");
             // This overwrites the resource name set when the zone was created, so the zone ends up
             // with the source file's name.
             zone.Name = result.Name;
