@@ -369,7 +369,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
 
             double dtOffset, dtSlope, xOffset;
 
-            // Find the _dtId and _deltaT0Id vs temperature line for the baseline.
+            // Find the _deltaT and _deltaT0 vs temperature line for the baseline.
             GetIsoRampIsoSlope(baselineRF, 20, this._t0Guid, this._deltaT, out dtSlope, out xOffset, out dtOffset);
             double dtOffset0, dtSlope0, xOffset0;
             GetIsoRampIsoSlope(baselineRF, 20, this._t0Guid, this._deltaT0, out dtSlope0, out xOffset0, out dtOffset0);
@@ -382,7 +382,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             // it here to.
             for (var i = 0; i < baselineMatrix.RowCount; i++)
             {
-                var t = baselineMatrix[i, TZCalMatrix.iTemp]; // _temp;
+                var t = baselineMatrix[i, TZCalMatrix.iTemp];
                 // Subtracts the fitted line from deltaT (column 2) and deltaT0 (column 3). For
                 // example, dtSlope 0.01, xOffset 50 and dtOffset 0.2 at t = 150 remove 1.2.
                 baselineMatrix[i, TZCalMatrix.iDeltaT] -= (dtSlope * (t - xOffset)) + dtOffset;
@@ -416,7 +416,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.CalibrationTransforms.Tzero
             // it here to.
             for (var i = 0; i < sapphireMatrix.RowCount; i++)
             {
-                var t = sapphireMatrix[i, TZCalMatrix.iTemp]; // tempVal;
+                var t = sapphireMatrix[i, TZCalMatrix.iTemp];
                 // The sapphire run is corrected with the baseline's fit, not its own, so both runs
                 // share the same bath-temperature correction.
                 sapphireMatrix[i, TZCalMatrix.iDeltaT] -= (dtSlope * (t - xOffset)) + dtOffset;
