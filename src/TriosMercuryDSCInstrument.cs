@@ -278,7 +278,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
 		private List<InstrumentSupport.MercuryTemperatureKCellStandard> _temperatureStandardList;
 
-		private List<InstrumentSupport.MercuryTemperatureKCellStandard> _defaultTempCal = new List<InstrumentSupport.MercuryTemperatureKCellStandard>
+		private List<InstrumentSupport.MercuryTemperatureKCellStandard> _defaultTemperatureKCellStandards = new List<InstrumentSupport.MercuryTemperatureKCellStandard>
 		{
 			new InstrumentSupport.MercuryTemperatureKCellStandard(
 				DefaultStandardsEnum.Indium,
@@ -430,7 +430,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 		}
 
 		public override List<MercuryTemperatureKCellStandard> DefaultTemperatureKCellStandards =>
-			_defaultTempCal;
+			_defaultTemperatureKCellStandards;
 
 		public List<MercuryHeatCpStandard> HeatCpStandardsList
 		{
@@ -492,8 +492,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 							
 							var resultsFileMerc = Results as ResultsFileMercuryDSC;
 							var record = getRecord as MercuryGetRecord;
-							var T1Result = new DSCCmdGetCellConstantCalibrationResponse();
-							T1Result.FromBinary(record.Data.GetRange(4, record.Data.Count - 4), resultsFileMerc.InstrumentProtocolVersion, out var pException);
+							var kcellResponse = new DSCCmdGetCellConstantCalibrationResponse();
+							kcellResponse.FromBinary(record.Data.GetRange(4, record.Data.Count - 4), resultsFileMerc.InstrumentProtocolVersion, out var pException);
 							// The onset slope saved to KCellOnsetSlope1 must match the active heat
 							// flow type. T4P and T4PX share the T4P slope. Any other type leaves
 							// the scalar unchanged.
@@ -502,15 +502,15 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 								case MercuryHeatFlowType.T4P:
 								case MercuryHeatFlowType.T4PX:
 									_resultsFile.ScalarPool[ScalarIds.KCellOnsetSlope1].SetValue(
-										T1Result.KcellEntry.OnsetSlopeT4P);
+										kcellResponse.KcellEntry.OnsetSlopeT4P);
 									break;
 								case MercuryHeatFlowType.T4:
 									_resultsFile.ScalarPool[ScalarIds.KCellOnsetSlope1].SetValue(
-										T1Result.KcellEntry.OnsetSlopeT4);
+										kcellResponse.KcellEntry.OnsetSlopeT4);
 									break;
 								case MercuryHeatFlowType.T1:
 									_resultsFile.ScalarPool[ScalarIds.KCellOnsetSlope1].SetValue(
-										T1Result.KcellEntry.OnsetSlopeT1);								
+										kcellResponse.KcellEntry.OnsetSlopeT1);								
 									break;
 							}
 							break;
@@ -640,11 +640,11 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 				// position (A, B, C) is checked against the one shared reference pan mass, and
 				// each failing position gets its own warning.
 				var multi = test as IDscMultiSampleSupport;
-				var tt = test.Procedure as IDscProcedure;
+				var dscProcedure = test.Procedure as IDscProcedure;
 
 				double referencePanMass = ((IDscTest)test).ReferencePan.PanMass.DoubleValue;
 
-				if (tt.UseSampleA && test.SamplePan.PanMass.DoubleValue != 0 &&
+				if (dscProcedure.UseSampleA && test.SamplePan.PanMass.DoubleValue != 0 &&
 					referencePanMass != 0)
 				{
 					var mass_ratio = test.SamplePan.PanMass.DoubleValue /
@@ -657,7 +657,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 					}
 				}
 
-				if (tt.UseSampleB && multi.SampleBPan.PanMass.DoubleValue != 0 &&
+				if (dscProcedure.UseSampleB && multi.SampleBPan.PanMass.DoubleValue != 0 &&
 					referencePanMass != 0)
 				{
 					var mass_ratio = multi.SampleBPan.PanMass.DoubleValue /
@@ -670,7 +670,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 					}
 				}
 
-				if (tt.UseSampleC && multi.SampleCPan.PanMass.DoubleValue != 0 &&
+				if (dscProcedure.UseSampleC && multi.SampleCPan.PanMass.DoubleValue != 0 &&
 					referencePanMass != 0)
 				{
 					var mass_ratio = multi.SampleCPan.PanMass.DoubleValue /
@@ -1016,11 +1016,11 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 				{
 					var pSet = MainApp.App.Prefs;
 					pSet.SetUserSetting("ExclusiveOpen", "No");
-					var csv = (string)pSet.GetUserSetting("CameraName");
+					var cameraName = (string)pSet.GetUserSetting("CameraName");
 
 					if (((IDSCCortexNode)TheMercuryInstrument.Cortex).CameraEnabled)
 					{
-						_videoCaptureControlEx = new VideoCaptureControlEx(csv);
+						_videoCaptureControlEx = new VideoCaptureControlEx(cameraName);
 						_cameraForm = new CameraPanel(_videoCaptureControlEx);
 					}
 					else
@@ -1290,11 +1290,11 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
 			foreach (var doc in docs)
 			{
-				var history = doc as IResults;
-				if (history == null)
+				var resultsDoc = doc as IResults;
+				if (resultsDoc == null)
 					continue;
 
-				var resultsFile = history.Results as ResultsFileMercuryDSC;
+				var resultsFile = resultsDoc.Results as ResultsFileMercuryDSC;
 				if (resultsFile == null)
 					continue;
 
@@ -1503,11 +1503,11 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
 							foreach (var doc in selectedDocs)
 							{
-								var history = doc as IResults;
-								if (history == null)
+								var resultsDoc = doc as IResults;
+								if (resultsDoc == null)
 									continue;
 
-								var resultsFile = history.Results as ResultsFileMercuryDSC;
+								var resultsFile = resultsDoc.Results as ResultsFileMercuryDSC;
 								if (resultsFile == null)
 								{
 									TheNotificationService.LogDebugMessage("Wrong instrument type, could not send test from result file to queue", false);
@@ -1646,10 +1646,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 					break;
 
 				case "FileCopyExperiment":
-					// The name is inverted relative to its meaning: true means every results
-					// document is a DSC file with a procedure, which enables the command. With no
-					// documents the command is disabled.
-					var foundInvalidFiles = true;
+					// True means every results document is a DSC file with a procedure, which
+					// enables the command. With no documents the command is disabled.
+					var allFilesValid = true;
 					if (MainApp.App is IDocViewApp)
 					{
 						if (docs.Count == 0)
@@ -1664,16 +1663,16 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 							var item = doc as IResults;
 							if (item == null)
 								continue;
-							var result1 = item.Results as ResultsFileMercuryDSC;
-							if (result1 == null || result1.InstrumentLayerProcedure == null)
+							var dscFile = item.Results as ResultsFileMercuryDSC;
+							if (dscFile == null || dscFile.InstrumentLayerProcedure == null)
 							{
-								foundInvalidFiles = false;
+								allFilesValid = false;
 								break;
 							}
 						}
 					}
 
-					mi.Enabled = foundInvalidFiles;
+					mi.Enabled = allFilesValid;
 					result = true;
 					break;
 
@@ -1703,10 +1702,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
 		private bool CanBeTransformed(string command, List<IAppDoc> docs)
 		{
-			var resultsFile = new List<ResultsFile>();
+			var resultsFiles = new List<ResultsFile>();
 			for (int i = 0; i < docs.Count; i++)
 			{
-				resultsFile.Add(((IResults)docs[i]).Results);
+				resultsFiles.Add(((IResults)docs[i]).Results);
 			}
 
 			// The TZero availability check uses the registered transformation. The other two
@@ -1715,15 +1714,15 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 			{
 				var transformation =
 					AnalysisManager.Instance.GetTransformation(MercuryDscTransformationTypes.TZero);
-				return transformation != null && transformation.CanTransform(resultsFile);
+				return transformation != null && transformation.CanTransform(resultsFiles);
 			}
 			else
 			{
 				return (command == "ResultsManagerTempCalSetTransformation" &&
 					new MercuryTempCalSetTransformationDsc().CanTransform(
-						resultsFile)) || (command == "ResultsManagerHeatCapCalTransformation" &&
+						resultsFiles)) || (command == "ResultsManagerHeatCapCalTransformation" &&
 						new MercuryHeatCapCalTransformation().CanTransform(
-							resultsFile));
+							resultsFiles));
 			}
 		}
 
