@@ -40,7 +40,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
             if (CurrentTest != null)
             {
-                txtBld.AppendLine(string.Format("{0} : {1}", Properties.Resources.SSamplePanNumber, CurrentTest.SamplePanNumber));
+                txtBld.AppendLine(string.Format("{0} : {1}", Properties.Resources.SamplePanNumber, CurrentTest.SamplePanNumber));
                 txtBld.AppendLine(string.Format("{0} : {1} {2}", Properties.Resources.SampleMass, CurrentTest.SamplePan.SampleMass.Value, Properties.Resources.mg));
                 txtBld.AppendLine(string.Format("{0} : {1} {2}", Properties.Resources.SamplePanMass, CurrentTest.SamplePan.PanMass.Value, Properties.Resources.mg));
                 // The current test is cast to IDscTest here and below without a check, so a
@@ -49,7 +49,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                 txtBld.AppendLine(string.Format("{0} : {1}", Properties.Resources.ReferencePanNumber, ((IDscTest)CurrentTest).ReferencePanNumber));
                 
                 //Check if we need to use Reference Size
-                MercuryHeatFlowType sigType = MercuryHeatFlowType.SignalSeparate; //Default
+                MercuryHeatFlowType heatFlowType = MercuryHeatFlowType.SignalSeparate; //Default
                 // Reference size and reference pan mass are printed only for a results document
                 // whose stored heat flow type is 3; otherwise the heat flow type stays
                 // SignalSeparate and the lines are left out.
@@ -60,7 +60,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                     if (resFile != null)
                     {
                         var recordList = resFile.Records.OfType<MercuryGetRecord>().Select(item => item as MercuryGetRecord).ToList();
-                        var cmdGetheatFlow = new DSCCmdGetHeatFlowTypeResponse();
+                        var heatFlowResponse = new DSCCmdGetHeatFlowTypeResponse();
                         // Only the first get-record with substatus 0x100000A is read; with no such
                         // record the default heat flow type is kept.
                         rec = recordList.FirstOrDefault(x => (uint)x.Substatus == 0x100000A);
@@ -71,12 +71,12 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                             // a record with 10 data bytes passes bytes 4 to 9 (6 bytes) to
                             // FromBinary. The parse exception is not inspected, and HeatFlowType
                             // is read either way.
-                            cmdGetheatFlow.FromBinary(rec.Data.GetRange(4, rec.Data.Count() - 4), resFile.InstrumentProtocolVersion, out ex);
-                            sigType = cmdGetheatFlow.HeatFlowType;
+                            heatFlowResponse.FromBinary(rec.Data.GetRange(4, rec.Data.Count() - 4), resFile.InstrumentProtocolVersion, out ex);
+                            heatFlowType = heatFlowResponse.HeatFlowType;
                         }
                         
                     }
-                    if (sigType == (MercuryHeatFlowType)3)
+                    if (heatFlowType == (MercuryHeatFlowType)3)
                     {
                         txtBld.AppendLine(string.Format("{0} : {1} {2}", Properties.Resources.ReferenceSize, ((IDscTest)CurrentTest).ReferencePan.SampleMass.Value, Properties.Resources.mg));
                         txtBld.AppendLine(string.Format("{0} : {1} {2}", Properties.Resources.ReferencePanMass, ((IDscTest)CurrentTest).ReferencePan.PanMass.Value, Properties.Resources.mg));
@@ -105,7 +105,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 			if (CurrentTest != null && sample != null)
 			{
 				AppendParameter(sampleParameters, Properties.Resources.SampleName, sample.Name);
-				AppendParameter(sampleParameters, Properties.Resources.SSamplePanNumber, CurrentTest.SamplePanNumber);
+				AppendParameter(sampleParameters, Properties.Resources.SamplePanNumber, CurrentTest.SamplePanNumber);
 				AppendParameter(sampleParameters, Properties.Resources.SampleMass, CurrentTest.SamplePan.SampleMass.Value, Properties.Resources.mg);
 				AppendParameter(sampleParameters, Properties.Resources.SamplePanMass, CurrentTest.SamplePan.PanMass.Value, Properties.Resources.mg);
 				AppendParameter(sampleParameters, Properties.Resources.ReferencePanNumber, ((IDscTest)CurrentTest).ReferencePanNumber);

@@ -204,14 +204,14 @@ namespace CalroVex.InstrumentTriosMercuryDSC
         {
             Exception exception;
             var retParameters = new List<string[]>();
-            var feCellInfoResponse = new DSCCmdGetFEPCoolerTypeResponse();
+            var coolerTypeResponse = new DSCCmdGetFEPCoolerTypeResponse();
             // Every reply in the bucket starts with a 4-byte header that is skipped, so a 20-byte
             // record decodes 16 bytes from index 4. A record shorter than 4 bytes makes GetRange
             // throw.
             MercuryGetRecord record = getBucket.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.FEP_GET_COOLER_TYPE);
             if (record != null)
             {
-                feCellInfoResponse.FromBinary(record.Data.GetRange(4, record.Data.Count - 4), InstrumentProtocolVersion, out exception);
+                coolerTypeResponse.FromBinary(record.Data.GetRange(4, record.Data.Count - 4), InstrumentProtocolVersion, out exception);
             }
 
             // When no heat flow reply exists, the type stays unknown, and the reference rows
@@ -273,7 +273,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                     retParameters.Add(new[] { AppResources.UnloadMinTemperature, dscSetup.MinUnloadTemperature.ToString(CultureInfo.CurrentCulture), "UnloadMinTemperature" });     //Localized
                     // The fill cooler row appears only for an LN2P cooler. Without a cooler type
                     // reply, the default response is used.
-                    if (feCellInfoResponse.CoolerType == MercuryCoolerTypeEnum.LNPCooler)
+                    if (coolerTypeResponse.CoolerType == MercuryCoolerTypeEnum.LNPCooler)
                     {
                         retParameters.Add(new[] { AppResources.FillCooler,
                                                   dscSetup.FillCoolerAtEndOfRun == DSCCmdSetProcedureAction.CoolerEndOfRun.CoolerNone?
@@ -347,7 +347,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                 foreach (var kvp in SignalsService.GetEnumerator(MercuryInstrumentTypes.DSC))
                 {
                     IMercuryVariable signal = kvp.Value;
-                    Variable var = VariablesManager.Instance.FindVariable(kvp.Value.VariableDisplay.Id);
+                    Variable variable = VariablesManager.Instance.FindVariable(kvp.Value.VariableDisplay.Id);
                     // A non-empty description takes priority over the preference-based variable
                     // name, and the units are added in brackets only when they are not empty. Add
                     // throws if the enumerator yields the same key twice.
@@ -359,7 +359,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                     {
                         // If FindVariable returns no variable for the display id, this line
                         // throws.
-                        signalDictionary.Add(kvp.Key, var.GetCurrentName(preferences) + (signal.Units == "" ? "" : " (" + signal.Units + ")"));
+                        signalDictionary.Add(kvp.Key, variable.GetCurrentName(preferences) + (signal.Units == "" ? "" : " (" + signal.Units + ")"));
                     }
                 }
             }
@@ -371,10 +371,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             {
                 signal,
                 localizedString = !signalDictionary.ContainsKey(signal) ? ((DSCSignalIds)signal).ToString() : signalDictionary[signal],
-            }).Select(b => new[]
+            }).Select(entry => new[]
             {
-                string.Format(AppResources.Signal, procedure.SignalSection.IndexOf(b.signal) + 1),
-                !signalDictionary.ContainsKey(b.signal) ? b.localizedString.Remove(0, 2) : b.localizedString,
+                string.Format(AppResources.Signal, procedure.SignalSection.IndexOf(entry.signal) + 1),
+                !signalDictionary.ContainsKey(entry.signal) ? entry.localizedString.Remove(0, 2) : entry.localizedString,
                 "Signal",
             }).ToList();
         }
@@ -625,12 +625,12 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             }
 
             //Secondary Purge
-            var SecondaryPurgeWhenLidOpen = new DSCCmdGetSecondaryPurgeOnWhenLidIsOpenResponse();
+            var secondaryPurgeResponse = new DSCCmdGetSecondaryPurgeOnWhenLidIsOpenResponse();
             record = getBucket.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_SECONDARY_PURGE);
             if (record is object)
             {
-                SecondaryPurgeWhenLidOpen.FromBinary(record.Data.GetRange(4, record.Data.Count - 4), InstrumentProtocolVersion, out exception);
-                string secPurge = (SecondaryPurgeWhenLidOpen.SecondaryPurgeWhenLidOpen == MercurySecondaryPurgeWhenLidOpenEnum.PURGE_ON_WHEN_LID_IS_OPEN_ON)? AppResources.ON : AppResources.OFF;
+                secondaryPurgeResponse.FromBinary(record.Data.GetRange(4, record.Data.Count - 4), InstrumentProtocolVersion, out exception);
+                string secPurge = (secondaryPurgeResponse.SecondaryPurgeWhenLidOpen == MercurySecondaryPurgeWhenLidOpenEnum.PURGE_ON_WHEN_LID_IS_OPEN_ON)? AppResources.ON : AppResources.OFF;
                 retParameters.Add(new[] { AppResources.SecondaryPurge, secPurge, "SecondaryPurge" });   //Localized
             }
             else
@@ -1372,8 +1372,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                         switch ((TA_DSC_CMD_EXTID)response.Substatus)
                         {
                             case TA_DSC_CMD_EXTID.GET_HEATFLOW:
-                                var ryoResponse = new DSCCmdGetHeatFlowTypeResponse();
-                                ryoResponse.FromBinary(response.Data.GetRange(4, response.Data.Count - 4), InstrumentProtocolVersion, out exception);
+                                var heatFlowResponse = new DSCCmdGetHeatFlowTypeResponse();
+                                heatFlowResponse.FromBinary(response.Data.GetRange(4, response.Data.Count - 4), InstrumentProtocolVersion, out exception);
                                 // Each scalar is added to the main bucket only if it is absent,
                                 // then set. Adding unconditionally could fail on a second GET
                                 // record of the same kind. Because every record overwrites the
@@ -1386,7 +1386,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                                 // The heat flow type is stored as its enum name. GetCalibrationLog
                                 // parses that name back with Enum.Parse, so the two must keep the
                                 // same text form.
-                                ScalarPool.MainBucket[ThermalScalarIds.SelectHeatFlow].SetValue(ryoResponse.HeatFlowType.ToString());
+                                ScalarPool.MainBucket[ThermalScalarIds.SelectHeatFlow].SetValue(heatFlowResponse.HeatFlowType.ToString());
                                 break;
 
                             case TA_DSC_CMD_EXTID.GET_TZERO_CALIBRATION:
@@ -1801,20 +1801,20 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                                 }
                                 if (!float.IsNaN(kCell))
                                 {
-                                    var seperatedValue = new StringBuilder("Kcell");
-                                    seperatedValue.Append("\t");
-                                    seperatedValue.Append(kCell);
-                                    writer.WriteLine(seperatedValue.ToString());
+                                    var separatedValue = new StringBuilder("Kcell");
+                                    separatedValue.Append("\t");
+                                    separatedValue.Append(kCell);
+                                    writer.WriteLine(separatedValue.ToString());
                                 }
                                 if (!float.IsNaN(onsetSlope))
                                 {
-                                    var seperatedValue = new StringBuilder("Onset Slope");
-                                    seperatedValue.Append("\t");
+                                    var separatedValue = new StringBuilder("Onset Slope");
+                                    separatedValue.Append("\t");
                                     // This uses the same ×1000 scale as the calibration log, so
                                     // 0.0025 is written as 2.5.
-                                    seperatedValue.Append(onsetSlope * 1000);  //Scaled to mW/C.
-                                    seperatedValue.Append(" " + AppResources.mW + "/" + AppResources.DegreesC);
-                                    writer.WriteLine(seperatedValue.ToString());
+                                    separatedValue.Append(onsetSlope * 1000);  //Scaled to mW/C.
+                                    separatedValue.Append(" " + AppResources.mW + "/" + AppResources.DegreesC);
+                                    writer.WriteLine(separatedValue.ToString());
                                 }
                             }
                         }

@@ -63,13 +63,13 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             {
                 if ((Matrix.Zone != null) && (Matrix.Zone.File is ResultsFileMercuryDSC))
                 {
-                    ScalarBucket scalarPool = Matrix.Zone.File.ScalarPool.MainBucket;
+                    ScalarBucket mainBucket = Matrix.Zone.File.ScalarPool.MainBucket;
 
                     // Enum.Parse throws if the stored string names no MercuryHeatFlowType. A
                     // missing SelectHeatFlow scalar or an empty string also fails here, not in a
                     // later step.
                     MercuryHeatFlowType heatFlowType = (MercuryHeatFlowType)Enum.Parse(typeof(MercuryHeatFlowType),
-                        ((SuperValue) scalarPool[ThermalScalarIds.SelectHeatFlow]).GetString());
+                        ((SuperValue) mainBucket[ThermalScalarIds.SelectHeatFlow]).GetString());
                     if (heatFlowType == MercuryHeatFlowType.T1)
                     {
                         tempVarId = ThermalVariableConstants.SampleTCUncalib;
@@ -144,7 +144,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             // ProcedureType and RampType are read below, so this check must run first.
             CheckProcedureAndRampTypeInitialized();
             
-            bool applyClosestPartners = false;
+            bool useDscDefaults = false;
 
             GraphAxisDefaultsCollection graphAxisDefaults = new GraphAxisDefaultsCollection();
 
@@ -158,11 +158,11 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                       CommonComponents.Variables.VariableConstants.Temperature);
                  graphAxisDefaults.AddVariable((int)AxisDefaultType.YRightPrimary, 
                       CommonComponents.Variables.VariableConstants.HeatFlow);           
-                applyClosestPartners = true;
+                useDscDefaults = true;
             }
 
 
-            if (!applyClosestPartners)
+            if (!useDscDefaults)
              return base.GetDefaultGraphVariables();
 
             return graphAxisDefaults;
@@ -330,7 +330,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
         protected override List<Guid> GetDefaultSpreadsheetVariables()
         {
             CheckProcedureAndRampTypeInitialized();
-            var applyClosestPartners = false;
+            var useDscDefaults = false;
             List<Guid> otherVarIds = new List<Guid> { CommonComponents.Variables.VariableConstants.ExperimentTimeSeconds };
             if (ProcedureType == CommonComponents.ResultsHandler.InstrumentGeneral.ProcedureType.DSCCalibration)
             {
@@ -341,19 +341,19 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                         otherVarIds.Add(ThermalVariableConstants.T0CUncorrectedCPreFilt);
                         otherVarIds.Add(ThermalVariableConstants.DeltaTUncUVFilt);
                         otherVarIds.Add(ThermalVariableConstants.DeltaT0UncUVFilt);
-                        applyClosestPartners = true;
+                        useDscDefaults = true;
                         break;
                     case DSCCalibrationRampType.HeatCapacityShrinkageReference:
                         otherVarIds.Add(ThermalVariableConstants.T0CUncorrectedCPreFilt);
                         otherVarIds.Add(ThermalVariableConstants.DeltaTUncUVFilt);
                         otherVarIds.Add(ThermalVariableConstants.DeltaT0UncUVFilt);
-                        applyClosestPartners = true;
+                        useDscDefaults = true;
                         break;
                 }
             }
            
 
-            if (!applyClosestPartners)
+            if (!useDscDefaults)
                 return base.GetDefaultSpreadsheetVariables();
 
             return otherVarIds;

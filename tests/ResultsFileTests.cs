@@ -109,7 +109,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
         /// <summary>The plug-in's own print texts (its Properties.Resources, internal to it).</summary>
         private static class P
         {
-            public const string SSamplePanNumber = "Sample Pan Number", SampleMass = "Sample Mass", SamplePanMass = "Sample Pan Mass",
+            public const string SamplePanNumber = "Sample Pan Number", SampleMass = "Sample Mass", SamplePanMass = "Sample Pan Mass",
                 ReferencePanNumber = "Reference Pan Number", ReferenceSize = "Reference Size", ReferencePanMass = "Reference Pan Mass",
                 PanType = "Pan Type", Operator = "Operator", project = "Project", Notes = "Notes", FilePath = "File Path",
                 SampleName = "Sample Name", MinLoadTemperature = "Minimum Load Temperature",
@@ -507,7 +507,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Tests
 
             var expected = new List<string>
             {
-                $"{P.SSamplePanNumber} : 3", $"{P.SampleMass} : {5.25} {P.mg}", $"{P.SamplePanMass} : {48.5} {P.mg}",
+                $"{P.SamplePanNumber} : 3", $"{P.SampleMass} : {5.25} {P.mg}", $"{P.SamplePanMass} : {48.5} {P.mg}",
                 $"{P.ReferencePanNumber} : 1",
             };
             if (referenceLines)

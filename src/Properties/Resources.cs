@@ -28,7 +28,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Properties
         internal static string SampleMass => "Sample Mass";
         internal static string SampleName => "Sample Name";
         internal static string SamplePanMass => "Sample Pan Mass";
-        internal static string SSamplePanNumber => "Sample Pan Number";
+        internal static string SamplePanNumber => "Sample Pan Number";
         internal static string Token_cellserialnumber => "Cell Serial Number";
         internal static string UseDefaultCalibrations => "Use Default Calibrations";
         internal static string UseStandbyTemperature => "Use Standby Temperature";
