@@ -491,9 +491,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 						case 0x1000004:
 							
 							var resultsFileMerc = Results as ResultsFileMercuryDSC;
-							var record = getRecord as MercuryGetRecord;
 							var kcellResponse = new DSCCmdGetCellConstantCalibrationResponse();
-							kcellResponse.FromBinary(record.Data.GetRange(4, record.Data.Count - 4), resultsFileMerc.InstrumentProtocolVersion, out var pException);
+							kcellResponse.FromBinary(getRecord.Data.GetRange(4, getRecord.Data.Count - 4), resultsFileMerc.InstrumentProtocolVersion, out var pException);
 							// The onset slope saved to KCellOnsetSlope1 must match the active heat
 							// flow type. T4P and T4PX share the T4P slope. Any other type leaves
 							// the scalar unchanged.
@@ -1385,7 +1384,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 			// removed first.
 			if (summaries.Any(x => x.InstrumentResponse.CalibrationType == CalibrationTypes.TZero))
 			{
-				if ((int)TheApplicationService.UserLevel <= (int)ApplicationUserLevel.Admin)
+				if (TheApplicationService.UserLevel <= UserLevel.Admin)
 				{
 					return base.ApplyCalibration(summaries, true);
 				}
@@ -1442,7 +1441,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 					if (_panel == null &&
 						!InstAccess.offline)
 					{
-						_panel = new MercuryRealTimePanel((System.Windows.UIElement)(Bootstrapper as MercuryCommonBootstrapper.Bootstrapper).ControlPanel);
+						_panel = new MercuryRealTimePanel((System.Windows.UIElement)Bootstrapper.ControlPanel);
 						_panel.InitialWidth = 275;
 					}
 
@@ -1748,11 +1747,8 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
 		public void SetProcedureAndRampTypeForImport(ResultsZone step, List<Guid> variables)
 		{
-			var procedureType = ProcedureType.SignalVerification;
-			int rampType = 100;
-
-			step.ProcedureType = procedureType;
-			step.RampType = rampType;
+			step.ProcedureType = ProcedureType.SignalVerification;
+			step.RampType = 100;
 		}
 
 		public override bool BeforeCloseDocument(IAppDoc document)
