@@ -9,7 +9,6 @@ using CalroVex.InstrumentSupport;
 using CalroVex.CommonComponents.ResultsHandler;
 using CalroVex.MercuryDSCTestService;
 using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.CORTEX;
-using Test = CalroVex.MercuryCommonTestService.ITest;
 using Properties = CalroVex.ThermalResources.Properties;
 
 
@@ -59,11 +58,11 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                     var resFile = (AppDoc as IResults).Results as ResultsFileMercury;
                     if (resFile != null)
                     {
-                        var recordList = resFile.Records.OfType<MercuryGetRecord>().Select(item => item as MercuryGetRecord).ToList();
+                        var recordList = resFile.Records.OfType<MercuryGetRecord>().ToList();
                         var heatFlowResponse = new DSCCmdGetHeatFlowTypeResponse();
                         // Only the first get-record with substatus 0x100000A is read; with no such
                         // record the default heat flow type is kept.
-                        rec = recordList.FirstOrDefault(x => (uint)x.Substatus == 0x100000A);
+                        rec = recordList.FirstOrDefault(x => x.Substatus == 0x100000A);
                         if (rec != null)
                         {
                             Exception ex;
@@ -153,7 +152,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                     }
 
                     //append run based calibrations flag
-                    var useRunBasedCalibrations = (test as Test).UseRunBasedCalibrations;
+                    var useRunBasedCalibrations = test.UseRunBasedCalibrations;
 
                     // Printed inverted: the report shows whether default calibrations are used,
                     // which is the opposite of the run-based flag.

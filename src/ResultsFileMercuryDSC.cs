@@ -481,7 +481,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             }
 
             //FEP FW Ver
-            if ((int)Utils.MainApp.App.UserLevel <= (int)UserLevel.Service)
+            if (Utils.MainApp.App.UserLevel <= UserLevel.Service)
             {
                 var version = new DSCCmdGetFEPFWRevResponse();
                 record = getBucket.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.FEP_GET_FW_REV);
@@ -773,7 +773,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                 retParameters.Add(new string[] { AppResources.CellSerialNumber, cellInfoResponse.CellSerialNumber, "CellSerialNumber" });      //Unlocalized
             }
             // Additional Calibration Data for Service
-            if ((int)Utils.MainApp.App.UserLevel < (int)UserLevel.Admin)
+            if (Utils.MainApp.App.UserLevel < UserLevel.Admin)
             {
                 retParameters.Add(new[] { "ECAL", "", "ECAL", "H" });
                 var fepEcal = new DSCCmdGetFEPEcalResponse();
@@ -868,7 +868,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                             }
                             retParameters.Add(new[] { AppResources.Slope, t1cal.Slope.ToString(CultureInfo.CurrentCulture), "Slope" });    //Localized
                             retParameters.Add(new[] { AppResources.Offset, t1cal.Offset.ToString(CultureInfo.CurrentCulture), "Offset" });  //Localized
-                            if ((int)Utils.MainApp.App.UserLevel <= (int)UserLevel.Service)
+                            if (Utils.MainApp.App.UserLevel <= UserLevel.Service)
                             {
                                 retParameters.Add(new[] { "Quadratic A", t1cal.QuadraticA.ToString(CultureInfo.CurrentCulture), "Quadratic A" });
                                 retParameters.Add(new[] { "Quadratic B", t1cal.QuadraticB.ToString(CultureInfo.CurrentCulture), "Quadratic B" });
@@ -877,7 +877,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                             }
                             retParameters.Add(new[] { AppResources.InitialTemperature, t1cal.InitTemp.ToString(CultureInfo.CurrentCulture), "InitialTemperature" });      //Localized
                             retParameters.Add(new[] { AppResources.GUID, t1cal.GUID.ToString(), "T1GUID" });    //Unlocalized
-                            if ((int)Utils.MainApp.App.UserLevel <= (int)UserLevel.Service)
+                            if (Utils.MainApp.App.UserLevel <= UserLevel.Service)
                             {
                                 var correctionMode = new DSCCmdGetT1CorrectionMethodResponse();
                                 // A correction method reply that is missing or fails to decode
@@ -957,7 +957,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                             retParameters.Add(new[] { AppResources.DeltaTSlope, t0Cal.DeltaTuVSlope.ToString(CultureInfo.CurrentCulture), "DeltaTSlope" });      //Localized
                             retParameters.Add(new[] { AppResources.DeltaT0Offset, t0Cal.DeltaT0uVOffset.ToString(CultureInfo.CurrentCulture), "DeltaT0Offset" }); //Localized
                             retParameters.Add(new[] { AppResources.DeltaT0Slope, t0Cal.DeltaT0uVSlope.ToString(CultureInfo.CurrentCulture), "DeltaT0Slope" });    //Localized
-                            if ((int)Utils.MainApp.App.UserLevel <= (int)UserLevel.Service)
+                            if (Utils.MainApp.App.UserLevel <= UserLevel.Service)
                             {
                                 retParameters.Add(new[] { AppResources.GUID, t0Cal.GUID.ToString(), "TzeroGUID" });    //Unlocalized
                             }
@@ -1041,7 +1041,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                                                       table.Correct.ToString(CultureInfo.CurrentCulture), "Known"+tableNumber });      //Localized
                             }
                         }
-                        if ((int)Utils.MainApp.App.UserLevel <= (int)UserLevel.Service)
+                        if (Utils.MainApp.App.UserLevel <= UserLevel.Service)
                         {
                             retParameters.Add(new[] { AppResources.GUID, tempCal.GUID.ToString(), "tempCalGUID" });    //Unlocalized
                         }
@@ -1140,7 +1140,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                                 break;
                         }
 
-                        if ((int)Utils.MainApp.App.UserLevel <= (int)UserLevel.Service)
+                        if (Utils.MainApp.App.UserLevel <= UserLevel.Service)
                         {
                             retParameters.Add(new[] { AppResources.GUID, kcellCal.GUID.ToString(), "KcellGUID" });    //Unlocalized
                         }
@@ -1219,7 +1219,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                                 }
                             }
 
-                            if ((int)Utils.MainApp.App.UserLevel <= (int)UserLevel.Service)
+                            if (Utils.MainApp.App.UserLevel <= UserLevel.Service)
                             {
                                 // The Cp table temperatures use the current culture's number
                                 // format, while the Cp values are formatted with the current
@@ -1291,7 +1291,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                             }
                         }
 
-                        if ((int)Utils.MainApp.App.UserLevel <= (int)UserLevel.Service)
+                        if (Utils.MainApp.App.UserLevel <= UserLevel.Service)
                         {
                             foreach (HeatCapacityValues item in revCpCal.RevHeatCapacityTable)
                             {
@@ -1657,7 +1657,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             // direction reply as exotherm down.
             exoThermDown = true;
             // The earliest GET_EXO_DIRECTION record decides the direction.
-            var records = Records.OfType<MercuryGetRecord>().Select(item => item).ToList();
+            var records = Records.OfType<MercuryGetRecord>().ToList();
             var response = new DSCCmdGetExothermDownResponse();
 
             MercuryGetRecord record = records.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_EXO_DIRECTION);
@@ -1761,7 +1761,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             {
                 // FirstOrDefault takes the earliest matching GET record here. AddRecord keeps the
                 // latest, so the two can differ when a reply was recorded more than once.
-                var records = Records.OfType<MercuryGetRecord>().Select(item => item).ToList();
+                var records = Records.OfType<MercuryGetRecord>().ToList();
                 var heatFlowResponse = new DSCCmdGetHeatFlowTypeResponse();
                 MercuryGetRecord record = records.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_HEATFLOW);
                 if (record is object)

@@ -9,7 +9,6 @@ using CalroVex.CommonComponents.Analysis.ThermalTransforms;
 using CalroVex.CommonComponents.General;
 using CalroVex.InstrumentSupport;
 using CalroVex.MercuryDSCTestService;
-using ITest = CalroVex.MercuryCommonTestService.ITest;
 
 namespace CalroVex.InstrumentTriosMercuryDSC
 {
@@ -69,7 +68,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                     // missing SelectHeatFlow scalar or an empty string also fails here, not in a
                     // later step.
                     MercuryHeatFlowType heatFlowType = (MercuryHeatFlowType)Enum.Parse(typeof(MercuryHeatFlowType),
-                        ((SuperValue) mainBucket[ThermalScalarIds.SelectHeatFlow]).GetString());
+                        mainBucket[ThermalScalarIds.SelectHeatFlow].GetString());
                     if (heatFlowType == MercuryHeatFlowType.T1)
                     {
                         tempVarId = ThermalVariableConstants.SampleTCUncalib;
@@ -122,7 +121,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
             Guid sampleCVarId = MultiSampleVariableConstants.NormalizedUncalibratedHeatFlowC;
 
             IDscTest dscTest = ((ResultsFileMercuryDSC)Matrix.Zone.File).TestObject as IDscTest;
-            DscProcedure procedure = (DscProcedure)((ITest) dscTest).Procedure;
+            DscProcedure procedure = (DscProcedure)dscTest.Procedure;
 
             if (procedure.UseSampleA)
                 defaultsList.AddVariable((int)AxisDefaultType.YRightTertiary, sampleAVarId);
