@@ -461,7 +461,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 
 					switch (getRecord.Substatus)
 					{
-						case 0x1000000:
+						case (uint)TA_DSC_CMD_EXTID.GET_PROCEDURE:
 							var rf = Results as ResultsFileMercury;
 							var procedure = new DSCCmdSetProcedureAction(false);
 							// The first 4 bytes of the GET payload are skipped before decoding.
@@ -488,7 +488,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 							_procedure = procedure;
 							break;
 
-						case 0x1000004:
+						case (uint)TA_DSC_CMD_EXTID.GET_KCELL_CALIBRATION:
 							
 							var resultsFileMerc = Results as ResultsFileMercuryDSC;
 							var kcellResponse = new DSCCmdGetCellConstantCalibrationResponse();
@@ -1599,9 +1599,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 						}
 					}
 
-					// This toggles the lid. A status equal to 0 is treated as the up state.
-					autosampler.LidStatus = autosampler.LidStatus == 0 ? MercuryMoveLidState.lidDown : MercuryMoveLidState.lidUp;
-					TheNotificationService.LogDebugButtonPressMessage($"Lid {(autosampler.LidStatus == 0 ? ThermalResources.Properties.Resources.Open : ThermalResources.Properties.Resources.Closed)} pressed from the Instrument section of the Ribbon");
+					// This toggles the lid: lidUp becomes lidDown, any other status becomes lidUp.
+					autosampler.LidStatus = autosampler.LidStatus == MercuryMoveLidState.lidUp ? MercuryMoveLidState.lidDown : MercuryMoveLidState.lidUp;
+					TheNotificationService.LogDebugButtonPressMessage($"Lid {(autosampler.LidStatus == MercuryMoveLidState.lidUp ? ThermalResources.Properties.Resources.Open : ThermalResources.Properties.Resources.Closed)} pressed from the Instrument section of the Ribbon");
 
 					break;
 			}
