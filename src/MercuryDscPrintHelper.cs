@@ -8,6 +8,7 @@ using CalroVex.MercuryDeviceSupport;
 using CalroVex.InstrumentSupport;
 using CalroVex.CommonComponents.ResultsHandler;
 using CalroVex.MercuryDSCTestService;
+using CalroVex.InstrumentMercuryTypesDsc;
 using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.CORTEX;
 using Properties = CalroVex.ThermalResources.Properties;
 
@@ -48,10 +49,10 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                 txtBld.AppendLine(string.Format("{0} : {1}", Properties.Resources.ReferencePanNumber, ((IDscTest)CurrentTest).ReferencePanNumber));
                 
                 //Check if we need to use Reference Size
-                MercuryHeatFlowType heatFlowType = MercuryHeatFlowType.SignalSeparate; //Default
+                MercuryHeatFlowType heatFlowType = MercuryHeatFlowType.Unknown; //Default
                 // Reference size and reference pan mass are printed only for a results document
-                // whose stored heat flow type is 3; otherwise the heat flow type stays
-                // SignalSeparate and the lines are left out.
+                // whose stored heat flow type is T4P; otherwise the heat flow type stays
+                // Unknown and the lines are left out.
                 if (AppDoc is IResults)
                 {
                     MercuryRecord rec = null;
@@ -60,9 +61,9 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                     {
                         var recordList = resFile.Records.OfType<MercuryGetRecord>().ToList();
                         var heatFlowResponse = new DSCCmdGetHeatFlowTypeResponse();
-                        // Only the first get-record with substatus 0x100000A is read; with no such
+                        // Only the first get-record with substatus GET_HEATFLOW is read; with no such
                         // record the default heat flow type is kept.
-                        rec = recordList.FirstOrDefault(x => x.Substatus == 0x100000A);
+                        rec = recordList.FirstOrDefault(x => x.Substatus == (uint)TA_DSC_CMD_EXTID.GET_HEATFLOW);
                         if (rec != null)
                         {
                             Exception ex;
@@ -75,7 +76,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                         }
                         
                     }
-                    if (heatFlowType == (MercuryHeatFlowType)3)
+                    if (heatFlowType == MercuryHeatFlowType.T4P)
                     {
                         txtBld.AppendLine(string.Format("{0} : {1} {2}", Properties.Resources.ReferenceSize, ((IDscTest)CurrentTest).ReferencePan.SampleMass.Value, Properties.Resources.mg));
                         txtBld.AppendLine(string.Format("{0} : {1} {2}", Properties.Resources.ReferencePanMass, ((IDscTest)CurrentTest).ReferencePan.PanMass.Value, Properties.Resources.mg));

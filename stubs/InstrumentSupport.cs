@@ -14,8 +14,7 @@ using CalroVex.MercuryDeviceSupport;
 
 namespace CalroVex.InstrumentSupport
 {
-    /// <summary>Heat-flow types. T1 &lt; T4 &lt; T4P &lt; T4PX (the files compare with &gt;= T4P), T4P = 3 (the print helper
-    /// compares with (MercuryHeatFlowType)3).</summary>
+    /// <summary>Heat-flow types. T1 &lt; T4 &lt; T4P &lt; T4PX (the files compare with &gt;= T4P), T4P = 3.</summary>
     public enum MercuryHeatFlowType
     {
         Unknown = 0, T1 = 1, T4 = 2, T4P = 3, T4PX = 4,
