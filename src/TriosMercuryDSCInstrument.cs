@@ -38,7 +38,7 @@ using CalroVex.CommonComponents.ResultsHandler;
 using CalroVex.CommonComponents.ResultsHandler.InstrumentGeneral;
 using CalroVex.CommonComponents.Variables;
 using Prism.Unity;
-using CalroVex.SystemWindowsForms;
+using System.Windows.Forms;
 
 namespace CalroVex.InstrumentTriosMercuryDSC
 {
@@ -1546,7 +1546,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 								ThermalResources.Properties.Resources
 									.LidBelowAmbient,
 								MessageBoxButtons.YesNo, MessageBoxIcon.Question) ==
-							    SystemWindowsForms.DialogResult.No)
+							    DialogResult.No)
 							{
 								break;
 							}
@@ -1567,7 +1567,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 								ThermalResources.Properties.Resources
 									.LidAbove400C,
 								MessageBoxButtons.YesNo, MessageBoxIcon.Question) ==
-							    SystemWindowsForms.DialogResult.No)
+							    DialogResult.No)
 							{
 								break;
 							}
@@ -1591,7 +1591,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
 									    ThermalResources.Properties.Resources
 										    .LidOpenWhileRunning,
 									    MessageBoxButtons.YesNo, MessageBoxIcon.Question) ==
-								    SystemWindowsForms.DialogResult.No)
+								    DialogResult.No)
 								{
 									break;
 								}

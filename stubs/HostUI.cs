@@ -1,5 +1,5 @@
 // Stand-in for the host's UI shell pieces: docking/tool windows and menu items (CalroVex.AppCommonContainer), the UI
-// handler (CalroVex.General), WinForms-like dialog enums (CalroVex.SystemWindowsForms), message boxes on the console
+// handler (CalroVex.General), message boxes on the console
 // (CalroVex.Mercury.GeneralUI.TAMessageBox, CalroVex.Resources.Xaml.DialogsAndNotifiers.PostTAMessageBox), the
 // real-time panel and camera panel (plain), the video capture control (plain), Prism regions (plain state) with the
 // Unity container helper, and the host's message ids (RenmeDor.Msg). Plain: no windows are created.
@@ -51,18 +51,9 @@ namespace CalroVex.AppCommonContainer
     }
 }
 
-namespace CalroVex.SystemWindowsForms
-{
-    public enum MessageBoxButtons { OK = 0, OKCancel, AbortRetryIgnore, YesNoCancel, YesNo, RetryCancel }
-
-    public enum MessageBoxIcon { None = 0, Error, Question, Warning, Information, Asterisk }
-
-    public enum DialogResult { None = 0, OK, Cancel, Abort, Retry, Ignore, Yes, No }
-}
-
 namespace CalroVex.Resources.Xaml.DialogsAndNotifiers
 {
-    using CalroVex.SystemWindowsForms;
+    using System.Windows.Forms;
 
     /// <summary>The host's posted message box; in the console host it prints the question and reads the answer.</summary>
     public static class PostTAMessageBox
@@ -127,7 +118,7 @@ namespace CalroVex.Mercury.GeneralUI
 
         public static WF.DialogResult Show(string text, string caption, WF.MessageBoxButtons buttons, WF.MessageBoxIcon icon)
         {
-            var names = PostTAMessageBox.ButtonNames((SystemWindowsForms.MessageBoxButtons)(int)buttons);
+            var names = PostTAMessageBox.ButtonNames(buttons);
             var answer = ConsoleDialog.Ask(caption, text, icon.ToString(), names);
             return (WF.DialogResult)Enum.Parse(typeof(WF.DialogResult), answer);
         }

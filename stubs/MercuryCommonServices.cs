@@ -217,8 +217,8 @@ namespace CalroVex.MercuryCommonApplicationService
     {
         string AllUsersInstrumentPath { get; }
         LoginLevel UserLevel { get; }
-        SystemWindowsForms.DialogResult PostTAMessageBox(string caption, string text,
-            SystemWindowsForms.MessageBoxButtons buttons, SystemWindowsForms.MessageBoxIcon icon);
+        System.Windows.Forms.DialogResult PostTAMessageBox(string caption, string text,
+            System.Windows.Forms.MessageBoxButtons buttons, System.Windows.Forms.MessageBoxIcon icon);
     }
 
     /// <summary>
@@ -237,8 +237,8 @@ namespace CalroVex.MercuryCommonApplicationService
             set { _userLevel = value; }
         }
 
-        public SystemWindowsForms.DialogResult PostTAMessageBox(string caption, string text,
-            SystemWindowsForms.MessageBoxButtons buttons, SystemWindowsForms.MessageBoxIcon icon)
+        public System.Windows.Forms.DialogResult PostTAMessageBox(string caption, string text,
+            System.Windows.Forms.MessageBoxButtons buttons, System.Windows.Forms.MessageBoxIcon icon)
         {
             return Resources.Xaml.DialogsAndNotifiers.PostTAMessageBox.Show(caption, text, buttons, icon);
         }
