@@ -3,7 +3,6 @@ using CalroVex.CommonComponents.General;
 using CalroVex.Mercury.General;
 using CalroVex.Utils;
 using CalroVex.Utils.MainApp;
-using Properties = CalroVex.ThermalResources.Properties;
 
 namespace CalroVex.InstrumentTriosMercuryDSC
 {

@@ -10,7 +10,6 @@ using CalroVex.CommonComponents.ResultsHandler;
 using CalroVex.MercuryDSCTestService;
 using CalroVex.InstrumentMercuryTypesDsc;
 using CalroVex.InstrumentMercuryTypesDsc.Actions.Commands.CORTEX;
-using Properties = CalroVex.ThermalResources.Properties;
 
 
 namespace CalroVex.InstrumentTriosMercuryDSC

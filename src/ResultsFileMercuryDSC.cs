@@ -1384,7 +1384,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC
                                     ScalarPool.MainBucket.Add(ThermalScalarIds.SelectHeatFlow);
                                 }
                                 // The heat flow type is stored as its enum name. GetCalibrationLog
-                                // parses that name back with Enum.Parse, so the two must keep the
+                                // parses that name back with Enum.TryParse, so the two must keep the
                                 // same text form.
                                 ScalarPool.MainBucket[ThermalScalarIds.SelectHeatFlow].SetValue(heatFlowResponse.HeatFlowType.ToString());
                                 break;

@@ -3,7 +3,7 @@ namespace CalroVex.InstrumentTriosMercuryDSC.Properties
 {
     /// <summary>
     /// Strings of the DSC plug-in itself. Inside CalroVex.InstrumentTriosMercuryDSC the partial name
-    /// Properties.Resources binds here (before any file's using alias), so the print and file-token helpers use it.
+    /// Properties.Resources binds here, so the print and file-token helpers use it.
     /// </summary>
     internal static class Resources
     {
