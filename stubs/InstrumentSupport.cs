@@ -18,7 +18,7 @@ namespace CalroVex.InstrumentSupport
     public enum MercuryHeatFlowType
     {
         Unknown = 0, T1 = 1, T4 = 2, T4P = 3, T4PX = 4,
-        Standard, FastStatic, FastDynamic, FastStep, Cp, Conventional, RawSample, SignalSeparate
+        Standard, FastStatic, FastDynamic, FastStep, Cp, Conventional, RawSample
     }
 
     /// <summary>Test (procedure) types.</summary>
