@@ -805,7 +805,7 @@ namespace CalroVex.CommonComponents.Analysis.ThermalTransforms
             {
                 if (!zone.Matrix.ContainsVariable(VariableConstants.Temperature) || !zone.Matrix.ContainsVariable(VariableConstants.HeatFlow)) continue;
                 var bucket = zone.ScalarPool.MainBucket;
-                if (bucket.Contains(ThermalScalarIds.SegmentId) && bucket[ThermalScalarIds.SegmentId].GetUInt() == CalroVex.MercuryCommonContainer.Transformations.MercuryDataConstants.RampSegmentId)
+                if (bucket.Contains(ThermalScalarIds.SegmentId) && bucket[ThermalScalarIds.SegmentId].GetUInt() == CalroVex.InstrumentMercuryTypes.Segments.MercurySegmentIds.RampSegment)
                     return zone;
                 if (best == null || zone.Matrix.PointCount > best.Matrix.PointCount) best = zone;
             }

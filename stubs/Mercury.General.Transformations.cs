@@ -1,7 +1,7 @@
 // Stand-in for the host's Mercury transformation layer (CalroVex.Mercury.General.Transformations): the base class of the
 // calibration transformations (gate checks, LastResult, analysis scalars), the temperature / cell-constant peak analysis
 // (onset and enthalpy of a melting peak), the calibration-summary row type TempCalKCellAnalysis
-// (CalroVex.Mercury.General.CalibrationSummary) and the data constants of CalroVex.MercuryCommonContainer.
+// (CalroVex.Mercury.General.CalibrationSummary).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -129,9 +129,9 @@ namespace CalroVex.Mercury.General.Transformations
             if (zone == null || zone.Matrix.PointCount < minPoints) return false;
             var bucket = zone.ScalarPool.MainBucket;
             if (bucket.Contains(ThermalScalarIds.SegmentId))
-                return bucket[ThermalScalarIds.SegmentId].GetUInt() == CalroVex.MercuryCommonContainer.Transformations.MercuryDataConstants.RampSegmentId;
+                return bucket[ThermalScalarIds.SegmentId].GetUInt() == CalroVex.InstrumentMercuryTypes.Segments.MercurySegmentIds.RampSegment;
             var segment = (file as ResultsFileMercury)?.GetProcedureSegment(zone);
-            return segment == null || (uint)segment.Id == CalroVex.MercuryCommonContainer.Transformations.MercuryDataConstants.RampSegmentId;
+            return segment == null || (uint)segment.Id == CalroVex.InstrumentMercuryTypes.Segments.MercurySegmentIds.RampSegment;
         }
 
         /// <summary>True when the zone holds every variable; otherwise <paramref name="missing"/> names the absent ones.</summary>
@@ -503,14 +503,5 @@ namespace CalroVex.Mercury.General.CalibrationSummary
             }
             return table;
         }
-    }
-}
-
-namespace CalroVex.MercuryCommonContainer.Transformations
-{
-    public static class MercuryDataConstants
-    {
-        /// <summary>Segment id of a temperature ramp (the SGMT record id of a ramp segment).</summary>
-        public const uint RampSegmentId = 0x30006;
     }
 }
